@@ -1,0 +1,10 @@
+namespace BrivoVio.Wpf.Converter
+{
+    public sealed class BooleanToStringConverter : BooleanToValueConverter<string>
+    {
+        public BooleanToStringConverter()
+            : base("", "")
+        {
+        }
+    }
+}

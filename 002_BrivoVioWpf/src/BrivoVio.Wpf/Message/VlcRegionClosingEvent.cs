@@ -1,0 +1,4 @@
+using Prism.Events;
+namespace BrivoVio.Wpf.Message;
+
+public class VlcRegionClosingEvent : PubSubEvent<int> { }

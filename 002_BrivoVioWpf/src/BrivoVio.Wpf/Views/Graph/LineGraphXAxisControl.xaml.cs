@@ -1,0 +1,28 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace BrivoVio.Wpf.Views
+{
+    public partial class LineGraphXAxisControl : UserControl
+    {
+        public static readonly DependencyProperty LegendTextProperty = DependencyProperty.Register("LegendText", typeof(string), typeof(LineGraphXAxisControl), new PropertyMetadata("X"));
+        public string LegendText
+        {
+            get => (string)GetValue(LegendTextProperty);
+            set => SetValue(LegendTextProperty, value);
+        }
+
+        public static readonly DependencyProperty LabelLineBrushProperty = DependencyProperty.Register("LabelLineBrush", typeof(Brush), typeof(LineGraphXAxisControl), new PropertyMetadata(Brushes.Black));
+        public Brush LabelLineBrush
+        {
+            get => (Brush)GetValue(LabelLineBrushProperty);
+            set => SetValue(LabelLineBrushProperty, value);
+        }
+
+        public LineGraphXAxisControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

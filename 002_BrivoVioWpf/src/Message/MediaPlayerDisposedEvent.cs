@@ -1,0 +1,5 @@
+using Prism.Events;
+
+namespace BrivoVio.Wpf.Message;
+
+public class MediaPlayerDisposedEvent : PubSubEvent { }
