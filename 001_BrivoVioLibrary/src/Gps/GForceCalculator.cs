@@ -1,6 +1,7 @@
 using Geodesy;
 using BrivoVio.Library.Extension;
 using BrivoVio.Library.Movie;
+using BrivoVio.Library.Gps.VideoLink2;
 using System;
 using System.Collections.Generic;
 using System.Linq;

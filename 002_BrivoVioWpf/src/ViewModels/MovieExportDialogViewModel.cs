@@ -207,7 +207,7 @@ namespace BrivoVio.Wpf.ViewModels
                             }
                             ) : marginAdjuster.CalcMargin(option1);
 
-                        var speedmeterLayout = (Editor1Layout.HudLayouts.FirstOrDefault(x => x.Category == HudCategory.Speedmeter)) as SpeedMeterHudLayout;
+                        var speedmeterLayout = (Editor1Layout.HudLayouts.FirstOrDefault(x => x.Category == HudCategory.SpeedMeter)) as SpeedMeterHudLayout;
 
                         var tempPath = TemporaryFileHelper.GetMovieExportTemporaryFolderPath();
                         var movieMixerOptions = new MovieMixerOptions
@@ -260,7 +260,7 @@ namespace BrivoVio.Wpf.ViewModels
                             }
 
                             var laps2 = Container.GetExportTargetSubLaps();
-                            var speedmeterLayout2 = (Editor2Layout.HudLayouts.FirstOrDefault(x => x.Category == HudCategory.Speedmeter)) as SpeedMeterHudLayout;
+                            var speedmeterLayout2 = (Editor2Layout.HudLayouts.FirstOrDefault(x => x.Category == HudCategory.SpeedMeter)) as SpeedMeterHudLayout;
 
                             movieMixerOptions.Video2 = new MovieMixerVideoOptions
                             {
@@ -535,7 +535,7 @@ namespace BrivoVio.Wpf.ViewModels
                     }
                     ) : marginAdjuster.CalcMargin(option1);
 
-                var speedmeterLayout = (Editor1Layout.HudLayouts.FirstOrDefault(x => x.Category == HudCategory.Speedmeter)) as SpeedMeterHudLayout;
+                var speedmeterLayout = (Editor1Layout.HudLayouts.FirstOrDefault(x => x.Category == HudCategory.SpeedMeter)) as SpeedMeterHudLayout;
 
                 string tempPath = TemporaryFileHelper.GetMovieExportTemporaryFolderPath();
                 var movieMixerOptions = new MovieMixerOptions
@@ -587,7 +587,7 @@ namespace BrivoVio.Wpf.ViewModels
                     }
 
                     var laps2 = Container.GetExportTargetSubLaps();
-                    var speedmeterLayout2 = (Editor2Layout.HudLayouts.FirstOrDefault(x => x.Category == HudCategory.Speedmeter)) as SpeedMeterHudLayout;
+                    var speedmeterLayout2 = (Editor2Layout.HudLayouts.FirstOrDefault(x => x.Category == HudCategory.SpeedMeter)) as SpeedMeterHudLayout;
 
                     movieMixerOptions.Video2 = new MovieMixerVideoOptions
                     {

@@ -34,10 +34,10 @@ namespace BrivoVio.Library.Gps
                         for (int k = 0; k < sectorCount; k++)
                         {
                             sectors.Add(new Sector(
-                                index: k + 1,
+                                sectorNumber: k + 1,
                                 time: ParseTimeSpan(sectorRow[k]),
-                                topSpeed: double.Parse(sectorRow[22 + k] ?? "-1", CultureInfo.InvariantCulture),
-                                rpm: int.Parse(sectorRow[33 + k] ?? "-1", CultureInfo.InvariantCulture)));
+                                distance: double.Parse(sectorRow[22 + k] ?? "-1", CultureInfo.InvariantCulture),
+                                relativeEndIndex: int.Parse(sectorRow[33 + k] ?? "-1", CultureInfo.InvariantCulture)));
                         }
                     }
 
@@ -50,14 +50,14 @@ namespace BrivoVio.Library.Gps
                     var lapTime = ParseTimeSpan(lapRow[6]);
 
                     var lap = new Lap(
-                        isBestRecord: false,
-                        topRpm: int.Parse(lapRow[9], CultureInfo.InvariantCulture),
-                        topSpeed: int.Parse(lapRow[10], CultureInfo.InvariantCulture),
-                        index: i + 1,
-                        lapDatetime: lapDatetime,
+                        isParadeLap: false,
+                        startIndex: int.Parse(lapRow[9], CultureInfo.InvariantCulture),
+                        endIndex: int.Parse(lapRow[10], CultureInfo.InvariantCulture),
+                        lapNumber: i + 1,
+                        startDate: lapDatetime,
                         lapTime: lapTime,
-                        minSpeed: double.Parse(lapRow[7], CultureInfo.InvariantCulture),
-                        duration: double.Parse(lapRow[8], CultureInfo.InvariantCulture),
+                        topSpeed: double.Parse(lapRow[7], CultureInfo.InvariantCulture),
+                        length: double.Parse(lapRow[8], CultureInfo.InvariantCulture),
                         sectors: sectors.AsReadOnly());
 
                     laps.Add(lap);
@@ -113,10 +113,10 @@ namespace BrivoVio.Library.Gps
                     for (int k = 0; k < sectorCount; k++)
                     {
                         sectors.Add(new Sector(
-                            index: k + 1,
+                            sectorNumber: k + 1,
                             time: ParseTimeSpan(sectorRow[k]),
-                            topSpeed: double.Parse(sectorRow[22 + k] ?? "-1", CultureInfo.InvariantCulture),
-                            rpm: int.Parse(sectorRow[33 + k] ?? "-1", CultureInfo.InvariantCulture)));
+                            distance: double.Parse(sectorRow[22 + k] ?? "-1", CultureInfo.InvariantCulture),
+                            relativeEndIndex: int.Parse(sectorRow[33 + k] ?? "-1", CultureInfo.InvariantCulture)));
                     }
                 }
 
@@ -129,14 +129,14 @@ namespace BrivoVio.Library.Gps
                 var lapTime = ParseTimeSpan(lapRow[6]);
 
                 laps.Add(new Lap(
-                    isBestRecord: false,
-                    topRpm: int.Parse(lapRow[9], CultureInfo.InvariantCulture),
-                    topSpeed: int.Parse(lapRow[10], CultureInfo.InvariantCulture),
-                    index: i + 1,
-                    lapDatetime: lapDatetime,
+                    isParadeLap: false,
+                    startIndex: int.Parse(lapRow[9], CultureInfo.InvariantCulture),
+                    endIndex: int.Parse(lapRow[10], CultureInfo.InvariantCulture),
+                    lapNumber: i + 1,
+                    startDate: lapDatetime,
                     lapTime: lapTime,
-                    minSpeed: double.Parse(lapRow[7], CultureInfo.InvariantCulture),
-                    duration: double.Parse(lapRow[8], CultureInfo.InvariantCulture),
+                    topSpeed: double.Parse(lapRow[7], CultureInfo.InvariantCulture),
+                    length: double.Parse(lapRow[8], CultureInfo.InvariantCulture),
                     sectors: sectors.AsReadOnly()));
             }
 
@@ -173,10 +173,10 @@ namespace BrivoVio.Library.Gps
             for (int i = 0; i < Math.Max(courseSector.IncludeSectorCount, 1); i++)
             {
                 sectors.Add(new Sector(
-                    index: i + 1,
+                    sectorNumber: i + 1,
                     time: ParseTimeSpan(lapRow[i]),
-                    topSpeed: double.Parse(lapRow[22 + i] ?? "-1", CultureInfo.InvariantCulture),
-                    rpm: int.Parse(lapRow[33 + i] ?? "-1", CultureInfo.InvariantCulture)));
+                    distance: double.Parse(lapRow[22 + i] ?? "-1", CultureInfo.InvariantCulture),
+                    relativeEndIndex: int.Parse(lapRow[33 + i] ?? "-1", CultureInfo.InvariantCulture)));
             }
 
             return (sectors, firstLapIndex);

@@ -45,15 +45,15 @@ namespace BrivoVio.Library.Gps
                 coordinates = null;
             }
             return new GprmcUncorrectedRow(
-                dateTime: token[9] + token[1],
+                time: token[9] + token[1],
                 positionStatus: token[2] == "A" && coordinates != null
                     ? GpsPositionStatus.DataIsVaild
                     : GpsPositionStatus.DataIsInvalid,
-                coordinates: coordinates,
-                geoidHeight: ParseFloat(token[7]),
-                ageOfDiffCorr: ParseFloat(token[8]),
-                speedOverGround: ParseFloat(token[10]),
-                isClearUncorrected: true);
+                position: coordinates,
+                speed: ParseFloat(token[7]),
+                degreesTrue: ParseFloat(token[8]),
+                magneticVariation: ParseFloat(token[10]),
+                isChecksumValid: true);
         }
 
         private static float? ParseFloat(string value)

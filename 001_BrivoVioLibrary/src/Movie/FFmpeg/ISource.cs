@@ -2,6 +2,14 @@ using System.Collections.Generic;
 
 namespace BrivoVio.Library.Movie.FFmpeg
 {
+    public interface ISource
+    {
+        string LinkLabel { get; }
+        string ProcessedLinkLabel { get; }
+        List<ManagedFilterchain> Filters { get; }
+        bool IsFinal { get; set; }
+    }
+
     public class FileSource : ISource
     {
         public int VideoIndex { get; set; }

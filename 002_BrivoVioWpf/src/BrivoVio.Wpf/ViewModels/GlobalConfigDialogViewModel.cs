@@ -192,7 +192,7 @@ public class GlobalConfigDialogViewModel : BindableBase, IDialogAware, IDisposab
                 {
                     FileType.ControlLine => Resources.ControlLine,
                     FileType.Course => Resources.Course_layout,
-                    FileType.SectorLine => Resources.SectorLine,
+                    FileType.Sector => Resources.SectorLine,
                     _ => "",
                 };
                 string newUpdateText = x.IsOverrwrite ? Resources.Update : Resources.New;

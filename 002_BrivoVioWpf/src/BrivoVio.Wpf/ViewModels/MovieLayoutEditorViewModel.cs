@@ -108,7 +108,7 @@ namespace BrivoVio.Wpf.ViewModels
             HudLayouts = new ReactiveCollection<HudLayoutItemViewModel>();
             HasCourseMap.Subscribe((newValue) => SwitchHudLayout(newValue, HudCategory.CourseMap));
             HasSectorTime.Subscribe((newValue) => SwitchHudLayout(newValue, HudCategory.SectorTime));
-            HasSpeedMeter.Subscribe((newValue) => SwitchHudLayout(newValue, HudCategory.SpeedMeeter));
+            HasSpeedMeter.Subscribe((newValue) => SwitchHudLayout(newValue, HudCategory.SpeedMeter));
             HasAccelerometer.Subscribe((newValue) => SwitchHudLayout(newValue, HudCategory.Accelerometer));
             HasCornerSpeed.Subscribe((newValue) => SwitchHudLayout(newValue, HudCategory.CornerSpeed));
             HasLapTime.Subscribe((newValue) => SwitchHudLayout(newValue, HudCategory.LapTime));
@@ -215,7 +215,7 @@ namespace BrivoVio.Wpf.ViewModels
                     return;
                 }
                 // SpeedMeeter ならデータを合助用で差し替える
-                var source = HudLayouts.FirstOrDefault(x => x.Category.Value == HudCategory.SpeedMeeter);
+                var source = HudLayouts.FirstOrDefault(x => x.Category.Value == HudCategory.SpeedMeter);
                 if (source != null && source.HudLayout.Value is SpeedMeterHudLayout) {
                     InjectHudEnvironmentArguments(source);
                 }
@@ -314,7 +314,7 @@ namespace BrivoVio.Wpf.ViewModels
                     originalWidth = 1280;
                     originalHeight = 404;
                     break;
-                case HudCategory.SpeedMeeter:
+                case HudCategory.SpeedMeter:
                     originalWidth = 606;
                     originalHeight = 606;
                     break;
@@ -370,7 +370,7 @@ namespace BrivoVio.Wpf.ViewModels
                 height = (int)(width * ((double)originalHeight / (double)originalWidth));
             }
             switch (category) {
-                case HudCategory.SpeedMeeter:
+                case HudCategory.SpeedMeter:
                     if (SelectedSpeedMeter.Value == null) {
                         throw new Exception("SelectedSpeedMeter is null!");
                     }
@@ -455,7 +455,7 @@ namespace BrivoVio.Wpf.ViewModels
                     model.ImageUri.Value = _filePathHelper.ToAbsoluteUri(_filePathHelper.GetSectorFolderPath("Default/thumbnail.png"));
                     model.HudLayout.Value.SpecificPath = _filePathHelper.GetSectorFolderPath("Default");
                     break;
-                case HudCategory.SpeedMeeter:
+                case HudCategory.SpeedMeter:
                     if (SelectedSpeedMeter.Value == null) {
                         break;
                     }
@@ -740,7 +740,7 @@ namespace BrivoVio.Wpf.ViewModels
                     case HudCategory.SectorTime:
                         HasSectorTime.Value = true;
                         break;
-                    case HudCategory.SpeedMeeter:
+                    case HudCategory.SpeedMeter:
                         HasSpeedMeter.Value = true;
                         break;
                     case HudCategory.Accelerometer:

@@ -5,6 +5,7 @@ using BrivoVio.Library.Course;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text.RegularExpressions;
 

@@ -86,7 +86,7 @@ namespace BrivoVio.Library.Gps.VideoLink2
             sharedDrawer.gpsRate = rate;
 
             // calculate the UI-ready pixel point via legacy shared helper
-            Point P = sharedDrawer.createGSensorPoint2(rows, index, maxX, index, 0);
+            Point P = sharedDrawer.createGSensorPoint2(rows, index, maxX, maxX, 0);
             if (P.X == 0)
             {
                 return (0d, 0d);

@@ -1,4 +1,3 @@
-using BrivoVio.Library.Movie.Params;
 using System;
 using System.Linq;
 

@@ -1,6 +1,5 @@
 using BrivoVio.Library.Gps;
 using BrivoVio.Library.Movie.Hud;
-using BrivoVio.Library.Movie.Params;
 using System;
 
 namespace BrivoVio.Library.Movie.Mixer

@@ -36,7 +36,7 @@ public class HudLayoutItemViewModel : BindableBase, IDisposable
             .AddTo(Disposable);
 
         Stretch = HudLayout.Value.ObserveProperty(x => x.StretchAspectRatio)
-            .Select(x => x == HudAspectRatio.Fill
+            .Select(x => x == HudAspectRatio.StretchToFit
                 ? System.Windows.Media.Stretch.Fill
                 : System.Windows.Media.Stretch.Uniform)
             .ToReadOnlyReactivePropertySlim()!
@@ -117,7 +117,7 @@ public class HudLayoutItemViewModel : BindableBase, IDisposable
         }
 
         //比率を維持
-        if (HudLayout.Value.StretchAspectRatio == HudAspectRatio.Fit)
+        if (HudLayout.Value.StretchAspectRatio == HudAspectRatio.Proportional)
         {
             //フルサイズ
             var outputSize = new Size(

@@ -4,8 +4,6 @@ using BrivoVio.Library.Gps;
 using BrivoVio.Library.Movie.FFmpeg;
 using BrivoVio.Library.Movie.Hud;
 using BrivoVio.Library.Record;
-using PhotoSauce.MagicScaler;
-using PhotoSauce.MagicScaler.Interpolators;
 using SkiaSharp;
 using System;
 using System.IO;
@@ -327,7 +325,7 @@ namespace BrivoVio.Library.Movie.Mixer
                 var ratio = adjustedPixelWidth / (graphHud.GetWidthPx(_options.VideoWidth));
                 var adjustedPixelHeight = (int)(Math.Round(graphHud.GetHeightPx(_options.VideoHeight) * ratio));
 
-                graphMixer.GenerateImages(adjustedPixelWidth, adjustedPixelHeight, _options.GetVideo(1) == null ? GraphMixer.GraphCompareTarget.SelfBest : GraphMixer.GraphCompareTarget.Other, GraphMixer.GraphAxis.Distance, paramsContainer);
+                graphMixer.GenerateImages(adjustedPixelWidth, adjustedPixelHeight, _options.GetVideo(1) == null ? GraphMixer.GraphCompareTarget.BestLap : GraphMixer.GraphCompareTarget.OtherVideo, GraphMixer.GraphAxis.Distance, paramsContainer);
             }
             if (mapHud != null)
             {

@@ -3,9 +3,7 @@ using System.Collections;
 using System.Drawing;
 using System.Globalization;
 using Geodesy;
-using BrivoVio.Info;
 using BrivoVio;
-using BrivoVio.Packet;
 using SkiaSharp;
 
 namespace BrivoVio.Library.Gps.VideoLink2.Common

@@ -1,0 +1,8 @@
+namespace BrivoVio.Library.Course.Patch;
+
+public enum FileType
+{
+    ControlLine,
+    Course,
+    Sector,
+}

@@ -1,0 +1,8 @@
+namespace BrivoVio.Library.Gps
+{
+    public enum GpsPositionStatus
+    {
+        DataIsVaild,
+        DataIsInvalid,
+    }
+}

@@ -1,0 +1,7 @@
+namespace BrivoVio.Library.Movie.FFmpeg
+{
+    public interface IFilter
+    {
+        string Value { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace BrivoVio.Library.Movie.Hud
+{
+    public enum HudAspectRatio
+    {
+        StretchToFit,
+        Proportional,
+        StretchXOnly,
+    }
+}

@@ -1,0 +1,7 @@
+namespace BrivoVio.Library.Movie.Mixer
+{
+    public enum FilterProcessor
+    {
+        CPU,
+    }
+}
