@@ -213,8 +213,8 @@ namespace BrivoVio.Wpf.ViewModels
                         var movieMixerOptions = new MovieMixerOptions
                         {
                             FilterProcessor = FilterProcessor.CPU,
-                            BeforeMargin = margin.before,
-                            AfterMargin = margin.after,
+                            BeforeMargin = margin.LapBeforMargin,
+                            AfterMargin = margin.LapAfterMargin,
                             TempFolderPath = tempPath,
                             FilterPath = Path.Combine(tempPath, "filter.txt"),
                             Fps = 15,
@@ -396,7 +396,7 @@ namespace BrivoVio.Wpf.ViewModels
             if (laps.Count >= 1 && laps[0].Sectors.Count >= 1)
             {
                 var clippigStartSectorOptions = laps[0].Sectors.Select(x => new KeyValuePair<string, int>(string.Format(CultureInfo.InvariantCulture, Resources.Sector_1_, -1, x.SectorNumber), x.SectorNumber));
-                SuggestSectors.AddRange(clippigStartSectorOptions);
+                SuggestSectors.AddRangeOnScheduler(clippigStartSectorOptions);
             }
             else
             {
@@ -541,8 +541,8 @@ namespace BrivoVio.Wpf.ViewModels
                 var movieMixerOptions = new MovieMixerOptions
                 {
                     FilterProcessor = FilterProcessor.CPU,
-                    BeforeMargin = margin.before,
-                    AfterMargin = margin.after,
+                    BeforeMargin = margin.LapBeforMargin,
+                    AfterMargin = margin.LapAfterMargin,
                     TempFolderPath = tempPath,
                     FilterPath = Path.Combine(tempPath, "filter.txt"),
                     Fps = profile.FrameRate,

@@ -11,7 +11,7 @@ namespace BrivoVio.Library.Extension
         /// 空文字や、ドットのみの名前もtrueとなります。
         /// </summary>
         /// <param name="fileName">ファイル名</param>
-        public static bool ValidateFileName(string fileName)
+        public static bool ValidateFileName(this string fileName)
         {
             string pattern = string.Join("", Path.GetInvalidFileNameChars());
             Regex regex = new Regex(@"[" + Regex.Escape(pattern) + "]");

@@ -14,7 +14,7 @@ namespace BrivoVio.Library.Extension
             return (retX, reverseY ? -retY : retY);
         }
 
-        public static (double x, double y) GetCirclePlot(double valueX, double valueY, double diameter, double maxValue)
+        public static (double X, double Y) GetCirclePlot(double valueX, double valueY, double diameter, double maxValue)
         {
             var arcPoint = GetArkPointFrom2d(valueX, valueY, false);
             var ratio = diameter / 2 / maxValue;

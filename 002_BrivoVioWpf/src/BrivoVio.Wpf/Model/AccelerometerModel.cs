@@ -1,3 +1,4 @@
+using System.IO;
 using BrivoVio.Library.Movie.Hud;
 
 namespace BrivoVio.Wpf.Model;

@@ -10,13 +10,11 @@ using Livet.Messaging;
 using BrivoVio.Library.Course;
 using BrivoVio.Library.Record;
 using BrivoVio.Wpf.Model;
-using BrivoVio.Wpf.Services;
 using Prism.Commands;
 using Prism.Dialogs;
 using Prism.Ioc;
 using Prism.Mvvm;
 using Reactive.Bindings;
-using Reactive.Bindings.Disposables;
 using Reactive.Bindings.Extensions;
 using R = BrivoVio.Wpf.Properties.Resources;
 
@@ -94,7 +92,7 @@ public class CourseSectorEditDialogViewModel : BindableBase, IDialogAware, IDisp
         var sectors = parameters.GetValue<IList<Sector>>("Sectors");
 
         SectorMeters.Clear();
-        SectorMeters.AddRange(sectors.Take(sectors.Count - 1).Select(x =>
+        SectorMeters.AddRangeOnScheduler(sectors.Take(sectors.Count - 1).Select(x =>
             new SectorMeter(x.SectorNumber, (int) (x.Distance * 1000), false, CourseLength.Value)));
     }
 

@@ -6,15 +6,12 @@ using System.Reactive.Disposables;
 using System.Windows;
 using Livet.Messaging;
 using BrivoVio.Library.Course;
-using BrivoVio.Library.Json.V0;
 using BrivoVio.Wpf.Model;
-using BrivoVio.Wpf.Services;
 using Prism.Commands;
 using Prism.Dialogs;
 using Prism.Ioc;
 using Prism.Mvvm;
 using Reactive.Bindings;
-using Reactive.Bindings.Disposables;
 using Reactive.Bindings.Extensions;
 using R = BrivoVio.Wpf.Properties.Resources;
 

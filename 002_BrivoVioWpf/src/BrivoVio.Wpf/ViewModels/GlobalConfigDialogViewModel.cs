@@ -218,7 +218,7 @@ public class GlobalConfigDialogViewModel : BindableBase, IDialogAware, IDisposab
 
                 using (Process process = new())
                 {
-                    process.StartInfo.FileName = System.Windows.Forms.Application.ExecutablePath;
+                    process.StartInfo.FileName = Environment.ProcessPath;
                     process.StartInfo.Verb = "RunAs";
                     process.StartInfo.UseShellExecute = true;
                     process.StartInfo.Arguments = $"--apply-course-update \"{tempDir}\"";

@@ -1,6 +1,4 @@
 using BrivoVio.Library;
-using BrivoVio.Library.Component;
-using BrivoVio.Library.Const;
 using BrivoVio.Library.Gps;
 using BrivoVio.Library.Gps.VideoLink2;
 using BrivoVio.Library.Record;
@@ -10,7 +8,6 @@ using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
 using BrivoVio.Wpf.Helper;
 using BrivoVio.Wpf.Model;
-using BrivoVio.Wpf.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -328,7 +325,7 @@ public class GraphDialogViewModel : BindableBase, IDialogAware, IDisposable
 
         if (mainLaps.Count >= 1 && mainLaps[0].Sectors.Count >= 1)
         {
-            SuggestSectors.AddRange(mainLaps[0].Sectors.Select(x => new KeyValuePair<string, int>(string.Format(CultureInfo.InvariantCulture, Properties.Resources.Sector_1_, -1, x.SectorNumber), x.SectorNumber)));
+            SuggestSectors.AddRangeOnScheduler(mainLaps[0].Sectors.Select(x => new KeyValuePair<string, int>(string.Format(CultureInfo.InvariantCulture, Properties.Resources.Sector_1_, -1, x.SectorNumber), x.SectorNumber)));
         }
         else
         {
@@ -437,7 +434,7 @@ public class GraphDialogViewModel : BindableBase, IDialogAware, IDisposable
             var acceleration = GPSGraphGSensorCtrlCompatible.GetLineAccelerateValues(rows1, gpsRate1);
             for (var i = 0; i < acceleration.Count; i++)
             {
-                var pt = new System.Windows.Point(acceleration[i].Accel, acceleration[i].Brake);
+                var pt = new System.Windows.Point(acceleration[i].X, acceleration[i].Y);
                 list.Add(pt);
                 Line1Rows.Value[i].Acceleration = pt;
             }
@@ -450,7 +447,7 @@ public class GraphDialogViewModel : BindableBase, IDialogAware, IDisposable
             var acceleration = GPSGraphGSensorCtrlCompatible.GetLineAccelerateValues(rows2, gpsRate2);
             for (var i = 0; i < acceleration.Count; i++)
             {
-                var pt = new System.Windows.Point(acceleration[i].Accel, acceleration[i].Brake);
+                var pt = new System.Windows.Point(acceleration[i].X, acceleration[i].Y);
                 list.Add(pt);
                 Line2Rows.Value[i].Acceleration = pt;
             }

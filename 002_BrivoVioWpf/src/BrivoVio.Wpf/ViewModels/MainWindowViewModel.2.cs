@@ -2,12 +2,10 @@ using System.Reactive.Linq;
 using BrivoVio.Wpf.Model;
 using DotNetKit.Windows.Documents;
 using Livet.Messaging;
-using BrivoVio.Library.Data;
 using BrivoVio.Wpf.Helper;
 using Prism.Ioc;
 using MessageBox = System.Windows.MessageBox;
 using Reactive.Bindings;
-using Reactive.Bindings.Disposables;
 using Reactive.Bindings.Extensions;
 
 namespace BrivoVio.Wpf.ViewModels;

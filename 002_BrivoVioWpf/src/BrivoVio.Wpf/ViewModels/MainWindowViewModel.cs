@@ -12,7 +12,6 @@ using Livet.Messaging.IO;
 using BrivoVio.Library.Course;
 using BrivoVio.Library.Record;
 using BrivoVio.Wpf.Helper;
-using BrivoVio.Wpf.Models;
 using BrivoVio.Wpf.Properties;
 using Prism.Common;
 using Prism.Dialogs;

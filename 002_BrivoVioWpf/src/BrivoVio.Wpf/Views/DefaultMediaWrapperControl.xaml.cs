@@ -98,7 +98,7 @@ public partial class DefaultMediaWrapperControl : UserControl, IDestructible, ID
         timer.Tick += (_, _) => SetTimeWithoutSeek((long)Media.Position.TotalMilliseconds);
         Media.MediaFailed += (_, args) =>
         {
-            MessageBox.Show($"{Resources.Failed_to_play_video_}\n{args.ErrorException}", "", MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show($"{Properties.Resources.Failed_to_play_video_}\n{args.ErrorException}", "", MessageBoxButton.OK, MessageBoxImage.Error);
             IsLoading = false;
         };
     }

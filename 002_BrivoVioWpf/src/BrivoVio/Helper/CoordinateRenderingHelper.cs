@@ -242,7 +242,7 @@ public class CoordinateRenderingHelper
 		return ret.AsReadOnly();
 	}
 
-	public (RenderableGeometry firstEdge, RenderableGeometry lastEdge) ConvertTrajectoryEdgeToGeometry(GprmcCollection gprmcRows, Rect courseRect, double radius)
+	public (RenderableGeometry StartGeometry, RenderableGeometry FinishGeometry) ConvertTrajectoryEdgeToGeometry(GprmcCollection gprmcRows, Rect courseRect, double radius)
 	{
 		if (gprmcRows.Count <= 2 || !gprmcRows.LeftTop.HasValue || !gprmcRows.RightBottom.HasValue)
 			return (null!, null!);

@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.IO;
 using System.Reactive.Disposables;
 using Livet.Messaging;
 using Prism.Dialogs;

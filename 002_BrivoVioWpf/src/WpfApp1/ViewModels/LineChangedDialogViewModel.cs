@@ -203,8 +203,8 @@ public class LineChangedDialogViewModel : BindableBase, IDialogAware, IDisposabl
     /// <returns>入力にバリデーションにエラーがない場合、true</returns>
     private bool ValidateInvalidCharInputs()
     {
-        var noError = 1 & ((!IsControlLineSaving.Value || ValidateFileName(SelectedControlLineName.Value)) ? 1 : 0)
-            & ((!IsSectorLineSaving.Value || ValidateFileName(SelectedSectorLineName.Value)) ? 1 : 0);
+        var noError = 1 & ((!IsControlLineSaving.Value || SelectedControlLineName.Value.ValidateFileName()) ? 1 : 0)
+            & ((!IsSectorLineSaving.Value || SelectedSectorLineName.Value.ValidateFileName()) ? 1 : 0);
         if (noError == 0)
         {
             var message = new InformationMessage(Properties.Resources.The_characters___________________________________are_not_legal_in_a_name_, Title, MessageBoxImage.Error, "ErrorMessage");
