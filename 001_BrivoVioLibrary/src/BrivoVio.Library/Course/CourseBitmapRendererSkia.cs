@@ -102,7 +102,7 @@ namespace BrivoVio.Library.Course
 
             using var image = SKImage.FromBitmap(bitmap);
             using var encoded = image.Encode(SKEncodedImageFormat.Png, 100);
-            using var st = File.OpenWrite(path);
+            using var st = File.Create(path);
             encoded.SaveTo(st);
 
             return new Area2d(minPoint, maxPoint);
@@ -191,7 +191,7 @@ namespace BrivoVio.Library.Course
             canvas.Flush();
             using var image = SKImage.FromBitmap(bitmap);
             using var encoded = image.Encode(SKEncodedImageFormat.Png, 100);
-            using var st = File.OpenWrite(path);
+            using var st = File.Create(path);
             encoded.SaveTo(st);
             return new Area2d(minPoint, maxPoint);
         }

@@ -274,7 +274,7 @@ namespace BrivoVio.Library.Course
             {
                 var results = new List<CoursePackageSummary>();
 
-                var directoryPath = Path.Combine(CustomBasePath, @"Control", _options.UserDefinedFolderName);
+                var directoryPath = Path.Combine(CustomBasePath, _options.ControlLineFolderName, _options.UserDefinedFolderName);
                 if (!Directory.Exists(directoryPath)) return new List<CoursePackageSummary>();
 
                 var files = LoadUserDefinedControlLines(directoryPath);
