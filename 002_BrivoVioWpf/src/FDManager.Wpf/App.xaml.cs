@@ -68,6 +68,7 @@ public partial class App : PrismApplication
         containerRegistry.RegisterDialog<LapPrintDialog, LapPrintDialogViewModel>();
         containerRegistry.RegisterDialog<PrintConfigDialog, PrintConfigDialogViewModel>();
         containerRegistry.RegisterDialog<MovieExportDialog, MovieExportDialogViewModel>();
+        containerRegistry.RegisterDialog<MovieExportingDialog, MovieExportingDialogViewModel>();
         containerRegistry.RegisterDialog<MovieLayoutSaveDialog, MovieLayoutSaveDialogViewModel>();
         containerRegistry.RegisterDialog<MovieLayoutLoadDialog, MovieLayoutLoadDialogViewModel>();
         containerRegistry.RegisterDialog<MovieTimingDialog, MovieTimingDialogViewModel>();

@@ -65,6 +65,8 @@ public class MainWindowViewModel : BindableBase, IDisposable
 
 	public BrivoVioContainer BrivoVioContainer { get; }
 
+	public Config Config => _configService.Config;
+
 	public ReactiveCommand OpenCourseEditCommand { get; }
 
 	public ReactiveCommand OpenMovieExportCommand { get; }
@@ -129,6 +131,7 @@ public class MainWindowViewModel : BindableBase, IDisposable
 			{
 				result = args;
 			});
+			RaisePropertyChanged(nameof(Config));
 		});
 		ClearVideo1Command = new ReactiveCommand(BrivoVioContainer.GpsMain.Select((BrivoVio.Library.Gps.GprmcCollection x) => x.Count >= 1)
 			.CombineLatest(IsIdle, (bool x, bool y) => x & y), initialValue: true);

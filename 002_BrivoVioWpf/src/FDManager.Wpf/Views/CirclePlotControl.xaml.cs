@@ -14,6 +14,11 @@ namespace BrivoVio.Wpf.Views
     public partial class CirclePlotControl
     {
         private int MaxValue { get; } = 450;
+
+        public CirclePlotControl()
+        {
+            InitializeComponent();
+        }
         
         public static readonly DependencyProperty DisplayMaxValueProperty
             = DependencyProperty.Register(nameof(DisplayMaxValue), typeof(double), typeof(CirclePlotControl),

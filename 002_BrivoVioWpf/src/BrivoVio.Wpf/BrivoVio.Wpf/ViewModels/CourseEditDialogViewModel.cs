@@ -163,6 +163,10 @@ public class CourseEditDialogViewModel : BindableBase, IDialogAware, IDisposable
 
         TripSectorSettingCommand.Subscribe(OpenTripSectorSetting);
         SectorClearCommand.Subscribe(_ => SectorLines.Clear());
+        ControlLineLoadCommand.Subscribe(OpenControlLine).AddTo(Disposable);
+        ControlLineSaveCommand.Subscribe(SaveControlLine).AddTo(Disposable);
+        SectorLineLoadCommand.Subscribe(OpenSectorLine).AddTo(Disposable);
+        SectorLineSaveCommand.Subscribe(SaveSectorLine).AddTo(Disposable);
 
 
         MessageBoxMessenger = new InteractionMessenger();
