@@ -129,7 +129,7 @@ internal static class MovieFilterGenerator {
                             stillFilter.Parameters.AddPair((edit.Left * options.VideoWidth).ToString(CultureInfo.InvariantCulture), "");
                             stillFilter.Parameters.AddPair((edit.Top * options.VideoHeight).ToString(CultureInfo.InvariantCulture), "");
                             if(stillLayout.Length > TimeSpan.Zero) {
-                                stillFilter.Parameters.AddPair("enable", "'lte(t," + stillLayout.Length.TotalSeconds.ToString(CultureInfo.InvariantCulture) + ")'");
+                                stillFilter.Parameters.AddPair("enable", "lte(t," + stillLayout.Length.TotalSeconds.ToString(CultureInfo.InvariantCulture) + ")");
                             }
                             lastFilters.Add(stillFilter);
                         }

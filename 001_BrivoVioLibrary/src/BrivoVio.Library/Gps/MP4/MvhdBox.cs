@@ -34,7 +34,7 @@ namespace BrivoVio.Library.Gps.Mp4
 
         public long Duration { get; }
 
-        public TimeSpan MovieLength { get => TimeSpan.FromSeconds(Duration / (long)TimeScale); }
+        public TimeSpan MovieLength { get => TimeSpan.FromSeconds((double)Duration / TimeScale); }
 
         /// <summary>
         /// fixed point 16.16 number indicating the preferred rate to play the movie

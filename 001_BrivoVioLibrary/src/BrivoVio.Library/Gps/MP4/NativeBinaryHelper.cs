@@ -47,8 +47,8 @@ namespace BrivoVio.Library.Gps.Mp4
 
         public static ushort GetUShortValue(byte[] buffer, int index)
         {
-            return (ushort)((buffer[index + 2] << 8)
-                + (buffer[index + 3]));
+            return (ushort)((buffer[index + 0] << 8)
+                + (buffer[index + 1]));
         }
 
         public static float GetFixedPoint32Value(byte[] buffer, int index)

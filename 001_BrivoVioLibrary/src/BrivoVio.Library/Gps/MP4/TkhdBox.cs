@@ -106,7 +106,7 @@ namespace BrivoVio.Library.Gps.Mp4
                 duration = NativeBinaryHelper.GetLongValue(buffer, 0);
             }
 
-            stream.Seek(4, SeekOrigin.Current);
+            stream.Seek(8, SeekOrigin.Current);
 
             stream.Read(buffer, 0, 2);
             var layer = NativeBinaryHelper.GetUShortValue(buffer, 0);
@@ -117,7 +117,7 @@ namespace BrivoVio.Library.Gps.Mp4
             stream.Read(buffer, 0, 2);
             float volume = NativeBinaryHelper.GetFixedPoint16Value(buffer, 0);
 
-            stream.Seek(4, SeekOrigin.Current);
+            stream.Seek(2, SeekOrigin.Current);
 
             var matrixStructure = new byte[36];
             stream.Read(matrixStructure, 0, matrixStructure.Length);

@@ -24,9 +24,9 @@ namespace BrivoVio.Library.Movie.Hud
             File.WriteAllBytes(path, JsonSerializer.SerializeToUtf8Bytes(this));
         }
 
-        public static SpeedMeterOptions Deserialize(string path)
+        public static AccelerometerOptions Deserialize(string path)
         {
-            return JsonSerializer.Deserialize<SpeedMeterOptions>(File.ReadAllText(path));
+            return JsonSerializer.Deserialize<AccelerometerOptions>(File.ReadAllText(path));
         }
     }
 }

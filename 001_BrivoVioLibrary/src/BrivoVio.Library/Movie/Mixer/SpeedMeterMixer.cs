@@ -25,7 +25,7 @@ namespace BrivoVio.Library.Movie.Mixer
             }
             else
             {
-                container.Speeds.Add((int)Math.Round(row.Speed));
+                container.Speeds.Add((int)Math.Round(row.SpeedKm / 1.609344));
             }
 
             container.SpeedAngles.Add(CalcSpeedAngle(row, speedMeterOptions));
@@ -46,7 +46,7 @@ namespace BrivoVio.Library.Movie.Mixer
 
         private float CalcSpeedAngle(GprmcRow row, SpeedMeterOptions meterOptions)
         {
-            var calibSpeed = meterOptions.Unit == SpeedMeterOptions.SpeedUnit.Mile ? row.Speed : row.SpeedKm;
+            var calibSpeed = meterOptions.Unit == SpeedMeterOptions.SpeedUnit.Mile ? row.SpeedKm / 1.609344f : row.SpeedKm;
             float rate;
             if (meterOptions.SwitchAngle <= 0 || meterOptions.SwitchSpeed <= 0)
             {
