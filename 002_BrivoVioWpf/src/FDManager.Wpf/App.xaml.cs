@@ -48,7 +48,7 @@ public partial class App : PrismApplication
         containerRegistry.RegisterSingleton<HardwareTestHelper>();
         containerRegistry.RegisterSingleton<GlobalMercatorProjection, EllipticalMercatorProjection>();
         containerRegistry.RegisterSingleton<CoordinateRenderingHelper>();
-        containerRegistry.RegisterSingleton<CourseFinder>();
+        containerRegistry.RegisterInstance(new CourseFinder());
         containerRegistry.RegisterSingleton<ICourseImporter, CourseCompatibleRepository>();
         containerRegistry.RegisterSingleton<ICourseExporter, CourseExporter>();
         containerRegistry.RegisterSingleton<CourseUpdater>();
