@@ -77,9 +77,6 @@ public class CourseTests
         for (var i = 0; i < expected.Lines.Count; i++) AssertSameLine(expected.Lines[i], actual.Lines[i]);
     }
 
-    private static GprmcCollection Track(TempFolder temp, double seconds = 45)
-        => NmeaLoadBridge.GetParsedGpsData(SquareCircuit.WriteLog(temp.Path, SquareCircuit.LogLines(seconds)));
-
     // ---- 1. course database ----
 
     [Fact]
@@ -185,8 +182,7 @@ public class CourseTests
     [Fact]
     public async Task Finder_finds_the_course_and_sector_lines_the_track_runs_in()
     {
-        using var temp = new TempFolder();
-        var rows = Track(temp);
+        var rows = SquareCircuit.LoadRows(45);
         var square = new CoursePackageSummary { Name = "Square", CoordsRect = new CoordsRect(SquareCircuit.ToCoordinates(-10, -10), SquareCircuit.ToCoordinates(210, 210)) };
         var far = new CoursePackageSummary { Name = "Far", CoordsRect = new CoordsRect(North(square.CoordsRect.Location, 1), North(square.CoordsRect.BottomRight, 1)) };
         var sectors = SquareCircuit.Sectors();
@@ -200,8 +196,7 @@ public class CourseTests
     [Fact]
     public void Finder_tests_the_track_between_samples_not_only_the_samples()
     {
-        using var temp = new TempFolder();
-        var rows = Track(temp);
+        var rows = SquareCircuit.LoadRows(45);
         var line = SquareCircuit.LineAcross(100);
         // A control line is an area without width: no sample lies on it, but the track crosses it.
         var crossed = new CoursePackageSummary { Name = "Line", CoordsRect = new CoordsRect(line.A, line.B) };
@@ -380,7 +375,7 @@ public class CourseTests
     public void GenerateMapImage_draws_the_track_at_the_asked_size()
     {
         using var temp = new TempFolder();
-        var rows = Track(temp);
+        var rows = SquareCircuit.LoadRows(45);
         var path = Path.Combine(temp.Path, "track.png");
         var renderer = new CourseBitmapRendererSkia();
 
@@ -394,7 +389,7 @@ public class CourseTests
     public void GenerateMapImage_over_a_larger_earlier_file_leaves_only_the_new_image()
     {
         using var temp = new TempFolder();
-        var rows = Track(temp);
+        var rows = SquareCircuit.LoadRows(45);
         var renderer = new CourseBitmapRendererSkia();
         string Path_(string name) => Path.Combine(temp.Path, name);
 

@@ -6,12 +6,6 @@ namespace BrivoVio.Library.Tests;
 
 public class GpsAnalysisTests
 {
-    private static GprmcCollection LoadRows(double seconds)
-    {
-        using var temp = new TempFolder();
-        return NmeaLoadBridge.GetParsedGpsData(SquareCircuit.WriteLog(temp.Path, SquareCircuit.LogLines(seconds)));
-    }
-
     private static CourseComposite Course(bool withSectors) => new()
     {
         CourseLine = SquareCircuit.ControlLine(),
@@ -22,7 +16,7 @@ public class GpsAnalysisTests
     public void Analyze_splits_laps_and_sectors_at_the_lines()
     {
         // control line crossed at 2.45 s, 42.45 s, 82.45 s and 122.45 s: three whole laps of 40 s
-        var rows = LoadRows(130);
+        var rows = SquareCircuit.LoadRows(130);
 
         var laps = GpsAnalyzeBridge.Analyze(Course(withSectors: true), rows);
 
@@ -44,7 +38,7 @@ public class GpsAnalysisTests
     [Fact]
     public void Analyze_marks_best_lap_top_speed_and_sectors()
     {
-        var laps = GpsAnalyzeBridge.Analyze(Course(withSectors: true), LoadRows(130));
+        var laps = GpsAnalyzeBridge.Analyze(Course(withSectors: true), SquareCircuit.LoadRows(130));
 
         Assert.Contains(laps, x => x.IsBestRecord);
         Assert.Contains(laps, x => x.IsBestTopSpeed);
@@ -57,7 +51,7 @@ public class GpsAnalysisTests
     [Fact]
     public void Analyze_without_control_line_finds_no_lap()
     {
-        var laps = GpsAnalyzeBridge.Analyze(new CourseComposite(), LoadRows(50));
+        var laps = GpsAnalyzeBridge.Analyze(new CourseComposite(), SquareCircuit.LoadRows(50));
 
         Assert.Empty(laps);
     }
@@ -65,7 +59,7 @@ public class GpsAnalysisTests
     [Fact]
     public void AnalyzeFirstLap_gives_the_first_lap_sectors()
     {
-        var rows = LoadRows(50);
+        var rows = SquareCircuit.LoadRows(50);
 
         var (sectors, index) = GpsAnalyzeBridge.AnalyzeFirstLap(SquareCircuit.ControlLine(), SquareCircuit.Sectors(), rows);
 
@@ -77,7 +71,7 @@ public class GpsAnalysisTests
     [Fact]
     public void GetRowsIndexFromDistance_and_SectorLineFromGpsIndex_place_a_line_on_the_track()
     {
-        var rows = LoadRows(50);
+        var rows = SquareCircuit.LoadRows(50);
 
         // 0.1 km (rounded to 10 m) after row 25, near the control line, is 2 m a row later
         var index = GpsAnalyzeBridge.GetRowsIndexFromDistance(0.1, 25, rows);
@@ -95,7 +89,7 @@ public class GpsAnalysisTests
     [Fact]
     public void GSensor_values_are_zero_on_straights_and_lateral_in_corners()
     {
-        var rows = LoadRows(50);
+        var rows = SquareCircuit.LoadRows(50);
 
         var values = GPSGraphGSensorCtrlCompatible.GetLineAccelerateValues(rows, rows.Rate);
 

@@ -16,7 +16,7 @@ public class MovieAeParserTests
     public void Parse_writes_the_lap_angle_speed_and_g_sensor_arrays()
     {
         using var temp = new TempFolder();
-        var rows = NmeaLoadBridge.GetParsedGpsData(SquareCircuit.WriteLog(temp.Path, SquareCircuit.LogLines(50)));
+        var rows = SquareCircuit.LoadRows(50);
         var lap = GpsAnalyzeBridge.Analyze(new CourseComposite { CourseLine = SquareCircuit.ControlLine() }, rows).Single();
         var current = Directory.GetCurrentDirectory();
         try

@@ -23,8 +23,7 @@ public class MovieExportTests
     private static readonly TimeSpan Before = TimeSpan.FromSeconds(2), After = TimeSpan.FromSeconds(1);
     private static readonly Lazy<(GprmcCollection Rows, List<Lap> Laps)> Circuit = new(() =>
     {
-        using var temp = new TempFolder();
-        var rows = NmeaLoadBridge.GetParsedGpsData(SquareCircuit.WriteLog(temp.Path, SquareCircuit.LogLines(130)));
+        var rows = SquareCircuit.LoadRows(130);
         var course = new CourseComposite { CourseLine = SquareCircuit.ControlLine(), CourseSector = SquareCircuit.Sectors() };
         return (rows, GpsAnalyzeBridge.Analyze(course, rows));
     });

@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Text;
 using BrivoVio.Library.Course;
+using BrivoVio.Library.Gps;
 using Geodesy;
 
 namespace BrivoVio.Library.Tests;
@@ -88,6 +89,13 @@ public static class SquareCircuit
         return whole.ToString(new string('0', degreeDigits), CultureInfo.InvariantCulture)
             + (microMinutes / 1_000_000).ToString("00", CultureInfo.InvariantCulture) + "."
             + (microMinutes % 1_000_000).ToString("000000", CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>The rows of <see cref="LogLines"/> as the program loads them.</summary>
+    public static GprmcCollection LoadRows(double seconds)
+    {
+        using var temp = new TempFolder();
+        return NmeaLoadBridge.GetParsedGpsData(WriteLog(temp.Path, LogLines(seconds)));
     }
 
     public static string WriteLog(string folder, IEnumerable<string> lines)

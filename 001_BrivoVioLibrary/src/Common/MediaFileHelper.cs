@@ -98,7 +98,7 @@ public class MediaFileHelper
         return SKBitmap.Decode(path) ?? throw new InvalidDataException($"Not an image: {path}");
     }
 
-    private static void Save(SKBitmap bitmap, string path)
+    internal static void Save(SKBitmap bitmap, string path)
     {
         var extension = Path.GetExtension(path).ToUpperInvariant();
         var format = extension == ".JPG" || extension == ".JPEG" ? SKEncodedImageFormat.Jpeg : SKEncodedImageFormat.Png;

@@ -1,6 +1,5 @@
 namespace BrivoVio.Library.Common;
 using System;
-using System.IO;
 using System.Linq;
 using SkiaSharp;
 
@@ -38,9 +37,6 @@ public static class TextRenderHelperSkia
             }
         }
 
-        using var image = SKImage.FromBitmap(bitmap);
-        using var data = image.Encode(SKEncodedImageFormat.Png, 100);
-        using var stream = File.Create(pngPath);
-        data.SaveTo(stream);
+        MediaFileHelper.Save(bitmap, pngPath);
     }
 }

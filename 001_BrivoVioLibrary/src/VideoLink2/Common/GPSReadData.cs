@@ -1,7 +1,6 @@
 namespace BrivoVio.Library.Gps.VideoLink2.Common;
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -35,37 +34,19 @@ public static class GPSReadData
                 continue;
             }
 
-            if (!DateTimeOffset.TryParseExact(token[9] + token[1], "ddMMyyHHmmss.fff", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var time))
-            {
-                failedExceptions.Add(new ReadNmeaFailedException($"Line {lineNumber}: invalid date or time '{token[9]}' '{token[1]}'."));
-                continue;
-            }
-
+            GprmcRow row;
             try
             {
-                if (string.IsNullOrWhiteSpace(token[13]) || string.IsNullOrWhiteSpace(token[14]) || string.IsNullOrWhiteSpace(token[15]) || string.IsNullOrWhiteSpace(token[16]))
-                {
-                    NmeaResultToGprmcRowConverter.GprmcLatitudeToDegrees(token[3], token[4]);
-                    NmeaResultToGprmcRowConverter.GprmcLongitudeToDegrees(token[5], token[6]);
-                }
-                else
-                {
-                    NmeaResultToGprmcRowConverter.ToDegress(token[14], token[13]);
-                    NmeaResultToGprmcRowConverter.ToDegress(token[16], token[15]);
-                }
-                foreach (var number in new[] { token[7], token[8], token[10] }.Where(x => !string.IsNullOrWhiteSpace(x)))
-                {
-                    float.Parse(number, CultureInfo.InvariantCulture);
-                }
+                row = NmeaResultToGprmcRowConverter.Convert(new[] { token }).First();
             }
             catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
             {
-                failedExceptions.Add(new ReadNmeaFailedException($"Line {lineNumber}: invalid position or speed.", e));
+                failedExceptions.Add(new ReadNmeaFailedException($"Line {lineNumber}: invalid time, position or speed.", e));
                 continue;
             }
 
             causeData.Add(token);
-            times.Add(time);
+            times.Add(row.Date);
         }
 
         if (causeData.Count == 0)
