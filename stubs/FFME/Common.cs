@@ -6,7 +6,7 @@ public delegate void MediaEventHandler<in TEventArgs>(object sender, TEventArgs 
 
 public enum MediaPlaybackState { Manual, Play, Close, Pause, Stop }
 
-public enum MediaLogMessageType { None, Info, Debug, Trace, Error, Warning }
+public enum MediaLogMessageType { Error }
 
 /// <summary>Options a MediaOpening handler may change before the media is opened.</summary>
 public class MediaOptions
@@ -16,10 +16,8 @@ public class MediaOptions
 }
 
 /// <summary>What is known about an opened media.</summary>
-public class MediaInfo(string mediaSource, TimeSpan duration)
+public class MediaInfo(TimeSpan duration)
 {
-    public string MediaSource { get; } = mediaSource;
-
     public TimeSpan Duration { get; } = duration;
 }
 
@@ -46,10 +44,8 @@ public class MediaLogMessageEventArgs(MediaLogMessageType messageType, string me
     public string AspectName { get; } = aspectName;
 }
 
-public class MediaOpeningEventArgs(Uri source, MediaOptions options) : EventArgs
+public class MediaOpeningEventArgs(MediaOptions options) : EventArgs
 {
-    public Uri Source { get; } = source;
-
     public MediaOptions Options { get; } = options;
 }
 

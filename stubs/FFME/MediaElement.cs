@@ -10,7 +10,7 @@ namespace Unosquare.FFME;
 /// <summary>
 /// Plays a media file through a hosted <see cref="System.Windows.Controls.MediaElement"/> (so, the codecs Windows has).
 /// Opening raises MediaOpened, returns, then starts playback (state Close → Play) from the dispatcher queue;
-/// reaching the end pauses there. Events are raised on the UI thread.
+/// reaching the end pauses there. Events are raised on the UI thread; state changes after the call that made them returns.
 /// </summary>
 public class MediaElement : UserControl, IDisposable
 {
@@ -86,12 +86,16 @@ public class MediaElement : UserControl, IDisposable
     public async Task<bool> Open(Uri uri)
     {
         ArgumentNullException.ThrowIfNull(uri);
-        ObjectDisposedException.ThrowIf(disposed, this);
+        if (disposed)
+        {
+            Log(MediaLogMessageType.Error, $"{uri}: The player is disposed.");
+            return false;
+        }
         if (MediaState != MediaPlaybackState.Close)
         {
             await Close();
         }
-        MediaOpening?.Invoke(this, new MediaOpeningEventArgs(uri, new MediaOptions()));
+        MediaOpening?.Invoke(this, new MediaOpeningEventArgs(new MediaOptions()));
 
         var result = new TaskCompletionSource<string>();
         void OnOpened(object sender, System.Windows.RoutedEventArgs e) => result.TrySetResult(null);
@@ -126,10 +130,10 @@ public class MediaElement : UserControl, IDisposable
         isOpen = true;
         lastPosition = TimeSpan.Zero;
         var duration = player.NaturalDuration.HasTimeSpan ? player.NaturalDuration.TimeSpan : TimeSpan.Zero;
-        Log(MediaLogMessageType.Info, $"Opened {uri} ({duration}).");
-        MediaOpened?.Invoke(this, new MediaOpenedEventArgs(new MediaInfo(uri.OriginalString, duration)));
-        // Playback starts after the caller's continuation has run (it may seek first), unless it played, paused or closed.
-        _ = Dispatcher.BeginInvoke(DispatcherPriority.Normal, () =>
+        MediaOpened?.Invoke(this, new MediaOpenedEventArgs(new MediaInfo(duration)));
+        // Playback starts after the caller's continuation, queued at Normal priority, has run (it may seek first),
+        // unless it played, paused or closed.
+        _ = Dispatcher.BeginInvoke(DispatcherPriority.Background, () =>
         {
             if (isOpen && MediaState == MediaPlaybackState.Close)
             {
@@ -174,7 +178,6 @@ public class MediaElement : UserControl, IDisposable
             player.Stop();
             player.Close();
             player.Source = null;
-            Log(MediaLogMessageType.Info, "Closed.");
         }
         SetState(MediaPlaybackState.Close);
         return Task.FromResult(true);
@@ -199,7 +202,7 @@ public class MediaElement : UserControl, IDisposable
             return;
         }
         MediaState = state;
-        MediaStateChanged?.Invoke(this, new MediaStateChangedEventArgs(old, state));
+        _ = Dispatcher.BeginInvoke(() => MediaStateChanged?.Invoke(this, new MediaStateChangedEventArgs(old, state)));
     }
 
     private void ReportPosition()

@@ -1,12 +1,13 @@
 // Stand-in for Prism (Prism.Events: event aggregator and pub/sub events) because Prism is not served here.
+using System.Reflection;
 using System.Windows;
 
 namespace Prism.Events;
 
-/// <summary>Where a subscriber runs: the publishing thread, the WPF dispatcher thread, or a thread-pool thread.</summary>
-public enum ThreadOption { PublisherThread, UIThread, BackgroundThread }
+/// <summary>Where a subscriber runs: the publishing thread or the WPF dispatcher thread.</summary>
+public enum ThreadOption { PublisherThread, UIThread }
 
-/// <summary>Identifies one subscription; pass it to Unsubscribe.</summary>
+/// <summary>Identifies one subscription.</summary>
 public sealed class SubscriptionToken { internal SubscriptionToken() { } }
 
 public interface IEventAggregator
@@ -29,44 +30,53 @@ public class EventAggregator : IEventAggregator
     }
 }
 
-/// <summary>Subscription list and dispatching shared by PubSubEvent and PubSubEvent&lt;T&gt;. Subscribers are held strongly.</summary>
+/// <summary>
+/// Subscription list and dispatching shared by PubSubEvent and PubSubEvent&lt;T&gt;. As in Prism, a subscriber is held
+/// weakly: once the object whose method the action runs is collected, its subscription is dropped and no longer called.
+/// </summary>
 public abstract class EventBase
 {
-    private sealed record Subscription(SubscriptionToken Token, Action<object> Handler, ThreadOption ThreadOption);
+    private sealed record Subscription(WeakReference Target, MethodInfo Method, Type DelegateType, ThreadOption ThreadOption)
+    {
+        public Delegate GetAction() => Method.IsStatic
+            ? Method.CreateDelegate(DelegateType)
+            : Target.Target is { } target ? Method.CreateDelegate(DelegateType, target) : null;
+    }
+
     private readonly List<Subscription> _subscriptions = new();
 
-    public void Unsubscribe(SubscriptionToken token)
+    protected SubscriptionToken InternalSubscribe(Delegate action, ThreadOption threadOption)
     {
-        lock (_subscriptions) _subscriptions.RemoveAll(s => s.Token == token);
+        ArgumentNullException.ThrowIfNull(action);
+        lock (_subscriptions) _subscriptions.Add(new Subscription(new WeakReference(action.Target), action.Method, action.GetType(), threadOption));
+        return new SubscriptionToken();
     }
 
-    protected SubscriptionToken InternalSubscribe(Action<object> handler, ThreadOption threadOption)
+    protected void InternalPublish(Action<Delegate> invoke)
     {
-        ArgumentNullException.ThrowIfNull(handler);
-        var token = new SubscriptionToken();
-        lock (_subscriptions) _subscriptions.Add(new Subscription(token, handler, threadOption));
-        return token;
-    }
-
-    protected void InternalPublish(object payload)
-    {
-        Subscription[] snapshot;
-        lock (_subscriptions) snapshot = _subscriptions.ToArray();
-
-        foreach (var (_, handler, threadOption) in snapshot)
+        var live = new List<(Delegate Action, ThreadOption ThreadOption)>();
+        lock (_subscriptions)
         {
-            if (threadOption == ThreadOption.UIThread) InvokeOnUIThread(handler, payload);
-            else if (threadOption == ThreadOption.BackgroundThread) Task.Run(() => handler(payload));
-            else handler(payload);
+            foreach (var subscription in _subscriptions.ToArray())
+            {
+                if (subscription.GetAction() is { } action) live.Add((action, subscription.ThreadOption));
+                else _subscriptions.Remove(subscription);
+            }
+        }
+
+        foreach (var (action, threadOption) in live)
+        {
+            if (threadOption == ThreadOption.UIThread) InvokeOnUIThread(() => invoke(action));
+            else invoke(action);
         }
     }
 
     /// <summary>Runs on the application's dispatcher: directly when already there (or without an application), else queued.</summary>
-    private static void InvokeOnUIThread(Action<object> handler, object payload)
+    private static void InvokeOnUIThread(Action handler)
     {
         var dispatcher = Application.Current?.Dispatcher;
-        if (dispatcher is null || dispatcher.CheckAccess()) handler(payload);
-        else dispatcher.BeginInvoke(new Action(() => handler(payload)));
+        if (dispatcher is null || dispatcher.CheckAccess()) handler();
+        else dispatcher.BeginInvoke(handler);
     }
 }
 
@@ -75,13 +85,9 @@ public class PubSubEvent : EventBase
 {
     public SubscriptionToken Subscribe(Action action) => Subscribe(action, ThreadOption.PublisherThread);
 
-    public SubscriptionToken Subscribe(Action action, ThreadOption threadOption)
-    {
-        ArgumentNullException.ThrowIfNull(action);
-        return InternalSubscribe(_ => action(), threadOption);
-    }
+    public SubscriptionToken Subscribe(Action action, ThreadOption threadOption) => InternalSubscribe(action, threadOption);
 
-    public void Publish() => InternalPublish(null);
+    public void Publish() => InternalPublish(action => ((Action)action)());
 }
 
 /// <summary>Event carrying a payload of type <typeparamref name="TPayload"/>.</summary>
@@ -89,11 +95,7 @@ public class PubSubEvent<TPayload> : EventBase
 {
     public SubscriptionToken Subscribe(Action<TPayload> action) => Subscribe(action, ThreadOption.PublisherThread);
 
-    public SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption)
-    {
-        ArgumentNullException.ThrowIfNull(action);
-        return InternalSubscribe(payload => action((TPayload)payload), threadOption);
-    }
+    public SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption) => InternalSubscribe(action, threadOption);
 
-    public void Publish(TPayload payload) => InternalPublish(payload);
+    public void Publish(TPayload payload) => InternalPublish(action => ((Action<TPayload>)action)(payload));
 }

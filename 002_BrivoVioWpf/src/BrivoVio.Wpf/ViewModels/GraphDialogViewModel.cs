@@ -588,11 +588,17 @@ public class GraphDialogViewModel : BindableBase, IDialogAware, IDisposable
             LineCategory.SectorLine => Color.FromArgb(200, 246, 205, 77),
             _ => Color.FromArgb(255, 255, 255, 255)
         };
+        var boundingBox = new Rect(
+            Math.Min(pointA.X, pointB.X), // Left
+            Math.Min(pointA.Y, pointB.Y), // Top
+            Math.Abs(Math.Max(pointA.X, pointB.X) - Math.Min(pointA.X, pointB.X)), // Width
+            Math.Abs(Math.Max(pointA.Y, pointB.Y) - Math.Min(pointA.Y, pointB.Y)) // Height
+        );
         var pathFigures = new List<PathFigure>()
         {
             new (
-                pointA,
-                new[] { new LineSegment(pointB, true) },
+                pointA - (Vector)boundingBox.Location,
+                new[] { new LineSegment(pointB - (Vector)boundingBox.Location, true) },
                 false
             )
         };
@@ -602,12 +608,6 @@ public class GraphDialogViewModel : BindableBase, IDialogAware, IDisposable
         };
         var item = new GeometryGroup() { Children = gg, FillRule = FillRule.EvenOdd };
         item.Freeze();
-        var boundingBox = new Rect(
-            Math.Min(pointA.X, pointB.X), // Left
-            Math.Min(pointA.Y, pointB.Y), // Top
-            Math.Abs(Math.Max(pointA.X, pointB.X) - Math.Min(pointA.X, pointB.X)), // Width
-            Math.Abs(Math.Max(pointA.Y, pointB.Y) - Math.Min(pointA.Y, pointB.Y)) // Height
-        );
         return new RenderableGeometry(item, TrajectoryPathRect.Value, boundingBox, color);
     }
 
