@@ -15,11 +15,6 @@ public abstract class FileDialogInteractionMessageAction<TMessage> : Interaction
         var dialog = CreateDialog(message);
         dialog.Title = message.Title ?? string.Empty;
         dialog.Filter = message.Filter ?? string.Empty;
-        dialog.FileName = message.FileName ?? string.Empty;
-        if (!string.IsNullOrEmpty(message.InitialDirectory))
-        {
-            dialog.InitialDirectory = message.InitialDirectory;
-        }
         var owner = OwnerWindow;
         var accepted = owner != null ? dialog.ShowDialog(owner) : dialog.ShowDialog();
         message.Response = accepted == true ? dialog.FileNames : null;

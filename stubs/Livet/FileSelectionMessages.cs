@@ -4,23 +4,13 @@ using System.Windows;
 namespace Livet.Messaging.IO;
 
 /// <summary>Base of file selection messages; Response holds the chosen full paths, or null when cancelled.</summary>
-public abstract class FileSelectionMessage : ResponsiveInteractionMessage<string[]>
+public abstract class FileSelectionMessage : InteractionMessage
 {
     public static readonly DependencyProperty FilterProperty = DependencyProperty.Register(
         nameof(Filter), typeof(string), typeof(FileSelectionMessage), new PropertyMetadata(null));
 
     public static readonly DependencyProperty TitleProperty = DependencyProperty.Register(
         nameof(Title), typeof(string), typeof(FileSelectionMessage), new PropertyMetadata(null));
-
-    public static readonly DependencyProperty FileNameProperty = DependencyProperty.Register(
-        nameof(FileName), typeof(string), typeof(FileSelectionMessage), new PropertyMetadata(null));
-
-    public static readonly DependencyProperty InitialDirectoryProperty = DependencyProperty.Register(
-        nameof(InitialDirectory), typeof(string), typeof(FileSelectionMessage), new PropertyMetadata(null));
-
-    protected FileSelectionMessage() { }
-
-    protected FileSelectionMessage(string messageKey) : base(messageKey) { }
 
     /// <summary>A file dialog filter such as "Videos|*.mp4;*.mov|All files|*.*".</summary>
     public string Filter
@@ -35,27 +25,14 @@ public abstract class FileSelectionMessage : ResponsiveInteractionMessage<string
         set => SetValue(TitleProperty, value);
     }
 
-    public string FileName
-    {
-        get => (string)GetValue(FileNameProperty);
-        set => SetValue(FileNameProperty, value);
-    }
-
-    public string InitialDirectory
-    {
-        get => (string)GetValue(InitialDirectoryProperty);
-        set => SetValue(InitialDirectoryProperty, value);
-    }
+    /// <summary>The view's answer; a plain property so it can be set on a frozen message.</summary>
+    public string[] Response { get; set; }
 }
 
 public class OpeningFileSelectionMessage : FileSelectionMessage
 {
     public static readonly DependencyProperty MultiSelectProperty = DependencyProperty.Register(
         nameof(MultiSelect), typeof(bool), typeof(OpeningFileSelectionMessage), new PropertyMetadata(false));
-
-    public OpeningFileSelectionMessage() { }
-
-    public OpeningFileSelectionMessage(string messageKey) : base(messageKey) { }
 
     public bool MultiSelect
     {
@@ -66,7 +43,4 @@ public class OpeningFileSelectionMessage : FileSelectionMessage
 
 public class SavingFileSelectionMessage : FileSelectionMessage
 {
-    public SavingFileSelectionMessage() { }
-
-    public SavingFileSelectionMessage(string messageKey) : base(messageKey) { }
 }

@@ -2,7 +2,6 @@
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Windows;
-using System.Windows.Input;
 using System.Windows.Markup;
 using Livet.Messaging;
 using Microsoft.Xaml.Behaviors;
@@ -108,8 +107,7 @@ public class InteractionMessageTrigger : TriggerBase<DependencyObject>
 /// <summary>
 /// Lets an action be used without a raised message (e.g. from an EventTrigger on a Button): it supplies the
 /// <see cref="Message"/> to answer (a copy each time), and after the action has answered it, calls
-/// <see cref="CallbackCommand"/> and/or the method <see cref="CallbackMethodName"/> of <see cref="CallbackMethodTarget"/>
-/// with the answered message (or with no argument if the method takes none).
+/// the method <see cref="CallbackMethodName"/> of <see cref="CallbackMethodTarget"/> with the answered message.
 /// </summary>
 [ContentProperty(nameof(Message))]
 public class DirectInteractionMessage : Freezable
@@ -122,9 +120,6 @@ public class DirectInteractionMessage : Freezable
 
     public static readonly DependencyProperty CallbackMethodNameProperty = DependencyProperty.Register(
         nameof(CallbackMethodName), typeof(string), typeof(DirectInteractionMessage), new PropertyMetadata(null));
-
-    public static readonly DependencyProperty CallbackCommandProperty = DependencyProperty.Register(
-        nameof(CallbackCommand), typeof(ICommand), typeof(DirectInteractionMessage), new PropertyMetadata(null));
 
     public InteractionMessage Message
     {
@@ -144,34 +139,23 @@ public class DirectInteractionMessage : Freezable
         set => SetValue(CallbackMethodNameProperty, value);
     }
 
-    public ICommand CallbackCommand
-    {
-        get => (ICommand)GetValue(CallbackCommandProperty);
-        set => SetValue(CallbackCommandProperty, value);
-    }
-
     /// <summary>A fresh, unfrozen copy of <see cref="Message"/> holding its current (bound) values.</summary>
     internal InteractionMessage CreateMessage() => (InteractionMessage)Message?.CloneCurrentValue();
 
     internal void InvokeCallbacks(InteractionMessage message)
     {
-        if (CallbackCommand is ICommand command && command.CanExecute(message))
-        {
-            command.Execute(message);
-        }
         var target = CallbackMethodTarget;
         var name = CallbackMethodName;
         if (target == null || string.IsNullOrEmpty(name))
         {
             return;
         }
-        var methods = target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == name).ToList();
-        var withMessage = methods.FirstOrDefault(m => m.GetParameters() is { Length: 1 } p && p[0].ParameterType.IsInstanceOfType(message));
-        var method = withMessage ?? methods.FirstOrDefault(m => m.GetParameters().Length == 0)
+        var method = target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+            .FirstOrDefault(m => m.Name == name && m.GetParameters() is { Length: 1 } p && p[0].ParameterType.IsInstanceOfType(message))
             ?? throw new MissingMethodException(target.GetType().FullName, name);
         try
         {
-            method.Invoke(target, withMessage != null ? new object[] { message } : null);
+            method.Invoke(target, new object[] { message });
         }
         catch (TargetInvocationException ex) when (ex.InnerException != null)
         {

@@ -33,17 +33,6 @@ public class InteractionMessage : Freezable
     protected override Freezable CreateInstanceCore() => (Freezable)Activator.CreateInstance(GetType());
 }
 
-/// <summary>A message the view answers by setting <see cref="Response"/>.</summary>
-public abstract class ResponsiveInteractionMessage<T> : InteractionMessage
-{
-    protected ResponsiveInteractionMessage() { }
-
-    protected ResponsiveInteractionMessage(string messageKey) : base(messageKey) { }
-
-    /// <summary>The view's answer; a plain property so it can be set on a frozen message.</summary>
-    public T Response { get; set; }
-}
-
 /// <summary>Asks the view to show a message box with an OK button.</summary>
 public class InformationMessage : InteractionMessage
 {
@@ -57,9 +46,6 @@ public class InformationMessage : InteractionMessage
         nameof(Image), typeof(MessageBoxImage), typeof(InformationMessage), new PropertyMetadata(MessageBoxImage.Information));
 
     public InformationMessage() { }
-
-    public InformationMessage(string text, string caption, string messageKey)
-        : this(text, caption, MessageBoxImage.Information, messageKey) { }
 
     public InformationMessage(string text, string caption, MessageBoxImage image, string messageKey) : base(messageKey)
     {
@@ -88,55 +74,26 @@ public class InformationMessage : InteractionMessage
 }
 
 /// <summary>Asks the view a question; Response is true (Yes/OK), false (No) or null (Cancel/closed).</summary>
-public class ConfirmationMessage : ResponsiveInteractionMessage<bool?>
+public class ConfirmationMessage : InformationMessage
 {
-    public static readonly DependencyProperty TextProperty = InformationMessage.TextProperty.AddOwner(typeof(ConfirmationMessage));
-
-    public static readonly DependencyProperty CaptionProperty = InformationMessage.CaptionProperty.AddOwner(typeof(ConfirmationMessage));
-
-    public static readonly DependencyProperty ImageProperty = InformationMessage.ImageProperty.AddOwner(
-        typeof(ConfirmationMessage), new PropertyMetadata(MessageBoxImage.Question));
-
     public static readonly DependencyProperty ButtonProperty = DependencyProperty.Register(
         nameof(Button), typeof(MessageBoxButton), typeof(ConfirmationMessage), new PropertyMetadata(MessageBoxButton.OKCancel));
 
+    static ConfirmationMessage() => ImageProperty.OverrideMetadata(typeof(ConfirmationMessage), new PropertyMetadata(MessageBoxImage.Question));
+
     public ConfirmationMessage() { }
 
-    public ConfirmationMessage(string text, string caption, string messageKey)
-        : this(text, caption, MessageBoxImage.Question, MessageBoxButton.OKCancel, messageKey) { }
-
     public ConfirmationMessage(string text, string caption, MessageBoxImage image, MessageBoxButton button, string messageKey)
-        : base(messageKey)
-    {
-        Text = text;
-        Caption = caption;
-        Image = image;
-        Button = button;
-    }
-
-    public string Text
-    {
-        get => (string)GetValue(TextProperty);
-        set => SetValue(TextProperty, value);
-    }
-
-    public string Caption
-    {
-        get => (string)GetValue(CaptionProperty);
-        set => SetValue(CaptionProperty, value);
-    }
-
-    public MessageBoxImage Image
-    {
-        get => (MessageBoxImage)GetValue(ImageProperty);
-        set => SetValue(ImageProperty, value);
-    }
+        : base(text, caption, image, messageKey) => Button = button;
 
     public MessageBoxButton Button
     {
         get => (MessageBoxButton)GetValue(ButtonProperty);
         set => SetValue(ButtonProperty, value);
     }
+
+    /// <summary>The view's answer; a plain property so it can be set on a frozen message.</summary>
+    public bool? Response { get; set; }
 }
 
 public class InteractionMessageRaisedEventArgs : EventArgs

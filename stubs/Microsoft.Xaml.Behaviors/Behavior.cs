@@ -19,6 +19,23 @@ public interface IAttachedObject
     void Detach();
 }
 
+internal static class AttachedObjectExtensions
+{
+    /// <summary>False when <paramref name="dependencyObject"/> is already the associated object; throws when another one is.</summary>
+    public static bool IsNewAttachment(this IAttachedObject attached, DependencyObject dependencyObject)
+    {
+        if (ReferenceEquals(dependencyObject, attached.AssociatedObject))
+        {
+            return false;
+        }
+        if (attached.AssociatedObject != null)
+        {
+            throw new InvalidOperationException($"{attached.GetType().Name} is already attached to another object.");
+        }
+        return true;
+    }
+}
+
 /// <summary>
 /// Common base of behaviors, triggers and actions. It is an Animatable (a Freezable) so that it picks up the
 /// element's inheritance context: bindings on it see the element's DataContext and ElementName scope.
@@ -38,13 +55,9 @@ public abstract class AttachableObject : Animatable, IAttachedObject
 
     public void Attach(DependencyObject dependencyObject)
     {
-        if (ReferenceEquals(dependencyObject, associatedObject))
+        if (!this.IsNewAttachment(dependencyObject))
         {
             return;
-        }
-        if (associatedObject != null)
-        {
-            throw new InvalidOperationException($"{GetType().Name} is already attached to another object.");
         }
         if (dependencyObject != null && !AssociatedType.IsInstanceOfType(dependencyObject))
         {
@@ -114,19 +127,13 @@ public abstract class AttachableCollection<T> : FreezableCollection<T>, IAttache
         ((INotifyCollectionChanged)this).CollectionChanged += (_, _) => Synchronize();
     }
 
-    protected DependencyObject AssociatedObject => associatedObject;
-
     DependencyObject IAttachedObject.AssociatedObject => associatedObject;
 
     public void Attach(DependencyObject dependencyObject)
     {
-        if (ReferenceEquals(dependencyObject, associatedObject))
+        if (!this.IsNewAttachment(dependencyObject))
         {
             return;
-        }
-        if (associatedObject != null)
-        {
-            throw new InvalidOperationException($"{GetType().Name} is already attached to another object.");
         }
         associatedObject = dependencyObject;
         foreach (var item in attachedItems)

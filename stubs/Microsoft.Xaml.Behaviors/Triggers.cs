@@ -1,8 +1,7 @@
-// Stands in for the Microsoft.Xaml.Behaviors.Wpf package (not served here): triggers, trigger actions, EventTrigger and InvokeCommandAction.
+// Stands in for the Microsoft.Xaml.Behaviors.Wpf package (not served here): triggers, trigger actions and EventTrigger.
 using Expression = System.Linq.Expressions.Expression;
 using System.Reflection;
 using System.Windows;
-using System.Windows.Input;
 using System.Windows.Markup;
 
 namespace Microsoft.Xaml.Behaviors;
@@ -10,20 +9,11 @@ namespace Microsoft.Xaml.Behaviors;
 /// <summary>Something that runs when a trigger fires.</summary>
 public abstract class TriggerAction : AttachableObject
 {
-    public static readonly DependencyProperty IsEnabledProperty = DependencyProperty.Register(
-        nameof(IsEnabled), typeof(bool), typeof(TriggerAction), new PropertyMetadata(true));
-
     private protected TriggerAction(Type associatedType) : base(associatedType) { }
-
-    public bool IsEnabled
-    {
-        get => (bool)GetValue(IsEnabledProperty);
-        set => SetValue(IsEnabledProperty, value);
-    }
 
     internal void CallInvoke(object parameter)
     {
-        if (IsEnabled && AssociatedObject != null)
+        if (AssociatedObject != null)
         {
             Invoke(parameter);
         }
@@ -64,7 +54,7 @@ public abstract class TriggerBase : AttachableObject
 
     public TriggerActionCollection Actions => (TriggerActionCollection)GetValue(ActionsProperty);
 
-    /// <summary>Invokes every enabled action, in order, with <paramref name="parameter"/>.</summary>
+    /// <summary>Invokes every action, in order, with <paramref name="parameter"/>.</summary>
     protected void InvokeActions(object parameter)
     {
         foreach (var action in Actions.ToList())
@@ -104,10 +94,6 @@ public class EventTrigger : TriggerBase<DependencyObject>
     private EventInfo subscribedEvent;
     private object subscribedSource;
     private Delegate handler;
-
-    public EventTrigger() { }
-
-    public EventTrigger(string eventName) => EventName = eventName;
 
     public string EventName
     {
@@ -153,53 +139,4 @@ public class EventTrigger : TriggerBase<DependencyObject>
     }
 
     private void OnEvent(object eventArgs) => InvokeActions(eventArgs);
-}
-
-/// <summary>Executes <see cref="Command"/> when invoked, if it can execute.</summary>
-public sealed class InvokeCommandAction : TriggerAction<DependencyObject>
-{
-    public static readonly DependencyProperty CommandProperty = DependencyProperty.Register(
-        nameof(Command), typeof(ICommand), typeof(InvokeCommandAction), new PropertyMetadata(null));
-
-    public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register(
-        nameof(CommandParameter), typeof(object), typeof(InvokeCommandAction), new PropertyMetadata(null));
-
-    public static readonly DependencyProperty PassEventArgsToCommandProperty = DependencyProperty.Register(
-        nameof(PassEventArgsToCommand), typeof(bool), typeof(InvokeCommandAction), new PropertyMetadata(false));
-
-    public ICommand Command
-    {
-        get => (ICommand)GetValue(CommandProperty);
-        set => SetValue(CommandProperty, value);
-    }
-
-    /// <summary>When set (even to null), this is what the command gets.</summary>
-    public object CommandParameter
-    {
-        get => GetValue(CommandParameterProperty);
-        set => SetValue(CommandParameterProperty, value);
-    }
-
-    /// <summary>When <see cref="CommandParameter"/> is not set, pass the trigger's parameter (the event args) instead of null.</summary>
-    public bool PassEventArgsToCommand
-    {
-        get => (bool)GetValue(PassEventArgsToCommandProperty);
-        set => SetValue(PassEventArgsToCommandProperty, value);
-    }
-
-    protected override void Invoke(object parameter)
-    {
-        var command = Command;
-        if (command == null)
-        {
-            return;
-        }
-        var argument = ReadLocalValue(CommandParameterProperty) != DependencyProperty.UnsetValue
-            ? CommandParameter
-            : PassEventArgsToCommand ? parameter : null;
-        if (command.CanExecute(argument))
-        {
-            command.Execute(argument);
-        }
-    }
 }

@@ -12,12 +12,9 @@ public enum ButtonResult { None = 0, OK = 1, Cancel = 2, Abort = 3, Retry = 4, I
 
 public interface IDialogParameters
 {
-    int Count { get; }
-    IEnumerable<string> Keys { get; }
     void Add(string key, object value);
     bool ContainsKey(string key);
     T GetValue<T>(string key);
-    bool TryGetValue<T>(string key, out T value);
 }
 
 public class DialogParameters : ParametersBase, IDialogParameters { }
@@ -46,8 +43,6 @@ public readonly struct DialogCloseListener
 
     internal DialogCloseListener(Action<IDialogResult> close) => _close = close;
 
-    public void Invoke() => Invoke(new DialogResult());
-    public void Invoke(ButtonResult result) => Invoke(new DialogResult(result));
     public void Invoke(IDialogResult result) => _close?.Invoke(result ?? new DialogResult());
 }
 
@@ -80,27 +75,6 @@ public interface IDialogService
     void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback);
 }
 
-/// <summary>Attached properties a dialog view sets for the window hosting it.</summary>
-public static class Dialog
-{
-    public static readonly DependencyProperty WindowStyleProperty = DependencyProperty.RegisterAttached(
-        "WindowStyle", typeof(Style), typeof(Dialog), new PropertyMetadata(null));
-    public static Style GetWindowStyle(DependencyObject obj) => (Style)obj.GetValue(WindowStyleProperty);
-    public static void SetWindowStyle(DependencyObject obj, Style value) => obj.SetValue(WindowStyleProperty, value);
-}
-
-/// <summary>Default dialog host, used unless another window is registered with RegisterDialogWindow.</summary>
-public class DialogWindow : Window, IDialogWindow
-{
-    public DialogWindow()
-    {
-        SizeToContent = SizeToContent.WidthAndHeight;
-        WindowStartupLocation = WindowStartupLocation.CenterOwner;
-    }
-
-    public IDialogResult Result { get; set; }
-}
-
 public class DialogService : IDialogService
 {
     private readonly PrismContainer _container;
@@ -117,10 +91,7 @@ public class DialogService : IDialogService
         var viewModel = viewModelType.IsInstanceOfType(view.DataContext)
             ? (IDialogAware)view.DataContext
             : (IDialogAware)_container.Resolve(viewModelType);
-        var windowType = _container.DialogWindowType ?? typeof(DialogWindow);
-        var window = _container.Resolve(windowType) as IDialogWindow
-            ?? throw new InvalidOperationException($"{windowType} does not implement IDialogWindow.");
-        if (Dialog.GetWindowStyle(view) is Style style) window.Style = style;
+        var window = (IDialogWindow)_container.Resolve(_container.DialogWindowType);
         window.Result = null;
         window.Content = view;
         view.DataContext = viewModel;

@@ -14,8 +14,6 @@ public interface IContainerProvider
 
 public interface IContainerRegistry
 {
-    IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom;
-    IContainerRegistry Register<T>();
     IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom;
     IContainerRegistry RegisterSingleton<T>();
     IContainerRegistry RegisterInstance<T>(T instance);
@@ -23,7 +21,7 @@ public interface IContainerRegistry
     /// <summary>Registers a dialog shown by IDialogService.ShowDialog(name, ...); name defaults to typeof(TView).Name.</summary>
     IContainerRegistry RegisterDialog<TView, TViewModel>(string name = null) where TViewModel : IDialogAware;
 
-    /// <summary>Window type that hosts dialogs instead of the default DialogWindow.</summary>
+    /// <summary>Window type that hosts dialogs.</summary>
     IContainerRegistry RegisterDialogWindow<TWindow>() where TWindow : IDialogWindow;
 
     /// <summary>Registers a region navigation target; name defaults to typeof(TView).Name.</summary>
@@ -43,7 +41,6 @@ public sealed class PrismContainer : IContainerProvider, IContainerRegistry
 {
     private sealed class Registration { public Type Implementation; public bool IsSingleton, HasInstance; public object Instance; }
 
-    [ThreadStatic] private static HashSet<Type> _resolving;
     private readonly Dictionary<Type, Registration> _registrations = new();
     private readonly Dictionary<string, (Type View, Type ViewModel)> _dialogs = new(StringComparer.Ordinal);
     private readonly Dictionary<string, Type> _navigationTargets = new(StringComparer.Ordinal);
@@ -59,8 +56,6 @@ public sealed class PrismContainer : IContainerProvider, IContainerRegistry
         RegisterSingleton<IRegionManager, RegionManager>();
     }
 
-    public IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom => Add(typeof(TFrom), typeof(TTo), singleton: false);
-    public IContainerRegistry Register<T>() => Add(typeof(T), typeof(T), singleton: false);
     public IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom => Add(typeof(TFrom), typeof(TTo), singleton: true);
     public IContainerRegistry RegisterSingleton<T>() => Add(typeof(T), typeof(T), singleton: true);
 
@@ -122,7 +117,7 @@ public sealed class PrismContainer : IContainerProvider, IContainerRegistry
         }
     }
 
-    /// <summary>The window type registered with RegisterDialogWindow, or null for the default DialogWindow.</summary>
+    /// <summary>The window type registered with RegisterDialogWindow.</summary>
     internal Type DialogWindowType { get { lock (_registrations) return _dialogWindowType; } }
 
     internal bool TryGetNavigationTarget(string name, out Type view)
@@ -157,18 +152,8 @@ public sealed class PrismContainer : IContainerProvider, IContainerRegistry
             throw new InvalidOperationException($"{type} has no public constructor.");
         }
 
-        _resolving ??= new HashSet<Type>();
-        if (!_resolving.Add(type))
-            throw new InvalidOperationException($"Circular dependency detected while building {type}.");
-        try
-        {
-            var arguments = constructor.GetParameters().Select(p => ResolveParameter(type, p)).ToArray();
-            return constructor.Invoke(BindingFlags.DoNotWrapExceptions, null, arguments, null);
-        }
-        finally
-        {
-            _resolving.Remove(type);
-        }
+        var arguments = constructor.GetParameters().Select(p => ResolveParameter(type, p)).ToArray();
+        return constructor.Invoke(BindingFlags.DoNotWrapExceptions, null, arguments, null);
     }
 
     private object ResolveParameter(Type owner, ParameterInfo parameter)

@@ -31,12 +31,11 @@ public interface IRegionManager
 {
     /// <summary>A new, empty region scope sharing this manager's container and navigation registrations.</summary>
     IRegionManager CreateRegionManager();
-    void RequestNavigate(string regionName, string target);
     void RequestNavigate(string regionName, string target, NavigationParameters navigationParameters);
 }
 
 /// <summary>Regions are ContentControls with the attached RegionName; each belongs to the manager set with the attached
-/// RegionManager on itself or its nearest ancestor, else to the container's IRegionManager. Navigation to a region whose
+/// RegionManager on itself or its nearest ancestor (looked up again when the control loads). Navigation to a region whose
 /// control has not appeared yet waits for it (the latest request wins).</summary>
 public class RegionManager : IRegionManager
 {
@@ -63,8 +62,6 @@ public class RegionManager : IRegionManager
     public static void SetRegionManager(DependencyObject obj, IRegionManager value) => obj.SetValue(RegionManagerProperty, value);
 
     public IRegionManager CreateRegionManager() => new RegionManager(_container);
-
-    public void RequestNavigate(string regionName, string target) => RequestNavigate(regionName, target, new NavigationParameters());
 
     public void RequestNavigate(string regionName, string target, NavigationParameters navigationParameters)
     {
@@ -143,24 +140,24 @@ public class RegionManager : IRegionManager
         if (DesignerProperties.GetIsInDesignMode(d)) return;
         if (d is not ContentControl host)
             throw new InvalidOperationException("RegionManager.RegionName is supported on ContentControl only.");
-        Rehost(host, canUseDefault: host.IsLoaded);
+        Rehost(host);
     }
 
     private static void OnRegionManagerChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
         if (d is ContentControl host && !string.IsNullOrEmpty(GetRegionName(host)) && !DesignerProperties.GetIsInDesignMode(d))
-            Rehost(host, canUseDefault: host.IsLoaded);
+            Rehost(host);
     }
 
     private static void OnHostLoaded(object sender, RoutedEventArgs e)
     {
         var host = (ContentControl)sender;
         host.Loaded -= OnHostLoaded;
-        if (host.GetValue(HostRegistrationProperty) is null) Rehost(host, canUseDefault: true);
+        if (host.GetValue(HostRegistrationProperty) is null) Rehost(host);
     }
 
-    /// <summary>Registers the host with the manager in effect for it; before Loaded only an explicitly set manager counts.</summary>
-    private static void Rehost(ContentControl host, bool canUseDefault)
+    /// <summary>Registers the host with the manager in effect for it, or waits for Loaded when none is found yet.</summary>
+    private static void Rehost(ContentControl host)
     {
         if (host.GetValue(HostRegistrationProperty) is HostRegistration previous)
         {
@@ -171,14 +168,12 @@ public class RegionManager : IRegionManager
         var regionName = GetRegionName(host);
         if (string.IsNullOrEmpty(regionName)) return;
         var manager = FindManager(host);
-        if (manager is null && !canUseDefault)
+        if (manager is null)
         {
             host.Loaded -= OnHostLoaded;
             host.Loaded += OnHostLoaded;
             return;
         }
-        manager ??= ContainerLocator.Container?.Resolve<IRegionManager>() as RegionManager
-            ?? throw new InvalidOperationException($"No region manager found for region '{regionName}'.");
         manager.AddHost(regionName, host);
     }
 

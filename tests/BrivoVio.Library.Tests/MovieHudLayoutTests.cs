@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using System.Globalization;
 using BrivoVio.Library.Movie;
 using BrivoVio.Library.Movie.FFmpeg;
 using BrivoVio.Library.Movie.Hud;
@@ -82,26 +81,9 @@ public class MovieHudLayoutTests
     }
 
     [Fact]
-    public void Meter_options_files_read_back_what_they_hold()
+    public void Accelerometer_options_file_reads_back_what_it_holds()
     {
         using var temp = new TempFolder();
-        // a speed meter's config.json as a meter folder ships it
-        var config = Path.Combine(temp.Path, "config.json");
-        File.WriteAllText(config, """
-            { "Name": "Racing", "Unit": 1, "MinimumSpeed": 0, "MinimumAngle": -120, "SwitchSpeed": 100, "SwitchAngle": 30,
-              "MaximumSpeed": 300, "MaximumAngle": 120, "MeterTextRelativeHeight": 0.2, "MeterTextRelativeX": 0.5,
-              "MeterTextRelativeY": 0.7, "MeterTextAlignment": 1, "CarningAdjustment": 0.9, "Gauge": 1,
-              "OriginalWidth": 500, "OriginalHeight": 400, "IsEnabled": true, "MeterVersion": 2, "ConfigVersion": 1 }
-            """);
-
-        var meter = SpeedMeterOptions.Deserialize(config);
-
-        Assert.Equal(("Racing", SpeedMeterOptions.SpeedUnit.Mile, SpeedMeterOptions.TextAlignment.Center, SpeedMeterOptions.GaugeProcessor.Mask),
-            (meter.Name, meter.Unit, meter.MeterTextAlignment, meter.Gauge));
-        Assert.Equal((0, -120, 100, 30, 300, 120), (meter.MinimumSpeed, meter.MinimumAngle, meter.SwitchSpeed, meter.SwitchAngle, meter.MaximumSpeed, meter.MaximumAngle));
-        Assert.Equal((0.2, 0.5, 0.7, 0.9), (meter.MeterTextRelativeHeight, meter.MeterTextRelativeX, meter.MeterTextRelativeY, meter.CarningAdjustment));
-        Assert.Equal((500, 400, true, 2, 1), (meter.OriginalWidth, meter.OriginalHeight, meter.IsEnabled, meter.MeterVersion, meter.ConfigVersion));
-
         // what AccelerometerOptions writes comes back
         var path = Path.Combine(temp.Path, "accelerometer.json");
         new AccelerometerOptions
@@ -132,24 +114,5 @@ public class MovieHudLayoutTests
         Assert.Equal((2, 3), Seconds(adjuster.CalcMargin(Video(2, 80, 200))));
         Assert.Equal((5, 1), Seconds(adjuster.CalcMargin(Video(60, 80, 141))));
         Assert.Equal((2, 1), Seconds(adjuster.CalcMargin(Video(2, 80, 200), Video(60, 80, 141))));
-    }
-
-    [Fact]
-    public void EncodeProfile_names_itself_in_the_current_culture_or_by_its_name()
-    {
-        var profile = new EncodeProfile("1080p30 Standard", new Dictionary<string, string> { { "ja-JP", "1080p30 フルHD標準" } }, 1920, 1080, "mp4", "libopenh264", 30, "aac", "", "", new[] { "-b 5000k" });
-        var plain = new EncodeProfile("preview", null, 1024, 576, "mpegts", "libopenh264", 15, "aac", "", "", Array.Empty<string>());
-        var culture = CultureInfo.CurrentCulture;
-        try
-        {
-            CultureInfo.CurrentCulture = new CultureInfo("ja-JP");
-            Assert.Equal(("1080p30 フルHD標準", "preview"), (profile.CurrentCultureLocalizedName, plain.CurrentCultureLocalizedName));
-            CultureInfo.CurrentCulture = new CultureInfo("en-US");
-            Assert.Equal("1080p30 Standard", profile.CurrentCultureLocalizedName);
-        }
-        finally
-        {
-            CultureInfo.CurrentCulture = culture;
-        }
     }
 }

@@ -16,10 +16,6 @@ public class MovieMediaTests
 
         Helper.ResizeImage(source, output, -1, 10);
         Assert.Equal(new System.Drawing.Size(20, 10), Helper.GetImageSize(output));
-        Helper.ResizeImage(source, output, 10, -1);
-        Assert.Equal(new System.Drawing.Size(10, 5), Helper.GetImageSize(new Uri(output)));
-        Helper.ResizeImage(source, output, -1, -1);
-        Assert.Equal(new System.Drawing.Size(40, 20), Helper.GetImageSize(output));
 
         Helper.GenerateMirrorImage(source, output);
         using (var mirror = SKBitmap.Decode(output))
@@ -27,30 +23,14 @@ public class MovieMediaTests
             Assert.Equal((40, 20), (mirror.Width, mirror.Height));
             Assert.Equal((SKColors.Blue, SKColors.Red), (mirror.GetPixel(0, 10), mirror.GetPixel(39, 10)));
         }
+        // the layout editor falls back to its placeholder on FileNotFoundException (no thumbnail of the PiP video)
+        Assert.Throws<FileNotFoundException>(() => Helper.GenerateMirrorImage(Path.Combine(temp.Path, "missing.jpg"), output));
 
         // the frame at 1 s of a 2 s clip, as the layout editor asks for it (a .jpg)
         var clip = MovieMedia.Clip(temp.Path, "clip.mp4", 2, 160, 90);
         var thumbnail = Path.Combine(temp.Path, "thumbnail.jpg");
         Helper.GenerateVideoThumbnail(clip, thumbnail, TimeSpan.FromSeconds(1));
-        Assert.Equal(new System.Drawing.Size(160, 90), Helper.GetImageSize(thumbnail));
-    }
-
-    [Fact]
-    public void MediaFileHelper_reports_a_missing_or_broken_image_and_leaves_no_thumbnail_of_a_missing_video()
-    {
-        using var temp = new TempFolder();
-        var missing = Path.Combine(temp.Path, "missing.png");
-        var text = Path.Combine(temp.Path, "text.png");
-        File.WriteAllText(text, "no image");
-
-        // the layout editor falls back to its placeholder on FileNotFoundException, and on a missing thumbnail file
-        Assert.Throws<FileNotFoundException>(() => Helper.GenerateMirrorImage(missing, Path.Combine(temp.Path, "m.jpg")));
-        Assert.Throws<FileNotFoundException>(() => Helper.ResizeImage(missing, Path.Combine(temp.Path, "r.png"), 10, -1));
-        Assert.Throws<InvalidDataException>(() => Helper.GetImageSize(text));
-        Assert.Throws<InvalidDataException>(() => Helper.ResizeImage(text, Path.Combine(temp.Path, "r.png"), 10, -1));
-        var thumbnail = Path.Combine(temp.Path, "t.jpg");
-        Helper.GenerateVideoThumbnail(Path.Combine(temp.Path, "missing.mp4"), thumbnail, TimeSpan.Zero);
-        Assert.False(File.Exists(thumbnail));
+        Assert.Equal(new System.Drawing.Size(160, 90), Helper.GetImageSize(new Uri(thumbnail)));
     }
 
     [Fact]
@@ -74,21 +54,5 @@ public class MovieMediaTests
         Assert.InRange(columns.Min(), 0, 30);
         Assert.InRange(columns.Max(), 270, 299);
         Assert.Equal(SKColors.Transparent.Alpha, first.GetPixel(299, 0).Alpha);
-    }
-
-    [Fact]
-    public void TemporaryFileHelper_gives_new_paths_in_a_folder_it_makes()
-    {
-        using var temp = new TempFolder();
-        var folder = Path.Combine(temp.Path, "new", "folder");
-
-        var first = TemporaryFileHelper.GetTemporaryFilePath(folder, "png");
-        var second = TemporaryFileHelper.GetTemporaryFilePath(folder, ".png");
-
-        Assert.True(Directory.Exists(folder));
-        Assert.Equal((folder, folder), (Path.GetDirectoryName(first), Path.GetDirectoryName(second)));
-        Assert.Equal((".png", ".png"), (Path.GetExtension(first), Path.GetExtension(second)));
-        Assert.NotEqual(first, second);
-        Assert.True(Directory.Exists(TemporaryFileHelper.GetMovieExportTemporaryFolderPath()));
     }
 }

@@ -19,23 +19,14 @@ public class MediaFileHelper
     }
 
     /// <summary>
-    /// 画像をリサイズします. 幅か高さに -1 を指定すると、縦横比を保ちます.
+    /// 画像をリサイズします. 幅に -1 を指定すると、縦横比を保ちます.
     /// </summary>
     public void ResizeImage(string sourcePath, string outputPath, int width, int height)
     {
-        using var source = Decode(sourcePath);
-        if (width < 0 && height < 0)
-        {
-            width = source.Width;
-            height = source.Height;
-        }
-        else if (width < 0)
+        using var source = SKBitmap.Decode(sourcePath);
+        if (width < 0)
         {
             width = Math.Max(1, (int)Math.Round((double)source.Width * height / source.Height));
-        }
-        else if (height < 0)
-        {
-            height = Math.Max(1, (int)Math.Round((double)source.Height * width / source.Width));
         }
 
         using var resized = source.Resize(new SKImageInfo(width, height), new SKSamplingOptions(SKCubicResampler.Mitchell));
@@ -49,16 +40,20 @@ public class MediaFileHelper
 
     public Size GetImageSize(string path)
     {
-        using var codec = SKCodec.Create(path) ?? throw new InvalidDataException($"Not an image: {path}");
+        using var codec = SKCodec.Create(path);
         return new Size(codec.Info.Width, codec.Info.Height);
     }
 
     /// <summary>
-    /// 左右反転した画像を作成します.
+    /// 左右反転した画像を作成します. 画像が無ければ FileNotFoundException (レイアウトエディタはプレースホルダに切り替える).
     /// </summary>
     public void GenerateMirrorImage(string sourcePath, string outputPath)
     {
-        using var source = Decode(sourcePath);
+        if (!File.Exists(sourcePath))
+        {
+            throw new FileNotFoundException("Image not found.", sourcePath);
+        }
+        using var source = SKBitmap.Decode(sourcePath);
         using var mirror = new SKBitmap(source.Info);
         using (var canvas = new SKCanvas(mirror))
         {
@@ -87,15 +82,6 @@ public class MediaFileHelper
         using var process = Process.Start(startInfo);
         process.StandardError.ReadToEnd();
         process.WaitForExit();
-    }
-
-    private static SKBitmap Decode(string path)
-    {
-        if (!File.Exists(path))
-        {
-            throw new FileNotFoundException("Image not found.", path);
-        }
-        return SKBitmap.Decode(path) ?? throw new InvalidDataException($"Not an image: {path}");
     }
 
     internal static void Save(SKBitmap bitmap, string path)

@@ -10,7 +10,6 @@ using Livet.Messaging;
 using BrivoVio.Library.Course;
 using BrivoVio.Library.Record;
 using BrivoVio.Wpf.Model;
-using Prism.Commands;
 using Prism.Dialogs;
 using Prism.Ioc;
 using Prism.Mvvm;

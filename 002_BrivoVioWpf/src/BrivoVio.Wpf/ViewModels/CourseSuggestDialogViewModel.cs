@@ -7,7 +7,6 @@ using System.Windows;
 using Livet.Messaging;
 using BrivoVio.Library.Course;
 using BrivoVio.Wpf.Model;
-using Prism.Commands;
 using Prism.Dialogs;
 using Prism.Ioc;
 using Prism.Mvvm;

@@ -17,7 +17,6 @@ using Livet.Messaging;
 using BrivoVio.Library.Record;
 using BrivoVio.Wpf.Print;
 
-using Prism.Commands;
 using Prism.Dialogs;
 using Prism.Mvvm;
 using Prism.Navigation;

@@ -41,10 +41,7 @@ public class PrintableDataGrid : DataGrid, IPrintableDataGrid
     /// <summary>Header of dynamic column i: string.Format(format, i + 1). Default "{0}".</summary>
     public string DynamicColumnHeaderFormat { get; set; } = "{0}";
 
-    /// <summary>Path below each element shown by a dynamic text column (e.g. "FormattedTime"); empty shows the element.</summary>
-    public string DynamicColumnBindingPath { get; set; }
-
-    /// <summary>If set, dynamic columns are template columns showing each element through this template.</summary>
+    /// <summary>Dynamic columns are template columns showing each element through this template.</summary>
     public DataTemplate DynamicCellTemplate { get; set; }
 
     /// <summary>Index among the declared columns where the dynamic columns go; negative appends them.</summary>
@@ -104,11 +101,6 @@ public class PrintableDataGrid : DataGrid, IPrintableDataGrid
 
     private DataGridColumn CreateDynamicColumn(string elementPath)
     {
-        if (DynamicCellTemplate == null)
-        {
-            var path = string.IsNullOrEmpty(DynamicColumnBindingPath) ? elementPath : elementPath + "." + DynamicColumnBindingPath;
-            return new DataGridTextColumn { Binding = new Binding(path) };
-        }
         var presenter = new FrameworkElementFactory(typeof(ContentPresenter));
         presenter.SetBinding(ContentPresenter.ContentProperty, new Binding(elementPath));
         presenter.SetValue(ContentPresenter.ContentTemplateProperty, DynamicCellTemplate);

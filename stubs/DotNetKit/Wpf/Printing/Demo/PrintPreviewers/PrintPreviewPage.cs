@@ -13,16 +13,10 @@ public class PrintPreviewPage : Border
 {
     public PrintPreviewPage(object content, Size pageSize)
     {
-        Content = content;
-        PageSize = pageSize;
         Width = pageSize.Width;
         Height = pageSize.Height;
         Background = Brushes.White;
         ClipToBounds = true;
         Child = new ContentPresenter { Content = content };
     }
-
-    public object Content { get; }
-
-    public Size PageSize { get; }
 }
