@@ -39,7 +39,7 @@ public static class ContainerLocator
 /// <summary>Reflection container: public constructor with most parameters, cached singletons, unregistered concrete classes built transiently.</summary>
 public sealed class PrismContainer : IContainerProvider, IContainerRegistry
 {
-    private sealed class Registration { public Type Implementation; public bool IsSingleton, HasInstance; public object Instance; }
+    private sealed class Registration { public Type Implementation; public bool HasInstance; public object Instance; }
 
     private readonly Dictionary<Type, Registration> _registrations = new();
     private readonly Dictionary<string, (Type View, Type ViewModel)> _dialogs = new(StringComparer.Ordinal);
@@ -56,13 +56,13 @@ public sealed class PrismContainer : IContainerProvider, IContainerRegistry
         RegisterSingleton<IRegionManager, RegionManager>();
     }
 
-    public IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom => Add(typeof(TFrom), typeof(TTo), singleton: true);
-    public IContainerRegistry RegisterSingleton<T>() => Add(typeof(T), typeof(T), singleton: true);
+    public IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom => Add(typeof(TFrom), typeof(TTo));
+    public IContainerRegistry RegisterSingleton<T>() => Add(typeof(T), typeof(T));
 
     public IContainerRegistry RegisterInstance<T>(T instance)
     {
         lock (_registrations)
-            _registrations[typeof(T)] = new Registration { Implementation = instance?.GetType() ?? typeof(T), IsSingleton = true, Instance = instance, HasInstance = true };
+            _registrations[typeof(T)] = new Registration { Implementation = instance?.GetType() ?? typeof(T), Instance = instance, HasInstance = true };
         return this;
     }
 
@@ -94,7 +94,6 @@ public sealed class PrismContainer : IContainerProvider, IContainerRegistry
         Registration registration;
         lock (_registrations) _registrations.TryGetValue(type, out registration);
         if (registration is null) return Build(type);
-        if (!registration.IsSingleton) return Build(registration.Implementation);
 
         lock (registration)
         {
@@ -125,10 +124,10 @@ public sealed class PrismContainer : IContainerProvider, IContainerRegistry
         lock (_registrations) return _navigationTargets.TryGetValue(name, out view);
     }
 
-    private PrismContainer Add(Type from, Type to, bool singleton)
+    private PrismContainer Add(Type from, Type to)
     {
         RequireConcrete(to);
-        lock (_registrations) _registrations[from] = new Registration { Implementation = to, IsSingleton = singleton };
+        lock (_registrations) _registrations[from] = new Registration { Implementation = to };
         return this;
     }
 
