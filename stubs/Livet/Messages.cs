@@ -47,6 +47,9 @@ public class InformationMessage : InteractionMessage
 
     public InformationMessage() { }
 
+    public InformationMessage(string text, string caption, string messageKey)
+        : this(text, caption, MessageBoxImage.Information, messageKey) { }
+
     public InformationMessage(string text, string caption, MessageBoxImage image, string messageKey) : base(messageKey)
     {
         Text = text;

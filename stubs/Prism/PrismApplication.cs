@@ -8,7 +8,6 @@ using Prism.Ioc;
 [assembly: XmlnsDefinition("http://prismlibrary.com/", "Prism.Mvvm")]
 [assembly: XmlnsDefinition("http://prismlibrary.com/", "Prism.Dialogs")]
 [assembly: XmlnsDefinition("http://prismlibrary.com/", "Prism.Navigation.Regions")]
-[assembly: XmlnsDefinition("http://prismlibrary.com/", "Prism.Commands")]
 
 namespace Prism;
 
