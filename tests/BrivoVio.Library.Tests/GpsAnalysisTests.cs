@@ -36,6 +36,22 @@ public class GpsAnalysisTests
     }
 
     [Fact]
+    public void Analyze_times_a_lap_from_the_start_line_to_its_own_finish_line()
+    {
+        // start line at 100 m, finish line at 700 m: 600 m in 30 s, both lines crossed half way between two rows
+        var course = new CourseComposite
+        {
+            CourseLine = new CourseControlLine { Name = "Sprint", StartLine = SquareCircuit.LineAcross(100), FinishLine = SquareCircuit.LineAcross(700) },
+        };
+
+        var laps = GpsAnalyzeBridge.Analyze(course, SquareCircuit.LoadRows(90));
+
+        Assert.Equal(2, laps.Count);
+        Assert.All(laps, lap => Assert.Equal(30.0, lap.LapTime.TotalSeconds, 2));
+        Assert.All(laps, lap => Assert.Equal(0.6, lap.Distance, 2));
+    }
+
+    [Fact]
     public void Analyze_marks_best_lap_top_speed_and_sectors()
     {
         var laps = GpsAnalyzeBridge.Analyze(Course(withSectors: true), SquareCircuit.LoadRows(130));

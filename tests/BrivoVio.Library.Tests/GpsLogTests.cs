@@ -32,13 +32,20 @@ public class GpsLogTests
     public void GetParsedGpsData_reads_legacy_degree_minute_positions()
     {
         using var temp = new TempFolder();
-        var path = SquareCircuit.WriteLog(temp.Path, SquareCircuit.LogLines(1, decimalPositions: false));
+        var lines = SquareCircuit.LogLines(1, decimalPositions: false);
+        // five digits of minutes: 35 deg 00.60000' N, 139 deg 00.30000' E
+        var fields = lines[1].Split(',');
+        (fields[3], fields[5]) = ("3500.60000", "13900.30000");
+        lines[1] = string.Join(",", fields);
+        var path = SquareCircuit.WriteLog(temp.Path, lines);
 
         var rows = NmeaLoadBridge.GetParsedGpsData(path);
 
         var expected = SquareCircuit.ToCoordinates(51, 0);
         Assert.Equal(expected.Latitude.Degrees, rows[0].Position.Latitude.Degrees, 5);
         Assert.Equal(expected.Longitude.Degrees, rows[0].Position.Longitude.Degrees, 5);
+        Assert.Equal(35.01, rows[1].Position.Latitude.Degrees, 9);
+        Assert.Equal(139.005, rows[1].Position.Longitude.Degrees, 9);
     }
 
     [Fact]

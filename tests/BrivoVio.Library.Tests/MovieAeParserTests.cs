@@ -37,10 +37,11 @@ public class MovieAeParserTests
         Assert.Equal(80, speeds.Length);
         Assert.All(speeds, x => Assert.Equal("72", x));
         Assert.Equal(Enumerable.Repeat("-71.76", speeds.Length), Array("angleArray"));
-        // G-sensor points a row: centred (100, 100) on the straights, full right (200) at each of the four corners
+        // G-sensor points a row: centred (100, 100) on the straights, full right at each of the four corners,
+        // drawn at cos(atan(100 / 200)) of the full 100 px: 189
         var points = Regex.Matches(Regex.Match(text, @"var gSensorArray = \[(.*)\];").Groups[1].Value, @"\[(\d+),(\d+)\]").Select(x => x.Value).ToList();
         Assert.Equal(397, points.Count);
-        Assert.Equal(4, points.Count(x => x == "[200,100]"));
+        Assert.Equal(4, points.Count(x => x == "[189,100]"));
         Assert.Equal(points.Count - 4, points.Count(x => x == "[100,100]"));
 
         Assert.Throws<ArgumentNullException>(() => ToAeParser.Parse(rows, null));

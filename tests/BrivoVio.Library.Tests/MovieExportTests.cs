@@ -164,7 +164,8 @@ public class MovieExportTests
         Assert.Equal(rows, container.TripParams.Trips.Count);
         Assert.Equal((-1, 402), (container.TripParams.Trips[0], container.TripParams.Trips[Laps[1].StartIndex + 200 - first]));
 
-        // a graph image a lap and a point a row across it; the map at 30 fps, three plots a row
+        // a graph image a lap and a point a row across it, plotted in opaque colours; the map at 30 fps, three plots a row
+        Assert.Equal(new byte[] { 255, 255 }, new[] { container.GraphParams.CurrentLinePlotColor.A, container.MapParams.CurrentPlotColor.A });
         Assert.Equal(2, container.GraphParams.Images.Count);
         Assert.All(container.GraphParams.Images, x => Assert.Equal((128, 40), Size(x)));
         Assert.Equal(20 + 2 * 401 + 10, container.GraphParams.Points.Count);

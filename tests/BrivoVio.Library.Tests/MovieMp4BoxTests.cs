@@ -78,4 +78,26 @@ public class MovieMp4BoxTests
         Assert.Throws<ArgumentOutOfRangeException>(() => Mp4Box.GetMp4Box(stream));
         Assert.Throws<ArgumentNullException>(() => Mp4Box.GetMp4Box(null));
     }
+
+    [Fact]
+    public void Mp4Box_reads_a_last_box_of_size_0_to_the_end_and_fails_on_a_size_below_its_header()
+    {
+        // an 8-byte 'free' box, then a 'mdat' box of size 0 with 8 data bytes: it runs to the end of the file
+        var bytes = new byte[24];
+        BinaryPrimitives.WriteUInt32BigEndian(bytes, 8);
+        "free"u8.CopyTo(bytes.AsSpan(4));
+        "mdat"u8.CopyTo(bytes.AsSpan(12));
+        using var stream = new MemoryStream(bytes) { Position = 8 };
+
+        var last = Mp4Box.GetMp4Box(stream);
+
+        Assert.Equal((8L, 16ul, 8ul), (last.Index, last.Length, last.DataLength));
+        stream.Position = 0;
+        Assert.Equal(new[] { "free", "mdat" }, Mp4Box.GetMp4Boxes(stream).Select(x => x.BoxType));
+
+        // a size of 4 is shorter than the box's own header
+        BinaryPrimitives.WriteUInt32BigEndian(bytes, 4);
+        stream.Position = 0;
+        Assert.Throws<ArgumentOutOfRangeException>(() => Mp4Box.GetMp4Box(stream));
+    }
 }

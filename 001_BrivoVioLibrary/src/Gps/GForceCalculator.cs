@@ -274,7 +274,7 @@ namespace BrivoVio.Library.Gps
             }
             else
             {
-                overalayYPowProxy = Math.Cos(Math.Atan(overlayY / overlayX));
+                overalayYPowProxy = Math.Cos(Math.Atan((double)overlayY / overlayX));
             }
 
             overlayX = (int)((aX / gForceFrameValue2) * containerSize * overalayYPowProxy + center.X);

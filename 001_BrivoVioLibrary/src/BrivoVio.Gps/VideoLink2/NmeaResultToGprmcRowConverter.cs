@@ -61,7 +61,7 @@ namespace BrivoVio.Library.Gps.VideoLink2
 
             double longitudeTemp = double.Parse(longitudeArray[0].Substring(longitudeArray[0].Length - 2), System.Globalization.CultureInfo.InvariantCulture) / 60.0;//	72.00874
 
-            double pointTemp = double.Parse(longitudeArray[1].Substring(0), System.Globalization.CultureInfo.InvariantCulture) * 0.000001 / 60.0;
+            double pointTemp = double.Parse("0." + longitudeArray[1], System.Globalization.CultureInfo.InvariantCulture) / 60.0;
 
             double resultTemp = longitudeDegrees + longitudeTemp + pointTemp;
             if (flag != "N")
@@ -77,7 +77,7 @@ namespace BrivoVio.Library.Gps.VideoLink2
 
             double latitudeTemp = double.Parse(latitudeArray[0].Substring(latitudeArray[0].Length - 2), System.Globalization.CultureInfo.InvariantCulture) / 60.0;
 
-            double pointTemp = double.Parse(latitudeArray[1].Substring(0), System.Globalization.CultureInfo.InvariantCulture) * 0.000001 / 60.0;
+            double pointTemp = double.Parse("0." + latitudeArray[1], System.Globalization.CultureInfo.InvariantCulture) / 60.0;
 
             double resultTemp = latitudeDegrees + latitudeTemp + pointTemp;
             if (flag != "E")

@@ -6,7 +6,7 @@ public class PackableColor {
     public PackableColor() {
     }
 
-    public PackableColor(byte r, byte g, byte b) : this(r, g, b, 00) {
+    public PackableColor(byte r, byte g, byte b) : this(r, g, b, 255) {
     }
 
     public PackableColor(byte r, byte g, byte b, byte a) {

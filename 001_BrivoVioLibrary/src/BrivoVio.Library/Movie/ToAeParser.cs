@@ -164,7 +164,7 @@ var gSensorArray = [{text}];
             }
             else
             {
-                double rad = Math.Atan(resY / resX);
+                double rad = Math.Atan((double)resY / resX);
                 speedBuf = Math.Cos(rad);
             }
 

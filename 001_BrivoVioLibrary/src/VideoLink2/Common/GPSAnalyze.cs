@@ -186,11 +186,11 @@ class GPSAnalyze
                         lapWk[5] = tmpTime.Substring(0, 2) + ":" + tmpTime.Substring(2, 2) + ":" + tmpTime.Substring(4, 2); // 開始時刻（GPSデータ内の時刻）
                     }
 
-                    double lineCrossTime = getControlLineCrossTime(moveStartD, moveEndD, points, gprmcRows.Rate, line1, line2);
-                    lapWk[6] = getTimestring(moveStartD, moveEndD, startTime, lineCrossTime);// ラップタイム（GPSデータから計算）
+                    double lineCrossTime = getControlLineCrossTime(finishStartD, finishEndD, points, gprmcRows.Rate, line1, line2);
+                    lapWk[6] = getTimestring(finishStartD, finishEndD, startTime, lineCrossTime);// ラップタイム（GPSデータから計算）
                     lapWk[7] = Math.Round(Double.Parse(maxSpeed, CultureInfo.InvariantCulture) * 1.852, 2, MidpointRounding.AwayFromZero).ToString(@"0.00", CultureInfo.InvariantCulture);// 最高時速（GPSデータから計算）
 
-                    double controlDistance = getControlLineCrossDistance(moveStartD, moveEndD, line1, line2);
+                    double controlDistance = getControlLineCrossDistance(finishStartD, finishEndD, line1, line2);
                     lapWk[8] = Math.Round(inSectorTime_temp * 1.852 + line1.Speed * 1.852 / (3600 * gpsRate) * controlDistance, 2, MidpointRounding.AwayFromZero).ToString(@"0.00", CultureInfo.InvariantCulture);
 
                     lapWk[9] = maxSpeedIndex.ToString(CultureInfo.InvariantCulture); // 最高時速取得時のGPSの配列番号
@@ -420,11 +420,11 @@ class GPSAnalyze
                         lapWk[5] = tmpTime.Substring(0, 2) + ":" + tmpTime.Substring(2, 2) + ":" + tmpTime.Substring(4, 2); // 開始時刻（GPSデータ内の時刻）
                     }
 
-                    double lineCrossTime = getControlLineCrossTime(moveStartD, moveEndD, points, nextPoints, gprmcRows.Rate, line1, line2);
-                    lapWk[6] = getTimestring(moveStartD, moveEndD, startTime, lineCrossTime);// ラップタイム（GPSデータから計算）
+                    double lineCrossTime = getControlLineCrossTime(finishStartD, finishEndD, points, nextPoints, gprmcRows.Rate, line1, line2);
+                    lapWk[6] = getTimestring(finishStartD, finishEndD, startTime, lineCrossTime);// ラップタイム（GPSデータから計算）
                     lapWk[7] = Math.Round(Double.Parse(maxSpeed, CultureInfo.InvariantCulture) * 1.852, 2, MidpointRounding.AwayFromZero).ToString(@"0.00", CultureInfo.InvariantCulture);// 最高時速（GPSデータから計算）
 
-                    double controlDistance = getControlLineCrossDistance(moveStartD, moveEndD, line1, line2);
+                    double controlDistance = getControlLineCrossDistance(finishStartD, finishEndD, line1, line2);
                     lapWk[8] = Math.Round(inSectorTime_temp * 1.852 + line1.Speed * 1.852 / (3600 * gpsRate) * controlDistance, 2, MidpointRounding.AwayFromZero).ToString(@"0.00", CultureInfo.InvariantCulture);
 
                     lapWk[9] = maxSpeedIndex.ToString(CultureInfo.InvariantCulture); // 最高時速取得時のGPSの配列番号
@@ -786,10 +786,10 @@ class GPSAnalyze
         var latitude = points[3].Split('.');
         double lo1 = double.Parse(longitude[0].Substring(0, longitude[0].Length - 2), CultureInfo.InvariantCulture);
         double lo2 = double.Parse(longitude[0].Substring(longitude[0].Length - 2), CultureInfo.InvariantCulture) / 60;
-        double lo3 = double.Parse(longitude[1].Substring(0), CultureInfo.InvariantCulture) * 0.000001 / 60;
+        double lo3 = double.Parse("0." + longitude[1], CultureInfo.InvariantCulture) / 60;
         double la1 = double.Parse(latitude[0].Substring(0, latitude[0].Length - 2), CultureInfo.InvariantCulture);
         double la2 = double.Parse(latitude[0].Substring(latitude[0].Length - 2), CultureInfo.InvariantCulture) / 60;
-        double la3 = double.Parse(latitude[1].Substring(0), CultureInfo.InvariantCulture) * 0.000001 / 60;
+        double la3 = double.Parse("0." + latitude[1], CultureInfo.InvariantCulture) / 60;
 
         var x = lo1 + lo2 + lo3;
         var y = la1 + la2 + la3;

@@ -28,6 +28,9 @@ namespace BrivoVio.Wpf.Converter
             if (parameterString == null)
                 return DependencyProperty.UnsetValue;
 
+            if (value is not true)
+                return Binding.DoNothing;
+
             return Enum.Parse(targetType, parameterString);
         }
     }

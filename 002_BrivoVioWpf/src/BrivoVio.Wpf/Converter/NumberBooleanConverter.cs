@@ -35,6 +35,9 @@ namespace BrivoVio.Wpf.Converter
             if (parameterString == null)
                 return DependencyProperty.UnsetValue;
 
+            if (value is not true)
+                return Binding.DoNothing;
+
             if (targetType == typeof(int))
             {
                 return int.Parse(parameterString, CultureInfo.InvariantCulture);

@@ -32,8 +32,9 @@ namespace BrivoVio.Wpf.Helper
             using var p = new Process();
             p.StartInfo = psi;
             p.Start();
+            var stderrTask = p.StandardError.ReadToEndAsync();
             string stdout = p.StandardOutput.ReadToEnd();
-            string stderr = p.StandardError.ReadToEnd();
+            string stderr = stderrTask.Result;
             p.WaitForExit();
 
             IsAvailableQsvCache = stdout.Contains("Output file is empty, nothing was encoded", StringComparison.InvariantCultureIgnoreCase) ||
@@ -61,8 +62,9 @@ namespace BrivoVio.Wpf.Helper
             using var p = new Process();
             p.StartInfo = psi;
             p.Start();
+            var stderrTask = p.StandardError.ReadToEndAsync();
             string stdout = p.StandardOutput.ReadToEnd();
-            string stderr = p.StandardError.ReadToEnd();
+            string stderr = stderrTask.Result;
             p.WaitForExit();
 
             IsAvailableQsv2kCache = stdout.Contains("frame=    1", StringComparison.InvariantCultureIgnoreCase) ||
@@ -90,8 +92,9 @@ namespace BrivoVio.Wpf.Helper
             using var p = new Process();
             p.StartInfo = psi;
             p.Start();
+            var stderrTask = p.StandardError.ReadToEndAsync();
             string stdout = p.StandardOutput.ReadToEnd();
-            string stderr = p.StandardError.ReadToEnd();
+            string stderr = stderrTask.Result;
             p.WaitForExit();
 
             IsAvailableQsv4kCache = stdout.Contains("frame=    1", StringComparison.InvariantCultureIgnoreCase) ||

@@ -29,8 +29,9 @@ namespace BrivoVio.Wpf.Helper
             using var p = new Process();
             p.StartInfo = psi;
             p.Start();
+            var stderrTask = p.StandardError.ReadToEndAsync();
             string stdout = p.StandardOutput.ReadToEnd();
-            string stderr = p.StandardError.ReadToEnd();
+            string stderr = stderrTask.Result;
             p.WaitForExit();
 
             // 各ログ行
@@ -58,14 +59,14 @@ namespace BrivoVio.Wpf.Helper
                 ret.Duration += TimeSpan.FromSeconds(double.Parse($"0.{hour["mills"].Value}", CultureInfo.InvariantCulture));
             }
 
-            var resolutionGroups = Regex.Match(videoLine, @" (?<resolution>\d\d+x\d\d+).+ (?<fps>\d+) fps").Groups;
+            var resolutionGroups = Regex.Match(videoLine, @" (?<resolution>\d\d+x\d\d+).+ (?<fps>\d+(?:\.\d+)?) fps").Groups;
 
-            if (resolutionGroups.Count >= 3 && int.TryParse(resolutionGroups["fps"].Value, out var fps))
+            if (resolutionGroups.Count >= 3 && double.TryParse(resolutionGroups["fps"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var fps))
             {
                 var d = resolutionGroups["resolution"].Value.Split("x");
                 ret.Width = int.Parse(d[0], CultureInfo.InvariantCulture);
                 ret.Height = int.Parse(d[1], CultureInfo.InvariantCulture);
-                ret.Framerate = fps;
+                ret.Framerate = (int)Math.Round(fps);
             }
 
             return ret;

@@ -122,8 +122,20 @@ namespace BrivoVio.Wpf.ViewModels
 
                 // ファイル読込
                 string path = _filePathHelper.GetCustomControlLineFilePath(courseName, SelectedName.Value + ".json");
-                string jsonStr = File.ReadAllText(path);
-                courseLine = JsonConvert.DeserializeObject<CourseControlLine>(jsonStr);
+                try
+                {
+                    string jsonStr = File.ReadAllText(path);
+                    courseLine = JsonConvert.DeserializeObject<CourseControlLine>(jsonStr);
+                }
+                catch (Exception ex) when (ex is IOException || ex is JsonException)
+                {
+                    courseLine = null;
+                }
+                if (courseLine == null)
+                {
+                    MessageBoxMessenger.Raise(new InformationMessage(Resources.Failed_to_Load__Please_select_correct_file_, Title, System.Windows.MessageBoxImage.Error, "ErrorMessage"));
+                    return;
+                }
 
                 var parameters = new DialogParameters();
                 parameters.Add("CourseControlLine", courseLine);
@@ -136,8 +148,20 @@ namespace BrivoVio.Wpf.ViewModels
 
                 // ファイル読込
                 string path = _filePathHelper.GetCustomSectorLineFilePath(courseName, SelectedName.Value + ".json");
-                string jsonStr = File.ReadAllText(path);
-                courseLine = JsonConvert.DeserializeObject<CourseSector>(jsonStr);
+                try
+                {
+                    string jsonStr = File.ReadAllText(path);
+                    courseLine = JsonConvert.DeserializeObject<CourseSector>(jsonStr);
+                }
+                catch (Exception ex) when (ex is IOException || ex is JsonException)
+                {
+                    courseLine = null;
+                }
+                if (courseLine == null)
+                {
+                    MessageBoxMessenger.Raise(new InformationMessage(Resources.Failed_to_Load__Please_select_correct_file_, Title, System.Windows.MessageBoxImage.Error, "ErrorMessage"));
+                    return;
+                }
 
                 var parameters = new DialogParameters();
                 parameters.Add("CourseSector", courseLine);

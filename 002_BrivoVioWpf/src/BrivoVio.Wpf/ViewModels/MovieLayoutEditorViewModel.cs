@@ -725,6 +725,8 @@ namespace BrivoVio.Wpf.ViewModels
         {
             LayoutShared.IsReverseMainVideo = persistentContainer.IsReverseMainVideo;
             HudLayouts.Clear();
+            HasCourseMap.Value = HasSectorTime.Value = HasSpeedMeter.Value = HasAccelerometer.Value = HasCornerSpeed.Value = HasLapTime.Value = false;
+            HasTrip.Value = HasSpeedGraph.Value = HasPiP.Value = HasMirrorPiP.Value = HasTitleImage.Value = HasTitleText.Value = false;
             foreach (var x in persistentContainer.HudLayouts) {
                 if (x.Category == HudCategory.SpeedGraph && !IsEnableSpeedGraph.Value) {
                     continue;

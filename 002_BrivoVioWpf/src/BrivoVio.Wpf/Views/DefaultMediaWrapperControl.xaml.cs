@@ -112,6 +112,11 @@ public partial class DefaultMediaWrapperControl : UserControl, IDestructible, ID
             Media.Pause();
             pauseToSeek = TimeSpan.Zero;
         }
+        if (!isPauseQueued)
+        {
+            Media.Play();
+            IsPlaying = true;
+        }
         IsLoading = false;
         Duration = (long)Math.Round(Media.NaturalDuration.TimeSpan.TotalMilliseconds);
         timer.Start();

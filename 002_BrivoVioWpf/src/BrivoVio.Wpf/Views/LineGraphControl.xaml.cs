@@ -268,6 +268,7 @@ namespace BrivoVio.Wpf.Views
             else
             {
                 step = XAxisValueStep;
+                length = (int)Math.Floor(_xMaxValue / step) + 1;
             }
 
             if (step == _currentXStepValue &&

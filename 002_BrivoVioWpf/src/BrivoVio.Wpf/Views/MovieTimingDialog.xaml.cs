@@ -87,7 +87,7 @@ public partial class MovieTimingDialog : UserControl, IDestructible
 
     public void Destroy()
     {
-        DestroyAsync().Wait();
+        _ = DestroyAsync();
     }
 
     private void ShowDisposingMessage()

@@ -209,7 +209,7 @@ public class CoordinateRenderingHelper
 
 				while (index < gprmcRows.Count)
 				{
-					var slowDown = gprmcRows[index].Speed <= gprmcRows[Math.Min(index + rate, gprmcRows.Count - 1)].Speed;
+					var slowDown = gprmcRows[index].Speed >= gprmcRows[Math.Min(index + rate, gprmcRows.Count - 1)].Speed;
 					var ctx = slowDown ? ctxSlowDown : ctxSpeedUp;
 
 					if (isPrevSlowDown != slowDown)

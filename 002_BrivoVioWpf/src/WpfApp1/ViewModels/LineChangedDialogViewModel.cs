@@ -121,7 +121,7 @@ public class LineChangedDialogViewModel : BindableBase, IDialogAware, IDisposabl
         SuggestSectorLineNames.Value = parameters.GetValue<IEnumerable<CourseSector>>("SuggestSectorLines").Where(x => !x.IsPreset).Select(x => x.Name).Distinct().ToList();
     }
 
-    private void Save()
+    private async void Save()
     {
         if (SavingControlLine.Value is null || (IsSectorLineSaving.Value && SavingSectorLine.Value is null))
         {
@@ -144,11 +144,11 @@ public class LineChangedDialogViewModel : BindableBase, IDialogAware, IDisposabl
 
                 if (SelectedCoursePreset != null)
                 {
-                    _courseExporter.SaveCourseControlLineAsync(SelectedCoursePreset, line);
+                    await _courseExporter.SaveCourseControlLineAsync(SelectedCoursePreset, line);
                 }
                 else
                 {
-                    _courseExporter.SaveUserDefinedControlLineAsync(line);
+                    await _courseExporter.SaveUserDefinedControlLineAsync(line);
                 }
                 parameters.Add("CourseControlLine", line);
             }
@@ -162,11 +162,11 @@ public class LineChangedDialogViewModel : BindableBase, IDialogAware, IDisposabl
 
                 if (SelectedCoursePreset != null)
                 {
-                    _courseExporter.SaveSectorLineAsync(SelectedCoursePreset, sector);
+                    await _courseExporter.SaveSectorLineAsync(SelectedCoursePreset, sector);
                 }
                 else
                 {
-                    _courseExporter.SaveUserDefinedSectorLineAsync(sector);
+                    await _courseExporter.SaveUserDefinedSectorLineAsync(sector);
                 }
                 parameters.Add("CourseSector", sector);
             }

@@ -81,12 +81,18 @@ namespace BrivoVio.Library.Gps.Mp4
             }
 
             uint headerLength = (uint)(largeLength == 0 ? 8 : 16);
+            // size 0: the box extends to the end of the file
+            ulong boxLength = (length == 1) ? largeLength : (length == 0) ? (ulong)(stream.Length - index) : length;
+            if (boxLength < headerLength)
+            {
+                throw new ArgumentOutOfRangeException("stream");
+            }
 
             return new Mp4Box(
                 index: index,
                 boxType: boxType,
-                length: (length == 1) ? largeLength : length,
-                dataLength: ((length == 1) ? largeLength : length) - headerLength,
+                length: boxLength,
+                dataLength: boxLength - headerLength,
                 headerLength: headerLength,
                 isLargeBox: length == 1);
         }

@@ -41,8 +41,8 @@ namespace BrivoVio.Library.Gps.Mp4
 
         public static short GetShortValue(byte[] buffer, int index)
         {
-            return (short)((buffer[index + 2] << 8)
-                + (buffer[index + 3]));
+            return (short)((buffer[index + 0] << 8)
+                + (buffer[index + 1]));
         }
 
         public static ushort GetUShortValue(byte[] buffer, int index)

@@ -203,7 +203,7 @@ namespace BrivoVio.Library.Movie.Mixer
             }
             else
             {
-                thita = Math.Cos(Math.Atan(resY / resX));
+                thita = Math.Cos(Math.Atan((double)resY / resX));
             }
 
             resX = (int)((radius / adjX * rangeX * thita) + mdlX);

@@ -72,7 +72,7 @@ public class DragLineDrawBehavior : Microsoft.Xaml.Behaviors.Behavior<System.Win
         this.AssociatedObject.MouseLeftButtonUp += LeftButtonUp;
         this.AssociatedObject.MouseMove += MouseMove;
 
-        this.adorner = new DrawingLineAdorner(this.AssociatedObject, 2,  this.Stroke);
+        this.adorner = new DrawingLineAdorner(this.AssociatedObject, this.Thickness, this.Stroke);
     }
 
     protected override void OnDetaching()
@@ -91,6 +91,7 @@ public class DragLineDrawBehavior : Microsoft.Xaml.Behaviors.Behavior<System.Win
         this.drawStartPosition = e.GetPosition(this.AssociatedObject);
         this.currentPosition = e.GetPosition(this.AssociatedObject);
 
+        this.adorner = new DrawingLineAdorner(this.AssociatedObject, this.Thickness, this.Stroke);
         AdornerLayer.GetAdornerLayer(this.AssociatedObject).Add(adorner);
         if(this.adorner is not null)
         {

@@ -92,6 +92,9 @@ public class DragMoveBehavior: Microsoft.Xaml.Behaviors.Behavior<System.Windows.
 
     private void AssociatedObject_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
+        if (!this.IsEnabled)
+            return;
+
         this.relativeBasePoint = e.GetPosition(this.RelativeCanvas);
         this.AssociatedObject.CaptureMouse();
     }
@@ -99,6 +102,9 @@ public class DragMoveBehavior: Microsoft.Xaml.Behaviors.Behavior<System.Windows.
 
     protected override void OnDetaching()
     {
+        this.AssociatedObject.MouseLeftButtonDown -= AssociatedObject_MouseLeftButtonDown;
+        this.AssociatedObject.MouseLeftButtonUp -= AssociatedObject_MouseLeftButtonUp;
+        this.AssociatedObject.MouseMove -= AssociatedObject_MouseMove;
         this.UpdateEnable(false);
         base.OnDetaching();
     }

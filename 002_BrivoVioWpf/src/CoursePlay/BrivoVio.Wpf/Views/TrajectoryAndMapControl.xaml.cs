@@ -333,6 +333,14 @@ new PropertyMetadata(new Rect(0, 0, 0, 0), UpdateCollisionDebugRect)
         var rectMaxY = Math.Max(
                 CoursePathRect.Height < 1 ? double.MinValue : CoursePathRect.Bottom,
                 TrajectoryPathRect.Height < 1 ? double.MinValue : TrajectoryPathRect.Bottom);
+        if (rectMinX > rectMaxX)
+        {
+            rectMinX = rectMaxX = 0;
+        }
+        if (rectMinY > rectMaxY)
+        {
+            rectMinY = rectMaxY = 0;
+        }
         RenderRect = new Rect(rectMinX - PathPadding, rectMinY - PathPadding,
                 rectMaxX - rectMinX + PathPadding * 2, rectMaxY - rectMinY + PathPadding * 2);
 

@@ -493,7 +493,7 @@ namespace BrivoVio.Library.Gps.VideoLink2.Common
 			 }
 			 else
 			 {
-				 angle2 = Math.Cos( Math.Atan( (py1 / px ) ) );
+				 angle2 = Math.Cos( Math.Atan( ((double)py1 / px ) ) );
 			 }
 
 			 px = (int)(( rGV / rMaxGV ) * GSensorLength * angle2 + GSensorCenter.X) ;
@@ -711,7 +711,7 @@ namespace BrivoVio.Library.Gps.VideoLink2.Common
 			 }
 			 else
 			 {
-				 angle2 = Math.Cos( Math.Atan( (py1 / px ) ) );
+				 angle2 = Math.Cos( Math.Atan( ((double)py1 / px ) ) );
 			 }
 
 			 px = (int)(( rGV / rMaxGV ) * GSensorLength * angle2 + GSensorCenter.X) ;

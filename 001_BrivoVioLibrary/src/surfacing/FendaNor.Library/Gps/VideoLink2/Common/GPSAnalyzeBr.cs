@@ -202,7 +202,7 @@ internal class GPSAnalyzeBr
                     curRow[(int)RPT_CsvInfo.Date] = lastGprmcRow.Date.ToLocalTime().ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
                     if (outTime == "0")
                     {
-                        outTime = lastGprmcRow.Date.ToLocalTime().ToString("hhmmdd\\.ffff", CultureInfo.InvariantCulture);
+                        outTime = lastGprmcRow.Date.ToLocalTime().ToString("HHmmss\\.ffff", CultureInfo.InvariantCulture);
                     }
                     if (outTime.Length >= 6) //6=HHmmss
                     {
@@ -211,8 +211,8 @@ internal class GPSAnalyzeBr
 
                     //ラップタイム
                     double passedtimer = getControlLineCrossTime(
-                        pCtrlStart,
-                        pCtrlEnd,
+                        pStart,
+                        pEnd,
                         lastGprmcRow,
                         currentGprmcRow,
                         gpsRate);
@@ -223,8 +223,8 @@ internal class GPSAnalyzeBr
                     curRow[(int)RPT_CsvInfo.LapDist] = Math.Round(double.Parse(condDist, Culture) * 1.852, 2, MidpointRounding.AwayFromZero).ToString("0.00", Culture);
                     //通過ライン～点迄の距離割合を計算
                     double dist = getControlLineCrossDistance(
-                        pCtrlStart,
-                        pCtrlEnd,
+                        pStart,
+                        pEnd,
                         lastGprmcRow,
                         currentGprmcRow);
                     curRow[(int)RPT_CsvInfo.Course] = Math.Round(
@@ -281,7 +281,7 @@ internal class GPSAnalyzeBr
                              3600 * gpsRate) * dist;
                         courseTotalDistance = courseDistance;
                         condDist = "0";
-                        outTime = lastGprmcRow.Date.ToLocalTime().ToString("hhmmdd\\.ffff", CultureInfo.InvariantCulture);
+                        outTime = lastGprmcRow.Date.ToLocalTime().ToString("HHmmss\\.ffff", CultureInfo.InvariantCulture);
                         condTimer = passedtimer; //ラップタイム
                         startLoc = fCounter;     //スタート行番号
                     }
@@ -447,13 +447,13 @@ internal class GPSAnalyzeBr
         string[] tmp2 = points[3].Split('.');
         double i0002 = double.Parse((tmp[0][..(tmp[0].Length - 2)]), Culture);
         double i0102 = double.Parse((tmp[0][(tmp[0].Length - 2)..]), Culture) / 60;
-        double i0104 = double.Parse((tmp[1][0..]), Culture) * (double)0.000001 / 60;
+        double i0104 = double.Parse("0." + tmp[1], Culture) / 60;
         double i0202; double i0204; double lat; double log;
         string wkI3tmp1 = (tmp2[0]);
         double i0201 = double.Parse((wkI3tmp1[..(wkI3tmp1.Length - 2)]), Culture);
 
         i0202 = double.Parse((tmp2[0][(tmp2[0].Length - 2)..]), Culture) / 60;
-        i0204 = double.Parse((tmp2[1][0..]), Culture) * (double)0.000001 / 60;
+        i0204 = double.Parse("0." + tmp2[1], Culture) / 60;
         lat = i0002 + i0102 + i0104;
         log = i0201 + i0202 + i0204;
 
