@@ -10,6 +10,10 @@ using Reactive.Bindings.Extensions;
 
 namespace BrivoVio.Wpf.ViewModels;
 
+public partial class MainWindowViewModel
+{
+}
+
 internal interface IScalable
 {
     ReactivePropertySlim<double> MapScale { get; }
