@@ -18,7 +18,7 @@ public class MovieLayoutSharedModel
     public string TitleImagePath { get; set; } = string.Empty;
     public string TitleText { get; set; } = string.Empty;
     public CoursePackage? CoursePackage { get; set; }
-    public ReactiveCommand<HudPersistentContainer> RequestLoadPresistentContainer { get; } = new ReactiveCommand<HudPersistentContainer>();
+    public ReactiveCommand<HudPersistentContainer> RequestLoadPersistentContainer { get; } = new ReactiveCommand<HudPersistentContainer>();
 
     public string MainVideoPath => IsReverseMainVideo ? Video2Path : Video1Path;
     public string SubVideoPath => IsReverseMainVideo ? Video1Path : Video2Path;

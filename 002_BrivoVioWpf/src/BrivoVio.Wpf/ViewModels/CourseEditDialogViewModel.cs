@@ -254,7 +254,7 @@ public class CourseEditDialogViewModel : BindableBase, IDialogAware, IDisposable
     private GlobalCoordinateLine? GetGlobalControlLine(LineCategory lineCategory)
     {
         var line = this.ControlLines.Value?.FirstOrDefault(x => x.LineCategory.Value == LineCategory.ControlLine || x.LineCategory.Value == lineCategory);
-        return ConvertGeometryLineToGlobalCoodinates(line);
+        return ConvertGeometryLineToGlobalCoordinates(line);
     }
 
     public void ApplyToInheritControlLine()
@@ -288,7 +288,7 @@ public class CourseEditDialogViewModel : BindableBase, IDialogAware, IDisposable
             for (int i = 0; i < this.SectorLines.Count; i++)
             {
                 var line = this.SectorLines[i];
-                var global = ConvertGeometryLineToGlobalCoodinates(line);
+                var global = ConvertGeometryLineToGlobalCoordinates(line);
                 if (global != null)
                 {
                     InheritSector.Lines.Add(global);
@@ -363,7 +363,7 @@ public class CourseEditDialogViewModel : BindableBase, IDialogAware, IDisposable
         for(int i = 0;i< SectorLines.Count; i++)
         {
             var line = SectorLines[i];
-            var global = ConvertGeometryLineToGlobalCoodinates(line);
+            var global = ConvertGeometryLineToGlobalCoordinates(line);
             if (global != null)
             {
                 current.Lines.Add(global);
@@ -425,7 +425,7 @@ public class CourseEditDialogViewModel : BindableBase, IDialogAware, IDisposable
         SectorLines.Add(sector);
     }
 
-    private GlobalCoordinateLine? ConvertGeometryLineToGlobalCoodinates(ControllableGeometryLine? line)
+    private GlobalCoordinateLine? ConvertGeometryLineToGlobalCoordinates(ControllableGeometryLine? line)
     {
         var gA = line?.A.Value == null ? null : (GlobalCoordinates?)this._renderingHelper.ConvertPointToGlobalCoordinate(line.A.Value);
         var gB = line?.B.Value == null ? null : (GlobalCoordinates?)this._renderingHelper.ConvertPointToGlobalCoordinate(line.B.Value);
@@ -444,9 +444,9 @@ public class CourseEditDialogViewModel : BindableBase, IDialogAware, IDisposable
             return;
         }
         var start = this.ControlLines.Value?.FirstOrDefault(x => x.LineCategory.Value == LineCategory.ControlLine || x.LineCategory.Value == LineCategory.StartLine);
-        var startGeometry = ConvertGeometryLineToGlobalCoodinates(start);
+        var startGeometry = ConvertGeometryLineToGlobalCoordinates(start);
         var finish = this.ControlLines.Value?.FirstOrDefault(x => x.LineCategory.Value == LineCategory.ControlLine || x.LineCategory.Value == LineCategory.FinishLine);
-        var finishGeometry = ConvertGeometryLineToGlobalCoodinates(finish);
+        var finishGeometry = ConvertGeometryLineToGlobalCoordinates(finish);
         var sectors = new List<GlobalCoordinateLine>();
 
         if (SectorLines.Count != 0)
@@ -454,7 +454,7 @@ public class CourseEditDialogViewModel : BindableBase, IDialogAware, IDisposable
             for (int i = 0; i < SectorLines.Count; i++)
             {
                 var line = SectorLines[i];
-                var global = ConvertGeometryLineToGlobalCoodinates(line);
+                var global = ConvertGeometryLineToGlobalCoordinates(line);
                 if (global != null)
                 {
                     sectors.Add(global);

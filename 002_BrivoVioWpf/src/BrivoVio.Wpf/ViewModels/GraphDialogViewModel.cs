@@ -66,7 +66,7 @@ public class GraphDialogViewModel : BindableBase, IDialogAware, IDisposable
     public ReactivePropertySlim<double> MeterLegend { get; } = new ReactivePropertySlim<double>(0);
     public ReactivePropertySlim<double> MapScale { get; set; } = new ReactivePropertySlim<double>(1);
     public ReactivePropertySlim<double> GraphScale { get; set; } = new ReactivePropertySlim<double>(1);
-    public ReactivePropertySlim<double> AcclererometerMaxValue { get; set; } = new ReactivePropertySlim<double>(2);
+    public ReactivePropertySlim<double> AccelerometerMaxValue { get; set; } = new ReactivePropertySlim<double>(2);
 
     public ReactivePropertySlim<IReadOnlyList<GroupingLap>> Line1Laps { get; } = new ReactivePropertySlim<IReadOnlyList<GroupingLap>>(Array.Empty<GroupingLap>());
     public ReactivePropertySlim<ListCollectionView> Line1GroupingLaps { get; } = new ReactivePropertySlim<ListCollectionView>(
@@ -89,8 +89,8 @@ public class GraphDialogViewModel : BindableBase, IDialogAware, IDisposable
     public ReactiveCommand MapZoomOutCommand { get; } = new();
     public ReactiveCommand GraphZoomInCommand { get; } = new();
     public ReactiveCommand GraphZoomOutCommand { get; } = new();
-    public ReactiveCommand AcclererometerZoomInCommand { get; } = new();
-    public ReactiveCommand AcclererometerZoomOutCommand { get; } = new();
+    public ReactiveCommand AccelerometerZoomInCommand { get; } = new();
+    public ReactiveCommand AccelerometerZoomOutCommand { get; } = new();
     public ReactiveCommand<double> GraphClickCommand { get; } = new();
     public ReactiveCommand<System.Windows.Point> MapClickCommand { get; } = new();
     public ReactiveCommand<System.Windows.Point> MapHoverCommand { get; } = new();
@@ -149,7 +149,7 @@ public class GraphDialogViewModel : BindableBase, IDialogAware, IDisposable
                     Line1CurrentIndex.Value = index;
                 }
             }
-            UpdateDepedencyLineIndex();
+            UpdateDependencyLineIndex();
         });
         MapClickCommand.Subscribe(v =>
         {
@@ -160,7 +160,7 @@ public class GraphDialogViewModel : BindableBase, IDialogAware, IDisposable
             {
                 Line1CurrentIndex.Value = index.Value;
             }
-            UpdateDepedencyLineIndex();
+            UpdateDependencyLineIndex();
         });
         MapHoverCommand.Subscribe(v =>
         {
@@ -198,13 +198,13 @@ public class GraphDialogViewModel : BindableBase, IDialogAware, IDisposable
         {
             GraphScale.Value = Math.Max(1, GraphScale.Value - 0.75);
         });
-        AcclererometerZoomInCommand.Subscribe(_ =>
+        AccelerometerZoomInCommand.Subscribe(_ =>
         {
-            AcclererometerMaxValue.Value = Math.Min(4.5, AcclererometerMaxValue.Value + 0.5);
+            AccelerometerMaxValue.Value = Math.Min(4.5, AccelerometerMaxValue.Value + 0.5);
         });
-        AcclererometerZoomOutCommand.Subscribe(_ =>
+        AccelerometerZoomOutCommand.Subscribe(_ =>
         {
-            AcclererometerMaxValue.Value = Math.Max(2, AcclererometerMaxValue.Value - 0.5);
+            AccelerometerMaxValue.Value = Math.Max(2, AccelerometerMaxValue.Value - 0.5);
         });
         PlayCommand.Subscribe(_ =>
         {
@@ -369,7 +369,7 @@ public class GraphDialogViewModel : BindableBase, IDialogAware, IDisposable
         Line1CurrentIndex.Value = isResetCurrentIndex ? startLine : Math.Min(Line1CurrentIndex.Value, Line1Rows.Value.Count - 1);
         if (rows2 is not null)
         {
-            UpdateDepedencyLineIndex();
+            UpdateDependencyLineIndex();
         }
         MeterLegend.Value = _renderingHelper.GetScaleFactor(rows1[0].Position);
     }
@@ -611,7 +611,7 @@ public class GraphDialogViewModel : BindableBase, IDialogAware, IDisposable
         return new RenderableGeometry(item, TrajectoryPathRect.Value, boundingBox, color);
     }
 
-    private void UpdateDepedencyLineIndex()
+    private void UpdateDependencyLineIndex()
     {
         if (Line2Rows.Value.Count >= 1 && Line1CurrentIndex.Value >= 0)
         {

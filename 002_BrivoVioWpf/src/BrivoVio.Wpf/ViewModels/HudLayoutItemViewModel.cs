@@ -31,7 +31,7 @@ public class HudLayoutItemViewModel : BindableBase, IDisposable
             .Select(x => ParentSize.Height * x)
             .ToReadOnlyReactivePropertySlim()!;
 
-        AspectRaito = HudLayout.Value.ObserveProperty(x => x.StretchAspectRatio)
+        AspectRatio = HudLayout.Value.ObserveProperty(x => x.StretchAspectRatio)
             .ToReadOnlyReactivePropertySlim()!
             .AddTo(Disposable);
 
@@ -82,7 +82,7 @@ public class HudLayoutItemViewModel : BindableBase, IDisposable
 
     public ReactivePropertySlim<Uri> ImageUri { get; set; }
 
-    public ReadOnlyReactivePropertySlim<HudAspectRatio> AspectRaito { get; }
+    public ReadOnlyReactivePropertySlim<HudAspectRatio> AspectRatio { get; }
 
     public ReadOnlyReactivePropertySlim<Stretch> Stretch { get; }
 

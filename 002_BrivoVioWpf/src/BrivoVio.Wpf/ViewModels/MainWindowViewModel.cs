@@ -59,9 +59,9 @@ public partial class MainWindowViewModel : BindableBase, IDisposable
 	public ReactiveProperty<string> ProgressMessage { get; } = new ReactiveProperty<string>(string.Empty);
 
 
-	public ReactivePropertySlim<double> Video1HeightRaito { get; }
+	public ReactivePropertySlim<double> Video1HeightRatio { get; }
 
-	public ReactivePropertySlim<double> Video2HeightRaito { get; }
+	public ReactivePropertySlim<double> Video2HeightRatio { get; }
 
 	public BrivoVioContainer BrivoVioContainer { get; }
 
@@ -95,9 +95,9 @@ public partial class MainWindowViewModel : BindableBase, IDisposable
 		BrivoVioContainer = brivoVioContainer;
 		_configService = configService;
 		IsIdle = IsBusy.Select((bool x) => !x).ToReadOnlyReactivePropertySlim();
-		Video1HeightRaito = new ReactivePropertySlim<double>(_configService.Config.Video1HeightRate);
-		Video2HeightRaito = new ReactivePropertySlim<double>(_configService.Config.Video2HeightRate);
-		Video1HeightRaito.CombineLatest(Video2HeightRaito, (double v1, double v2) => new
+		Video1HeightRatio = new ReactivePropertySlim<double>(_configService.Config.Video1HeightRate);
+		Video2HeightRatio = new ReactivePropertySlim<double>(_configService.Config.Video2HeightRate);
+		Video1HeightRatio.CombineLatest(Video2HeightRatio, (double v1, double v2) => new
 		{
 			v1,
 			v2

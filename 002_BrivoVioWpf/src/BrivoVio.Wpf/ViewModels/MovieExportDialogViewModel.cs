@@ -623,7 +623,7 @@ namespace BrivoVio.Wpf.ViewModels
         /// </summary>
         private void Copy1To2()
         {
-            Editor2Layout.RequestLoadPresistentContainer.Execute(_layoutConfigHelper.DeepCopy(Editor1Layout.GetPersistentContainer()));
+            Editor2Layout.RequestLoadPersistentContainer.Execute(_layoutConfigHelper.DeepCopy(Editor1Layout.GetPersistentContainer()));
         }
 
         private EncodeProfile GetAutoProfile()

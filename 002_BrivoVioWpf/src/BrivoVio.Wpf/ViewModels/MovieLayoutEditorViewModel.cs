@@ -579,7 +579,7 @@ namespace BrivoVio.Wpf.ViewModels
                 CopyToAnotherLayoutCommand.Subscribe(parameters.GetValue<Action<object>>("CopyToAnotherLayoutCommand"));
             }
 
-            LayoutShared.RequestLoadPresistentContainer.Subscribe(x =>
+            LayoutShared.RequestLoadPersistentContainer.Subscribe(x =>
             {
                 LoadFromContainer(x);
             }).AddTo(Disposable);
