@@ -144,27 +144,27 @@ namespace BrivoVio.Wpf.ViewModels
             }
             else
             {
-                CourseSector courseLine;
+                CourseSector courseSector;
 
                 // ファイル読込
                 string path = _filePathHelper.GetCustomSectorLineFilePath(courseName, SelectedName.Value + ".json");
                 try
                 {
                     string jsonStr = File.ReadAllText(path);
-                    courseLine = JsonConvert.DeserializeObject<CourseSector>(jsonStr);
+                    courseSector = JsonConvert.DeserializeObject<CourseSector>(jsonStr);
                 }
                 catch (Exception ex) when (ex is IOException || ex is JsonException)
                 {
-                    courseLine = null;
+                    courseSector = null;
                 }
-                if (courseLine == null)
+                if (courseSector == null)
                 {
                     MessageBoxMessenger.Raise(new InformationMessage(Resources.Failed_to_Load__Please_select_correct_file_, Title, System.Windows.MessageBoxImage.Error, "ErrorMessage"));
                     return;
                 }
 
                 var parameters = new DialogParameters();
-                parameters.Add("CourseSector", courseLine);
+                parameters.Add("CourseSector", courseSector);
 
                 RequestClose.Invoke(new DialogResult(ButtonResult.OK) { Parameters = parameters });
             }

@@ -692,9 +692,9 @@ public class CourseEditDialogViewModel : BindableBase, IDialogAware, IDisposable
         {
             return;
         }
-        var starsl  = CoursePackage.Value;
-        SetControllableSectorLines(starsl?.SectorLines.FirstOrDefault()?.Lines);
-        SetControllableControlLines(starsl?.ControlLines.FirstOrDefault());
+        var coursePackage = CoursePackage.Value;
+        SetControllableSectorLines(coursePackage?.SectorLines.FirstOrDefault()?.Lines);
+        SetControllableControlLines(coursePackage?.ControlLines.FirstOrDefault());
     }
 
     private void Line1PositionCorrection(string direction)

@@ -276,8 +276,8 @@ public partial class MainWindowViewModel : BindableBase, IDisposable
 
 	public void OpenPrint(string index)
 	{
-		IReadOnlyList<Lap> readOnlyReactiveCollection = ((index == "0") ? BrivoVioContainer.GpsMainAnalyzed.Value : BrivoVioContainer.GpsSubAnalyzed.Value);
-		if (readOnlyReactiveCollection.Count <= 0)
+		IReadOnlyList<Lap> laps = ((index == "0") ? BrivoVioContainer.GpsMainAnalyzed.Value : BrivoVioContainer.GpsSubAnalyzed.Value);
+		if (laps.Count <= 0)
 		{
 			return;
 		}

@@ -395,8 +395,8 @@ namespace BrivoVio.Wpf.ViewModels
             SuggestSectors.Clear();
             if (laps.Count >= 1 && laps[0].Sectors.Count >= 1)
             {
-                var clippigStartSectorOptions = laps[0].Sectors.Select(x => new KeyValuePair<string, int>(string.Format(CultureInfo.InvariantCulture, Resources.Sector_1_, -1, x.SectorNumber), x.SectorNumber));
-                SuggestSectors.AddRangeOnScheduler(clippigStartSectorOptions);
+                var clippingStartSectorOptions = laps[0].Sectors.Select(x => new KeyValuePair<string, int>(string.Format(CultureInfo.InvariantCulture, Resources.Sector_1_, -1, x.SectorNumber), x.SectorNumber));
+                SuggestSectors.AddRangeOnScheduler(clippingStartSectorOptions);
             }
             else
             {

@@ -193,8 +193,8 @@ namespace BrivoVio.Wpf.ViewModels
                     args => { result = args; });
 
                 if (result?.Result == ButtonResult.OK) {
-                    var porsisent = result.Parameters.GetValue<HudPersistentContainer>("HudPersistentContainer");
-                    LoadFromContainer(porsisent);
+                    var persistentContainer = result.Parameters.GetValue<HudPersistentContainer>("HudPersistentContainer");
+                    LoadFromContainer(persistentContainer);
                 }
             });
 
@@ -786,8 +786,8 @@ namespace BrivoVio.Wpf.ViewModels
 
         private void UpdateFromStackDirection(Orientation orientation)
         {
-            var attrribute = orientation == Orientation.Vertical ? VerticalAttribute : HorizontalAttribute;
-            Title.Value = BaseTitle + "(" + attrribute + ")";
+            var attribute = orientation == Orientation.Vertical ? VerticalAttribute : HorizontalAttribute;
+            Title.Value = BaseTitle + "(" + attribute + ")";
         }
         #endregion
 
