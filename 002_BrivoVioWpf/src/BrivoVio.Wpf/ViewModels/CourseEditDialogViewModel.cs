@@ -158,7 +158,7 @@ public class CourseEditDialogViewModel : BindableBase, IDialogAware, IDisposable
         ControlLineDrawCommand.Subscribe(SetNewControlLine).AddTo(Disposable);
         SectorLineDrawCommand = new ReactiveCommand<DrawedEventArgs>();
         SectorLineDrawCommand.Subscribe(SetNewSectorLine).AddTo(Disposable);
-        IsUnknownCourse = CoursePackage.Select(x => (object?)x == null).ToReadOnlyReactivePropertySlim();
+        IsUnknownCourse = CoursePackage.Select(x => x == null).ToReadOnlyReactivePropertySlim();
         CoursePackage.Subscribe(x => IsVisibleTrajectory.Value = x == null || x.Coordinates.Count == 0);
 
         TripSectorSettingCommand.Subscribe(OpenTripSectorSetting);

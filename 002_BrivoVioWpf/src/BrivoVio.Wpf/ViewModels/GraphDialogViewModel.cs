@@ -251,10 +251,10 @@ public class GraphDialogViewModel : BindableBase, IDialogAware, IDisposable
             return PointAngle.NaN;
         }).ToReadOnlyReactivePropertySlim(PointAngle.NaN)
             .AddTo(Disposable);
-        LineGraphPlayingLocation1 = Line1CurrentIndex.Select(i => i < 0 ? new System.Windows.Point(-1, -1) : new((double)(AxisUnit.Value == PlotUnit.Distance ? Line1Rows.Value[i].Trip : Line1Rows.Value[i].Time.TotalSeconds), Line1Rows.Value[i].Row.SpeedKm))
+        LineGraphPlayingLocation1 = Line1CurrentIndex.Select(i => i < 0 ? new System.Windows.Point(-1, -1) : new(AxisUnit.Value == PlotUnit.Distance ? Line1Rows.Value[i].Trip : Line1Rows.Value[i].Time.TotalSeconds, Line1Rows.Value[i].Row.SpeedKm))
             .ToReadOnlyReactivePropertySlim(new(-1, -1))
             .AddTo(Disposable);
-        LineGraphPlayingLocation2 = Line2CurrentIndex.Select(i => i < 0 ? new System.Windows.Point(-1, -1) : new((double)(AxisUnit.Value == PlotUnit.Distance ? Line2Rows.Value[i].Trip : Line2Rows.Value[i].Time.TotalSeconds), Line2Rows.Value[i].Row.SpeedKm))
+        LineGraphPlayingLocation2 = Line2CurrentIndex.Select(i => i < 0 ? new System.Windows.Point(-1, -1) : new(AxisUnit.Value == PlotUnit.Distance ? Line2Rows.Value[i].Trip : Line2Rows.Value[i].Time.TotalSeconds, Line2Rows.Value[i].Row.SpeedKm))
             .ToReadOnlyReactivePropertySlim(new(-1, -1))
             .AddTo(Disposable);
         Line1Speed = Line1CurrentIndex.Select(i => i >= 0 ? Line1Rows.Value[i].Row.SpeedKm : -1)
@@ -388,7 +388,7 @@ public class GraphDialogViewModel : BindableBase, IDialogAware, IDisposable
             foreach (var cache in caches)
             {
                 // 50km/h 刻みで大きくなるように
-                line.Add(new((double)(AxisUnit.Value == PlotUnit.Distance ? cache.Trip : cache.Time.TotalSeconds), Math.Abs(cache.Row.SpeedKm - maxSpeed)));
+                line.Add(new(AxisUnit.Value == PlotUnit.Distance ? cache.Trip : cache.Time.TotalSeconds, Math.Abs(cache.Row.SpeedKm - maxSpeed)));
             }
             return line;
         }

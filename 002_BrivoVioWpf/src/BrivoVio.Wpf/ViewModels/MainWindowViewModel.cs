@@ -213,8 +213,7 @@ public partial class MainWindowViewModel : BindableBase, IDisposable
 		dialogParameters.Add("Lap", BrivoVioContainer.GpsMainAnalyzed.Value.FirstOrDefault() ?? BrivoVioContainer.GpsSubAnalyzed.Value.FirstOrDefault());
 		dialogParameters.Add("Line1Transform", BrivoVioContainer.GpsMainTransform.Value);
 		dialogParameters.Add("Line2Transform", BrivoVioContainer.GpsSubTransform.Value);
-		DialogParameters parameters = dialogParameters;
-		_dialogService.ShowDialog("CourseEditDialog", parameters, delegate(IDialogResult args)
+		_dialogService.ShowDialog("CourseEditDialog", dialogParameters, delegate(IDialogResult args)
 		{
 			result = args;
 		});
@@ -222,14 +221,10 @@ public partial class MainWindowViewModel : BindableBase, IDisposable
 		{
 			return;
 		}
-		CourseControlLine value = result.Parameters.GetValue<CourseControlLine>("CourseControlLine");
-		BrivoVioContainer.Course.Value.CourseLine = value;
-		CourseSector value2 = result.Parameters.GetValue<CourseSector>("CourseSector");
-		BrivoVioContainer.Course.Value.CourseSector = value2;
-		Point value3 = result.Parameters.GetValue<Point>("Line1Transform");
-		BrivoVioContainer.GpsMainTransform.Value = value3;
-		Point value4 = result.Parameters.GetValue<Point>("Line2Transform");
-		BrivoVioContainer.GpsSubTransform.Value = value4;
+		BrivoVioContainer.Course.Value.CourseLine = result.Parameters.GetValue<CourseControlLine>("CourseControlLine");
+		BrivoVioContainer.Course.Value.CourseSector = result.Parameters.GetValue<CourseSector>("CourseSector");
+		BrivoVioContainer.GpsMainTransform.Value = result.Parameters.GetValue<Point>("Line1Transform");
+		BrivoVioContainer.GpsSubTransform.Value = result.Parameters.GetValue<Point>("Line2Transform");
 		BrivoVioContainer.UpdateGpsMainAnalyzedData();
 		BrivoVioContainer.UpdateSubAnalyzedData();
 	}
@@ -255,8 +250,7 @@ public partial class MainWindowViewModel : BindableBase, IDisposable
 		IDialogResult result = null;
 		DialogParameters dialogParameters = new DialogParameters();
 		dialogParameters.Add("BrivoVioContainer", BrivoVioContainer);
-		DialogParameters parameters = dialogParameters;
-		_dialogService.ShowDialog("MovieExportDialog", parameters, delegate(IDialogResult args)
+		_dialogService.ShowDialog("MovieExportDialog", dialogParameters, delegate(IDialogResult args)
 		{
 			result = args;
 		});
@@ -267,8 +261,7 @@ public partial class MainWindowViewModel : BindableBase, IDisposable
 		IDialogResult result = null;
 		DialogParameters dialogParameters = new DialogParameters();
 		dialogParameters.Add("BrivoVioContainer", BrivoVioContainer);
-		DialogParameters parameters = dialogParameters;
-		_dialogService.ShowDialog("GraphDialog", parameters, delegate(IDialogResult args)
+		_dialogService.ShowDialog("GraphDialog", dialogParameters, delegate(IDialogResult args)
 		{
 			result = args;
 		});
@@ -285,8 +278,7 @@ public partial class MainWindowViewModel : BindableBase, IDisposable
 		DialogParameters dialogParameters = new DialogParameters();
 		dialogParameters.Add("BrivoVioContainer", BrivoVioContainer);
 		dialogParameters.Add("Index", int.Parse(index, CultureInfo.InvariantCulture));
-		DialogParameters parameters = dialogParameters;
-		_dialogService.ShowDialog("LapPrintDialog", parameters, delegate(IDialogResult args)
+		_dialogService.ShowDialog("LapPrintDialog", dialogParameters, delegate(IDialogResult args)
 		{
 			result = args;
 		});
