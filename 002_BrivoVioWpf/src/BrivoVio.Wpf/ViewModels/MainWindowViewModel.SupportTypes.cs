@@ -10,10 +10,6 @@ using Reactive.Bindings.Extensions;
 
 namespace BrivoVio.Wpf.ViewModels;
 
-public partial class MainWindowViewModel
-{
-}
-
 internal interface IScalable
 {
     ReactivePropertySlim<double> MapScale { get; }

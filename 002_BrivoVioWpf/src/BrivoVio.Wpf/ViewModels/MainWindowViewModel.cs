@@ -21,7 +21,7 @@ using Reactive.Bindings.Extensions;
 
 namespace BrivoVio.Wpf.ViewModels;
 
-public partial class MainWindowViewModel : BindableBase, IDisposable
+public class MainWindowViewModel : BindableBase, IDisposable
 {
 	private readonly IDialogService _dialogService;
 
