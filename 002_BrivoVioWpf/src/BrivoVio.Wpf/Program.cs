@@ -35,14 +35,14 @@ namespace BrivoVio.Wpf
                 return;
             }
 
-            var h = new FilePathHelper();
+            var filePathHelper = new FilePathHelper();
             try
             {
                 
                 var copiedFileCount = CourseUpdater.InstallPatches(args[1], new CourseCompatibleRepositoryOptions()
                                                                                    {
-                                                                                       CompatiblePath = h.CourseFolderPath,
-                                                                                           CustomPath = h.CustomCourseFolderPath,
+                                                                                       CompatiblePath = filePathHelper.CourseFolderPath,
+                                                                                           CustomPath = filePathHelper.CustomCourseFolderPath,
                                                                                    });
             Console.WriteLine(JsonConvert.SerializeObject(new { Success = true, Message = "Success" , UpdateCoursesCount = copiedFileCount}));
             Environment.Exit(0x10000000 | copiedFileCount);

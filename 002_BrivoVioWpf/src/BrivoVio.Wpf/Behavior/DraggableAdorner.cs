@@ -94,7 +94,7 @@ public class DraggableAdorner: System.Windows.Documents.Adorner
 
 
 
-        bool flag = true;
+        bool isTopLeftToBottomRight = true;
 
         if (this.AdornedElement is System.Windows.Shapes.Path path)
         {
@@ -104,16 +104,16 @@ public class DraggableAdorner: System.Windows.Documents.Adorner
 
             if (startPoint.X < endPoint.X)
             {
-                flag = endPoint.Y >= startPoint.Y;
+                isTopLeftToBottomRight = endPoint.Y >= startPoint.Y;
             }
             else
             {
-                flag = startPoint.Y >= endPoint.Y;
+                isTopLeftToBottomRight = startPoint.Y >= endPoint.Y;
             }
         }
 
 
-        if (flag)
+        if (isTopLeftToBottomRight)
         {
             this.leftMoveEllipse.Arrange(new System.Windows.Rect(-erw2 , -erh2, erw, erh));
             this.rightMoveEllipse.Arrange(new System.Windows.Rect(adorned.ActualWidth - erw2, adorned.ActualHeight - erh2, erw, erh));

@@ -141,10 +141,10 @@ namespace BrivoVio.Wpf.Behavior
             var mousePositionFactor = new Point(mousePosition.X / AssociatedObject.Width, mousePosition.Y / AssociatedObject.Height);
 
             // スクロール後の場所を計算する
-            var scroepPosition = new Point(AssociatedObject.Width * Scale * mousePositionFactor.X, AssociatedObject.Height * Scale * mousePositionFactor.Y);
+            var scrolledPosition = new Point(AssociatedObject.Width * Scale * mousePositionFactor.X, AssociatedObject.Height * Scale * mousePositionFactor.Y);
             var scrollViewerMousePosition = e.GetPosition(AttachScrollViewer);
-            AttachScrollViewer.ScrollToVerticalOffset(scroepPosition.Y - scrollViewerMousePosition.Y);
-            AttachScrollViewer.ScrollToHorizontalOffset(scroepPosition.X - scrollViewerMousePosition.X);
+            AttachScrollViewer.ScrollToVerticalOffset(scrolledPosition.Y - scrollViewerMousePosition.Y);
+            AttachScrollViewer.ScrollToHorizontalOffset(scrolledPosition.X - scrollViewerMousePosition.X);
 
             // harndledsフラグを処理済みにすることで、標準の処理を止める（これによってマウス中ボタンによる標準のスクロールが停止する）
             e.Handled = true;

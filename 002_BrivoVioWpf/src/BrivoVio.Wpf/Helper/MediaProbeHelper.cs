@@ -51,12 +51,12 @@ namespace BrivoVio.Wpf.Helper
                 ret.Bitrate = bitrate;
             }
 
-            var hour = Regex.Match(durationLine, @"Duration: (?<hour>\d+):(?<min>\d+):(?<sec>\d+)\.(?<mills>\d+)").Groups;
-            if (hour.Count >= 5
-                && int.TryParse(hour["hour"].Value, out var h) && int.TryParse(hour["min"].Value, out var m) && int.TryParse(hour["sec"].Value, out var s) && int.TryParse(hour["mills"].Value, out var millsec))
+            var durationTimeGroups = Regex.Match(durationLine, @"Duration: (?<hour>\d+):(?<min>\d+):(?<sec>\d+)\.(?<mills>\d+)").Groups;
+            if (durationTimeGroups.Count >= 5
+                && int.TryParse(durationTimeGroups["hour"].Value, out var h) && int.TryParse(durationTimeGroups["min"].Value, out var m) && int.TryParse(durationTimeGroups["sec"].Value, out var s) && int.TryParse(durationTimeGroups["mills"].Value, out var millsec))
             {
                 ret.Duration = new TimeSpan(h, m, s);
-                ret.Duration += TimeSpan.FromSeconds(double.Parse($"0.{hour["mills"].Value}", CultureInfo.InvariantCulture));
+                ret.Duration += TimeSpan.FromSeconds(double.Parse($"0.{durationTimeGroups["mills"].Value}", CultureInfo.InvariantCulture));
             }
 
             var resolutionGroups = Regex.Match(videoLine, @" (?<resolution>\d\d+x\d\d+).+ (?<fps>\d+(?:\.\d+)?) fps").Groups;

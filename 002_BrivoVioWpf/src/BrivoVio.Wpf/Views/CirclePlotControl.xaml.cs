@@ -188,10 +188,10 @@ namespace BrivoVio.Wpf.Views
                 ctx.BeginFigure(new Point(0, 0), false, false);
 
                 var s = step / 2.0;
-                var test = MaxValue / 2.0;
+                var maxRadius = MaxValue / 2.0;
                 var c = new Point(MaxValue / 2.0, MaxValue / 2.0);
                 var value = start / 2.0;
-                while (test >= value)
+                while (maxRadius >= value)
                 {
                     ctx.DrawGeometry(new EllipseGeometry(c, value, value));
                     value += s;

@@ -397,8 +397,8 @@ namespace BrivoVio.Wpf.Views
 
         private void ScrollToCenter()
         {
-            var arefPosition = Line1PlayingPosition.X / _xMaxValue;
-            var offset = xAxisParentGrid.Width * arefPosition;
+            var playingPositionRatio = Line1PlayingPosition.X / _xMaxValue;
+            var offset = xAxisParentGrid.Width * playingPositionRatio;
             scrollViewer.ScrollToHorizontalOffset(offset - scrollViewer.ViewportWidth / 2);
         }
     }

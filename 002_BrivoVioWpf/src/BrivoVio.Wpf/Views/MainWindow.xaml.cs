@@ -51,7 +51,7 @@ public partial class MainWindow : Window
     private void UpdateLapDataBinding(GridView gridView, ListView listView, int count)
     {
         gridView.Columns.Skip(6).ToList().ForEach(x => gridView.Columns.Remove(x));
-        var temp = listView.FindResource("LapMarkStyle");
+        var lapMarkStyle = listView.FindResource("LapMarkStyle");
         for (int i = 0; i < count; ++i)
         {
             DataTemplate dt = new()
@@ -61,7 +61,7 @@ public partial class MainWindow : Window
             FrameworkElementFactory fef = new(typeof(TextBlock));
             fef.SetBinding(DataContextProperty, new Binding($"Sectors[{i}]"));
             fef.SetBinding(TextBlock.TextProperty, new Binding($"FormattedTime"));
-            fef.SetValue(StyleProperty, temp);
+            fef.SetValue(StyleProperty, lapMarkStyle);
             dt.VisualTree = fef;
             GridViewColumn c = new()
             {
