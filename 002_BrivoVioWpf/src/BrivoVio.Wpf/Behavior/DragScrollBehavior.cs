@@ -31,7 +31,7 @@ namespace BrivoVio.Wpf.Behavior
         /// <summary>
         /// ドラッグ中
         /// </summary>
-        private Point drawStartPosition;
+        private Point dragStartPosition;
 
         private double dragStartHorizontalOffset;
         private double dragStartVerticalOffset;
@@ -96,7 +96,7 @@ namespace BrivoVio.Wpf.Behavior
             AssociatedObject.CaptureMouse();
             AttachScrollViewer.ForceCursor = true;
             AttachScrollViewer.Cursor = Cursors.ScrollAll;
-            drawStartPosition = e.GetPosition(AttachScrollViewer);
+            dragStartPosition = e.GetPosition(AttachScrollViewer);
 
             dragStartHorizontalOffset = AttachScrollViewer.HorizontalOffset;
             dragStartVerticalOffset = AttachScrollViewer.VerticalOffset;
@@ -129,8 +129,8 @@ namespace BrivoVio.Wpf.Behavior
 
             if (AssociatedObject.IsMouseCaptured)
             {
-                var deltaX = drawStartPosition.X - e.GetPosition(AttachScrollViewer).X;
-                var deltaY = drawStartPosition.Y - e.GetPosition(AttachScrollViewer).Y;
+                var deltaX = dragStartPosition.X - e.GetPosition(AttachScrollViewer).X;
+                var deltaY = dragStartPosition.Y - e.GetPosition(AttachScrollViewer).Y;
                 AttachScrollViewer.ScrollToHorizontalOffset(Multiply * deltaX + dragStartHorizontalOffset);
                 AttachScrollViewer.ScrollToVerticalOffset(Multiply * deltaY + dragStartVerticalOffset);
             }

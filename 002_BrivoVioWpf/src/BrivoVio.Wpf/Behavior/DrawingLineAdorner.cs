@@ -18,7 +18,7 @@ public class DrawingLineAdorner : Adorner
     }
 
     public static readonly DependencyProperty StartPointProperty = DependencyProperty.Register(
-        "Offset",
+        nameof(StartPoint),
         typeof(Point),
         typeof(DrawingLineAdorner),
         new FrameworkPropertyMetadata(default(Point), FrameworkPropertyMetadataOptions.AffectsRender)); 

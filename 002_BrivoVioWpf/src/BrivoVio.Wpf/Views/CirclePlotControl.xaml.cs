@@ -102,7 +102,7 @@ namespace BrivoVio.Wpf.Views
             {
                 var guidePath = new Path()
                                 {
-                                    Data = GenerateGuidLine(100, 100),
+                                    Data = GenerateGuideLine(100, 100),
                                     Stroke = Brushes.DimGray,
                                     StrokeThickness = 1.5,
                                     Height = MaxValue,
@@ -116,7 +116,7 @@ namespace BrivoVio.Wpf.Views
             {
                 var guidePath = new Path()
                                 {
-                                    Data = GenerateGuidLine(50, 100),
+                                    Data = GenerateGuideLine(50, 100),
                                     Stroke = Brushes.Gray,
                                     StrokeThickness = 0.5,
                                     Height = MaxValue,
@@ -180,7 +180,7 @@ namespace BrivoVio.Wpf.Views
             return sg;
         }
         
-        private StreamGeometry GenerateGuidLine(int start, int step)
+        private StreamGeometry GenerateGuideLine(int start, int step)
         {
             var sg = new StreamGeometry();
             using (var ctx = sg.Open())
