@@ -85,16 +85,16 @@ namespace BrivoVio.Wpf.Behavior
 
             //四個角の大きさ
             leftTop = thumb(Cursors.SizeNWSE, size);
-            leftTop.DragDelta += LeftTop_DragDelta;
+            leftTop.DragDelta += CornerThumb_DragDelta;
 
             rightBottom = thumb(Cursors.SizeNWSE, size);
-            rightBottom.DragDelta += LeftTop_DragDelta;
+            rightBottom.DragDelta += CornerThumb_DragDelta;
 
             leftBottom = thumb(Cursors.SizeNESW, size);
-            leftBottom.DragDelta += LeftTop_DragDelta;
+            leftBottom.DragDelta += CornerThumb_DragDelta;
 
             rightTop = thumb(Cursors.SizeNESW, size);
-            rightTop.DragDelta += LeftTop_DragDelta;
+            rightTop.DragDelta += CornerThumb_DragDelta;
 
             draggableThumbs = new[] { leftTop, rightTop, rightBottom, leftBottom };
             foreach (var draggableThumb in draggableThumbs)
@@ -121,7 +121,7 @@ namespace BrivoVio.Wpf.Behavior
         /// <summary>
         /// 左上ハンドラをドラッグすると、敷き詰められた要素のサイズを変更できる
         /// </summary>
-        private void LeftTop_DragDelta(object sender, DragDeltaEventArgs e)
+        private void CornerThumb_DragDelta(object sender, DragDeltaEventArgs e)
         {
             // 対処のオブジェクトを取得
             var selectedThumb = (Thumb)sender;
