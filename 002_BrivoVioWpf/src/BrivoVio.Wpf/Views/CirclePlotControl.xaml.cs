@@ -102,7 +102,7 @@ namespace BrivoVio.Wpf.Views
             {
                 var guidePath = new Path()
                                 {
-                                    Data = GenerateGuidLine(100, 100),
+                                    Data = GenerateGuideLine(100, 100),
                                     Stroke = Brushes.DimGray,
                                     StrokeThickness = 1.5,
                                     Height = MaxValue,
@@ -116,7 +116,7 @@ namespace BrivoVio.Wpf.Views
             {
                 var guidePath = new Path()
                                 {
-                                    Data = GenerateGuidLine(50, 100),
+                                    Data = GenerateGuideLine(50, 100),
                                     Stroke = Brushes.Gray,
                                     StrokeThickness = 0.5,
                                     Height = MaxValue,
@@ -180,7 +180,7 @@ namespace BrivoVio.Wpf.Views
             return sg;
         }
         
-        private StreamGeometry GenerateGuidLine(int start, int step)
+        private StreamGeometry GenerateGuideLine(int start, int step)
         {
             var sg = new StreamGeometry();
             using (var ctx = sg.Open())
@@ -188,10 +188,10 @@ namespace BrivoVio.Wpf.Views
                 ctx.BeginFigure(new Point(0, 0), false, false);
 
                 var s = step / 2.0;
-                var test = MaxValue / 2.0;
+                var maxRadius = MaxValue / 2.0;
                 var c = new Point(MaxValue / 2.0, MaxValue / 2.0);
                 var value = start / 2.0;
-                while (test >= value)
+                while (maxRadius >= value)
                 {
                     ctx.DrawGeometry(new EllipseGeometry(c, value, value));
                     value += s;
