@@ -11,7 +11,7 @@ using BrivoVio.Library.Extension;
 
 namespace BrivoVio.Library.Movie;
 internal static class MovieFilterGenerator {
-        public static ScriptDefnition GenerateScriptDefnition(MovieMixerOptions options, int videoIndex) {
+        public static ScriptDefinition GenerateScriptDefinition(MovieMixerOptions options, int videoIndex) {
             if(options == null) {
                 throw new ArgumentNullException(nameof(options));
             }
@@ -19,7 +19,7 @@ internal static class MovieFilterGenerator {
             if(targetVideo == null) {
                 throw new ArgumentOutOfRangeException(nameof(videoIndex));
             }
-            ScriptDefnition scriptDefnition = new() {
+            ScriptDefinition scriptDefinition = new() {
                 OutputFilePath = options.OutputFilePath,
             };
 
@@ -28,14 +28,14 @@ internal static class MovieFilterGenerator {
                 FileName = targetVideo.VideoPath,
                 StreamSpecifier = "v",
             };
-            scriptDefnition.FileSources.Add(source);
+            scriptDefinition.FileSources.Add(source);
 
             var lastSourceTime = targetVideo.StartLineTime + targetVideo.SectorOffset - options.BeforeMargin;
             source.LoadParameters.Add($"ss {lastSourceTime.TotalSeconds.ToString(CultureInfo.InvariantCulture)}");
             var lastSourceLength = targetVideo.ContentLength + options.AfterMargin + options.BeforeMargin - targetVideo.SectorOffset;
             source.LoadParameters.Add($"t {lastSourceLength.TotalSeconds.ToString(CultureInfo.InvariantCulture)}");
 
-            scriptDefnition.AfterArguments.AddPair("t", lastSourceLength.TotalSeconds.ToString(CultureInfo.InvariantCulture));
+            scriptDefinition.AfterArguments.AddPair("t", lastSourceLength.TotalSeconds.ToString(CultureInfo.InvariantCulture));
 
             //まず前提としてリサイズをする
             var firstScale = new CommonVideoFilterchain("scale", $"{options.VideoWidth}");
@@ -54,7 +54,7 @@ internal static class MovieFilterGenerator {
             filterSource.Filters.Add(new CommonVideoFilterchain("null"));
             filterSource.LoadParameters.Add($"f lavfi");
             filterSource.LoadParameters.Add($"t {lastSourceLength.TotalSeconds.ToString(CultureInfo.InvariantCulture)}");
-            scriptDefnition.FileSources.Add(filterSource);
+            scriptDefinition.FileSources.Add(filterSource);
             var frei0rFilter = new CommonVideoFilterchain("frei0r", "brivovio");
             frei0rFilter.Parameters.AddPair(targetVideo.ContainerPath.Frei0rEscape(), "");
             filterSource.Filters.Add(frei0rFilter);
@@ -86,7 +86,7 @@ internal static class MovieFilterGenerator {
                                     StreamSpecifier = "v",
                                 };
                                 pipSource.LoadParameters.Add($"ss {(pipLayout.VideoSeekTime + targetVideo.SectorOffset - options.BeforeMargin).TotalSeconds.ToString(CultureInfo.InvariantCulture)}");
-                                scriptDefnition.FileSources.Add(pipSource);
+                                scriptDefinition.FileSources.Add(pipSource);
                                 var fillFilter = new CommonVideoFilterchain("fillborders");
                                 fillFilter.Parameters.AddPair("left", "1");
                                 fillFilter.Parameters.AddPair("top", "1");
@@ -120,7 +120,7 @@ internal static class MovieFilterGenerator {
                                 FileName = edit.SpecificPath,
                             };
                             stillSource.LoadParameters.Add("loop 1");
-                            scriptDefnition.FileSources.Add(stillSource);
+                            scriptDefinition.FileSources.Add(stillSource);
                             stillSource.Filters.Add(scaleFilter);
                             var stillFilter = new OverlayFilter() {
                                 OverlayInputSource = stillSource,
@@ -159,7 +159,7 @@ internal static class MovieFilterGenerator {
             }
 
             lastFilters.ToChain(source);
-            scriptDefnition.Filtergraphs.AddRange(lastFilters);
+            scriptDefinition.Filtergraphs.AddRange(lastFilters);
 
             var lastSource = new StreamSource("last-source") {
                 IsFinal = true,
@@ -169,13 +169,13 @@ internal static class MovieFilterGenerator {
             if(lastFilters.Count >= 1) {
                 lastFilters[lastFilters.Count - 1].OutputSource = lastSource;
             } else {
-                scriptDefnition.Filtergraphs.Add(new CommonVideoFiltergraph(source, lastSource) { Name = "null" });
+                scriptDefinition.Filtergraphs.Add(new CommonVideoFiltergraph(source, lastSource) { Name = "null" });
             }
 
-            return scriptDefnition;
+            return scriptDefinition;
         }
 
-        public static void Concat(this ScriptDefnition baseScript, ScriptDefnition addScript, bool isVerticalStack, bool isMixAudio) {
+        public static void Concat(this ScriptDefinition baseScript, ScriptDefinition addScript, bool isVerticalStack, bool isMixAudio) {
             var culture = CultureInfo.InvariantCulture;
             var srcId = baseScript.FileSources.Max(x => x.VideoIndex) + 1;
             var baseConcatFilterStart = new ThroughtSource("__concat-baseScript");
@@ -254,7 +254,7 @@ internal static class MovieFilterGenerator {
         }
 
         ///<summary>継承音声で再生できない時は明示的にマッピングしてください // override audio by explicit mapping</summary>
-        public static void UseExplicitMapping(this ScriptDefnition baseScript, ISource audioSource) {
+        public static void UseExplicitMapping(this ScriptDefinition baseScript, ISource audioSource) {
             var videoOutputFilter = new ThroughtSource("video-output");
 
             if(baseScript.Filtergraphs.First(x => x.GetAllOutputSources().Any(a => a.IsFinal)) is ManagedFiltergraph graph) {

@@ -7,23 +7,23 @@ namespace BrivoVio.Library.Movie.FFmpeg
 {
     public class ScriptGenerator
     {
-        private readonly ScriptDefnition defnition;
+        private readonly ScriptDefinition definition;
         private readonly string quoteChar = "\"";
 
         public ScriptGenerator()
         {
-            this.defnition = new ScriptDefnition();
+            this.definition = new ScriptDefinition();
         }
 
-        public ScriptGenerator(ScriptDefnition defnition)
+        public ScriptGenerator(ScriptDefinition definition)
         {
-            this.defnition = defnition;
+            this.definition = definition;
         }
 
         private HashSet<ISource> GetAllSources()
         {
-            var sources = new HashSet<ISource>(this.defnition.FileSources);
-            foreach (var filterGraph in this.defnition.Filtergraphs)
+            var sources = new HashSet<ISource>(this.definition.FileSources);
+            foreach (var filterGraph in this.definition.Filtergraphs)
             {
                 foreach (var source in filterGraph.GetAllInputSources())
                 {
@@ -74,7 +74,7 @@ namespace BrivoVio.Library.Movie.FFmpeg
                 graph.AppendLine();
             }
 
-            foreach (var filter in this.defnition.Filtergraphs)
+            foreach (var filter in this.definition.Filtergraphs)
             {
                 if (filter is OverlayFilter overlayFilter && overlayFilter.InputSource != null && overlayFilter.OverlayInputSource != null)
                 {
@@ -108,7 +108,7 @@ namespace BrivoVio.Library.Movie.FFmpeg
                 graph.Append("null");
             }
 
-            return this.defnition.HasAudioMixer ? graph.ToString().Trim().Trim(';') : graph.ToString();
+            return this.definition.HasAudioMixer ? graph.ToString().Trim().Trim(';') : graph.ToString();
         }
 
         public string GenerateArguments(string filterPath, EncodeProfile profile)
@@ -119,7 +119,7 @@ namespace BrivoVio.Library.Movie.FFmpeg
                 throw new ArgumentNullException(nameof(profile));
             }
 
-            bool fileOutput = this.defnition.OutputFilePath != "pipe";
+            bool fileOutput = this.definition.OutputFilePath != "pipe";
 
             if (!string.IsNullOrWhiteSpace(profile.FilterHwDevice))
             {
@@ -141,9 +141,9 @@ namespace BrivoVio.Library.Movie.FFmpeg
                 sb.Append(" ");
             }
 
-            if (this.defnition.BeforeArguments.Count >= 1)
+            if (this.definition.BeforeArguments.Count >= 1)
             {
-                foreach (var pair in this.defnition.BeforeArguments)
+                foreach (var pair in this.definition.BeforeArguments)
                 {
                     sb.Append("-");
                     sb.Append(pair.Key);
@@ -156,7 +156,7 @@ namespace BrivoVio.Library.Movie.FFmpeg
                 }
             }
 
-            foreach (var file in this.defnition.FileSources)
+            foreach (var file in this.definition.FileSources)
             {
                 if (!string.IsNullOrWhiteSpace(file.FileName))
                 {
@@ -200,9 +200,9 @@ namespace BrivoVio.Library.Movie.FFmpeg
             sb.Append(this.quoteChar);
             sb.Append(" ");
 
-            if (this.defnition.AfterArguments.Count >= 1)
+            if (this.definition.AfterArguments.Count >= 1)
             {
-                foreach (var pair in this.defnition.AfterArguments)
+                foreach (var pair in this.definition.AfterArguments)
                 {
                     sb.Append("-");
                     sb.Append(pair.Key);
@@ -215,7 +215,7 @@ namespace BrivoVio.Library.Movie.FFmpeg
                 }
             }
 
-            if (this.defnition.HasAudioMixer)
+            if (this.definition.HasAudioMixer)
             {
                 sb.Append(" -map \"[video-output]\" -map \"[audio-output]\" ");
             }
@@ -224,7 +224,7 @@ namespace BrivoVio.Library.Movie.FFmpeg
             {
                 sb.Append("-y ");
                 sb.Append(this.quoteChar);
-                sb.Append(this.defnition.OutputFilePath);
+                sb.Append(this.definition.OutputFilePath);
                 sb.Append(this.quoteChar);
             }
             else

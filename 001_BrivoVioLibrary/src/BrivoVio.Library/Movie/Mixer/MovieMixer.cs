@@ -356,10 +356,10 @@ namespace BrivoVio.Library.Movie.Mixer
         {
             if (_scriptGenerator == null)
             {
-                var script = MovieFilterGenerator.GenerateScriptDefnition(_options, 0);
+                var script = MovieFilterGenerator.GenerateScriptDefinition(_options, 0);
                 if (_options.Video2 != null)
                 {
-                    var script2 = MovieFilterGenerator.GenerateScriptDefnition(_options, 1);
+                    var script2 = MovieFilterGenerator.GenerateScriptDefinition(_options, 1);
                     MovieFilterGenerator.Concat(script, script2, _options.IsVerticalStack, false);
                 }
                 else // シングル動画時に音声を取るように

@@ -2,9 +2,9 @@ using System.Collections.Generic;
 
 namespace BrivoVio.Library.Movie.FFmpeg
 {
-    public class ScriptDefnition
+    public class ScriptDefinition
     {
-        public ScriptDefnition()
+        public ScriptDefinition()
         {
             BeforeArguments = new List<KeyValuePair<string, string>>();
             FileSources = new List<FileSource>();
