@@ -178,8 +178,8 @@ internal static class MovieFilterGenerator {
         public static void Concat(this ScriptDefinition baseScript, ScriptDefinition addScript, bool isVerticalStack, bool isMixAudio) {
             var culture = CultureInfo.InvariantCulture;
             var srcId = baseScript.FileSources.Max(x => x.VideoIndex) + 1;
-            var baseConcatFilterStart = new ThroughtSource("__concat-baseScript");
-            var addConcatFilterStart = new ThroughtSource("__concat-addScript");
+            var baseConcatFilterStart = new ThroughSource("__concat-baseScript");
+            var addConcatFilterStart = new ThroughSource("__concat-addScript");
 
             //追加前スクリプトに貼る
             if(baseScript.Filtergraphs.First(x => x.GetAllOutputSources().Any(a => a.IsFinal)) is ManagedFiltergraph graph) {
@@ -217,7 +217,7 @@ internal static class MovieFilterGenerator {
             }
 
             //追加
-            var videoOutputFilter = new ThroughtSource("video-output");
+            var videoOutputFilter = new ThroughSource("video-output");
             var concatFilter = new OverlayFilter() {
                 Name = isVerticalStack ? "vstack" : "hstack",
                 InputSource = baseConcatFilterStart,
@@ -226,7 +226,7 @@ internal static class MovieFilterGenerator {
             };
             baseScript.Filtergraphs.Add(concatFilter);
 
-            var audioOutputFilter = new ThroughtSource("audio-output");
+            var audioOutputFilter = new ThroughSource("audio-output");
             var nopAudioFilter = new CommonVideoFiltergraph(baseAudioSouce, audioOutputFilter) { Name = "anull" };
 
             if(isMixAudio) {
@@ -255,7 +255,7 @@ internal static class MovieFilterGenerator {
 
         ///<summary>継承音声で再生できない時は明示的にマッピングしてください // override audio by explicit mapping</summary>
         public static void UseExplicitMapping(this ScriptDefinition baseScript, ISource audioSource) {
-            var videoOutputFilter = new ThroughtSource("video-output");
+            var videoOutputFilter = new ThroughSource("video-output");
 
             if(baseScript.Filtergraphs.First(x => x.GetAllOutputSources().Any(a => a.IsFinal)) is ManagedFiltergraph graph) {
                 graph.OutputSource = videoOutputFilter;
@@ -271,7 +271,7 @@ internal static class MovieFilterGenerator {
                 }
             }
 
-            var audioOutputFilter = new ThroughtSource("audio-output");
+            var audioOutputFilter = new ThroughSource("audio-output");
 
             var nopAudioFilter = new CommonVideoFiltergraph(audioSource, audioOutputFilter) { Name = "anull" };
 
@@ -295,7 +295,7 @@ internal static class MovieFilterGeneratorExtension {
                 filters[0].InputSource = input;
             }
             for(int i = 1; i < filters.Count; i++) {
-                var source = new ThroughtSource($"chain-source-{random.Next(1000, 9999)}");
+                var source = new ThroughSource($"chain-source-{random.Next(1000, 9999)}");
                 filters[i - 1].OutputSource = source;
                 filters[i].InputSource = source;
             }

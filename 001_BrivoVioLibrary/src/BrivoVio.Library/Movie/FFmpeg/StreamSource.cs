@@ -17,9 +17,9 @@ namespace BrivoVio.Library.Movie.FFmpeg
         public bool IsFinal { get; set; }
     }
 
-    public class ThroughtSource : ISource
+    public class ThroughSource : ISource
     {
-        public ThroughtSource(string targetName)
+        public ThroughSource(string targetName)
         {
             this.LinkLabel = $"[{targetName}]";
             this.Filters = new List<ManagedFilterchain>();
