@@ -68,7 +68,7 @@ public class CourseFinder
                 Sector = sector,
                 Lines = new CoordsRect(sector.Lines.SelectMany(x => new[] { x.A, x.B }).GetLeftTop(), sector.Lines.SelectMany(x => new[] { x.A, x.B }).GetRightBottom()),
             })
-            .Where(normalziedSector => normalziedSector.Lines.IsCollision(samples)).Select(normalizedSector => normalizedSector.Sector)
+            .Where(normalizedSector => normalizedSector.Lines.IsCollision(samples)).Select(normalizedSector => normalizedSector.Sector)
             .ToList();
     }
 }

@@ -202,18 +202,18 @@ internal static class MovieFilterGenerator {
 
             }
 
-            var baseAudioSouce = new FileSource(0, 0) {
+            var baseAudioSource = new FileSource(0, 0) {
                 StreamSpecifier = "a",
             };
-            baseAudioSouce.Filters.Add(new CommonVideoFilterchain("anull"));
-            baseScript.FileSources.Add(baseAudioSouce);
+            baseAudioSource.Filters.Add(new CommonVideoFilterchain("anull"));
+            baseScript.FileSources.Add(baseAudioSource);
 
             //音声の抽出はコストが高いので、ちゃんと必要な軌跡だけ取り出す
             //同じソースから異なるAVFrameGraphにわたしても参照しているレイヤーが同じのため、うまく機能してくれない。だから発ソース辺りをAudioFilterGraphはつける
-            var addAudioSouce = new FileSource(addScript.FileSources[0].VideoIndex, 1);
+            var addAudioSource = new FileSource(addScript.FileSources[0].VideoIndex, 1);
             if(isMixAudio) {
-                addAudioSouce.Filters.Add(new CommonVideoFilterchain("anull"));
-                baseScript.FileSources.Add(addAudioSouce);
+                addAudioSource.Filters.Add(new CommonVideoFilterchain("anull"));
+                baseScript.FileSources.Add(addAudioSource);
             }
 
             //追加
@@ -227,10 +227,10 @@ internal static class MovieFilterGenerator {
             baseScript.Filtergraphs.Add(concatFilter);
 
             var audioOutputFilter = new ThroughSource("audio-output");
-            var nopAudioFilter = new CommonVideoFiltergraph(baseAudioSouce, audioOutputFilter) { Name = "anull" };
+            var nopAudioFilter = new CommonVideoFiltergraph(baseAudioSource, audioOutputFilter) { Name = "anull" };
 
             if(isMixAudio) {
-                var audioMix = new OverlayFilter("amix", baseAudioSouce, addAudioSouce, audioOutputFilter);
+                var audioMix = new OverlayFilter("amix", baseAudioSource, addAudioSource, audioOutputFilter);
                 baseScript.Filtergraphs.Add(audioMix);
             } else {
                 baseScript.Filtergraphs.Add(nopAudioFilter);

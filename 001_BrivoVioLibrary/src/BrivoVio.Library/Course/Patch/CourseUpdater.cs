@@ -99,7 +99,7 @@ public class CourseUpdater
         var controlLineLocationRootPath = System.IO.Path.Combine(options.CompatiblePath, options.ControlLineFolderName.ToLowerInvariant());
         var coursePackageLocationRootPath = System.IO.Path.Combine(options.CompatiblePath, options.CourseFolderName.ToLowerInvariant());
 
-        var sccussCount = 0;
+        var successCount = 0;
 
         foreach (var directories in Directory.EnumerateDirectories(sourcePath))
         {
@@ -146,21 +146,21 @@ public class CourseUpdater
 
                         File.Move(file, movePath);
                     }
-                    sccussCount++;
+                    successCount++;
                 }
             }
         }
 
-        return sccussCount;
+        return successCount;
     }
 
-    private PatchInstruction ConvertToInstruction(System.IO.Compression.ZipArchiveEntry entry, string archviePath)
+    private PatchInstruction ConvertToInstruction(System.IO.Compression.ZipArchiveEntry entry, string archivePath)
     {
         var countryName = Path.GetDirectoryName(entry.FullName).ToUpperInvariant();
         var name = TrimPrefix(Path.GetFileNameWithoutExtension(entry.Name));
 
         // 上書きのフラグチェック 
-        var patch = new PatchInstruction(archviePath, countryName, name, entry.FullName, false);
+        var patch = new PatchInstruction(archivePath, countryName, name, entry.FullName, false);
 
         if (this._importer.IsCoursePackageExists(name, countryName))
         {
