@@ -83,7 +83,7 @@ namespace BrivoVio.Library.Course
 
             #region コースライン
 
-            var u1 = (int)Math.Min(width, height);
+            var u1 = Math.Min(width, height);
             var strokeWidth = Math.Max(u1 * 0.0125f, 2f);
 
             //// コースなので太く表示する

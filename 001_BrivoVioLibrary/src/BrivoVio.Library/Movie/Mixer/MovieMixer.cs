@@ -137,10 +137,10 @@ namespace BrivoVio.Library.Movie.Mixer
             {
                 paramsContainer.MeterParams.AccelerometerRect = getRect(accelerometerHud, _options);
                 paramsContainer.MeterParams.AccelerometerBaseImagePath = Path.Combine(accelerometerHud.MeterDirectory, "background.png");
-                paramsContainer.MeterParams.Diameter = (int)accelerometerHud.GetDiameterPx(_options.VideoWidth);
+                paramsContainer.MeterParams.Diameter = accelerometerHud.GetDiameterPx(_options.VideoWidth);
                 paramsContainer.MeterParams.PointCircleColor = accelerometerHud.MeterOptions.PointCircleColor;
-                paramsContainer.MeterParams.TrajectoryDiameter = (int)accelerometerHud.GetTrajectoryDiameterPx(_options.VideoWidth);
-                paramsContainer.MeterParams.TrajectoryMinDiameter = (int)accelerometerHud.GetTrajectoryDiameterMinPx(_options.VideoWidth);
+                paramsContainer.MeterParams.TrajectoryDiameter = accelerometerHud.GetTrajectoryDiameterPx(_options.VideoWidth);
+                paramsContainer.MeterParams.TrajectoryMinDiameter = accelerometerHud.GetTrajectoryDiameterMinPx(_options.VideoWidth);
                 paramsContainer.MeterParams.TrajectoryCircleColor = accelerometerHud.MeterOptions.TrajectoryCircleColor;
                 paramsContainer.MeterParams.TrajectoryCircleEndColor = accelerometerHud.MeterOptions.TrajectoryCircleEndColor;
                 paramsContainer.MeterParams.TrajectoryCount = 10;
