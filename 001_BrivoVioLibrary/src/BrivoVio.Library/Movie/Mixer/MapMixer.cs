@@ -85,13 +85,13 @@ namespace BrivoVio.Library.Movie.Mixer
                             .ConvertFromBasePoint(_renderer.ConvertGlobalCoordinateToPoint(next.Position), area, width, height, scale);
 
                         plotCount += ((double)container.MapParams.MapFps - container.GpsRate) / container.GpsRate;
-                        var reno = (int)plotCount;
+                        var fillCount = (int)plotCount;
                         var splineX = MathNet.Numerics.Interpolation.LinearSpline
-                            .InterpolateSorted(new double[] { 0, reno + 1 }, new double[] { from.X, to.X });
+                            .InterpolateSorted(new double[] { 0, fillCount + 1 }, new double[] { from.X, to.X });
                         var splineY = MathNet.Numerics.Interpolation.LinearSpline
-                            .InterpolateSorted(new double[] { 0, reno + 1 }, new double[] { from.Y, to.Y });
+                            .InterpolateSorted(new double[] { 0, fillCount + 1 }, new double[] { from.Y, to.Y });
 
-                        for (int scene = 1; scene <= reno; scene++)
+                        for (int scene = 1; scene <= fillCount; scene++)
                         {
                             container.MapParams.MapPlots.Add(new PackablePoint(
                                     (int)Math.Round(splineX.Interpolate(scene)),
