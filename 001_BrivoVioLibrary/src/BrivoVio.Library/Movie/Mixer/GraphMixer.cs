@@ -184,7 +184,7 @@ namespace BrivoVio.Library.Movie.Mixer
             // border color
             using var borderPaint = new SKPaint
             {
-                Color = new SKColor(255, 255, 255, 128 / 2 * 2),
+                Color = new SKColor(255, 255, 255, 128),
                 StrokeWidth = mainStrokeWidth + 1f,
                 IsAntialias = true,
                 Style = SKPaintStyle.Stroke,
