@@ -77,7 +77,7 @@ public class CourseTests
         for (var i = 0; i < expected.Lines.Count; i++) AssertSameLine(expected.Lines[i], actual.Lines[i]);
     }
 
-    // ---- 1. course database ----
+    // ---- course database ----
 
     [Fact]
     public async Task Repository_loads_courses_and_user_lines_as_the_app_selects_them()
@@ -177,7 +177,7 @@ public class CourseTests
         await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => new CourseCompatibleRepository(o).LoadCoursePackageAsync("Square", " "));
     }
 
-    // ---- 2. courses and sector lines near a track ----
+    // ---- courses and sector lines near a track ----
 
     [Fact]
     public async Task Finder_finds_the_course_and_sector_lines_the_track_runs_in()
@@ -208,7 +208,7 @@ public class CourseTests
         Assert.Same(crossed, Assert.Single(found));
     }
 
-    // ---- 3. saving lines ----
+    // ---- saving lines ----
 
     [Fact]
     public async Task Exporter_saves_lines_that_load_back_with_the_same_coordinates()
@@ -245,7 +245,7 @@ public class CourseTests
         AssertSameLines(sector, Assert.Single(await repo.LoadUserDefinedSectorLinesAsync()));
     }
 
-    // ---- 4. course update packages ----
+    // ---- course update packages ----
 
     private static string Zip(string folder, params (string Name, string Text)[] entries)
     {
@@ -338,7 +338,7 @@ public class CourseTests
         Assert.True(File.Exists(Path.Combine(source, "JPN", "readme.txt")));
     }
 
-    // ---- 5. map images ----
+    // ---- map images ----
 
     private static CoursePackage SquareCourse() => new() { Name = "Square", CountryCode = "JPN", Coordinates = { Corners.ToList() } };
 
