@@ -44,16 +44,16 @@ namespace BrivoVio.Library.Movie.Mixer
                 container.MapParams.MapPlots.AddRange(Enumerable.Repeat(new PackablePoint(-1, -1), beforeMarginFrame));
             }
 
-            int scale = 1;
+            int stroke = 1;
             var path = container.MapParams.MapImagePath;
             Common.Area2d area;
             if (course?.Coordinates.Any() == true)
             {
-                area = _renderer.GenerateMapImageFromCourse(course, width, height, scale, path);
+                area = _renderer.GenerateMapImageFromCourse(course, width, height, stroke, path);
             }
             else
             {
-                area = _renderer.GenerateMapImageFromRecord(rows, width, height, scale, path);
+                area = _renderer.GenerateMapImageFromRecord(rows, width, height, stroke, path);
             }
 
             var isFirst = false;
@@ -73,7 +73,7 @@ namespace BrivoVio.Library.Movie.Mixer
                     var next = rows[Math.Min(rows.Count - 1, index + 1)];
 
                     var from = CourseBitmapRendererSkia
-                        .ConvertFromBasePoint(_renderer.ConvertGlobalCoordinateToPoint(row.Position), area, width, height, scale);
+                        .ConvertFromBasePoint(_renderer.ConvertGlobalCoordinateToPoint(row.Position), area, width, height, stroke);
 
                     var point = new PackablePoint((int)Math.Round(from.X), (int)Math.Round(from.Y));
                     container.MapParams.MapPlots.Add(point);
@@ -82,7 +82,7 @@ namespace BrivoVio.Library.Movie.Mixer
                     if (container.GpsRate < container.MapParams.MapFps)
                     {
                         var to = CourseBitmapRendererSkia
-                            .ConvertFromBasePoint(_renderer.ConvertGlobalCoordinateToPoint(next.Position), area, width, height, scale);
+                            .ConvertFromBasePoint(_renderer.ConvertGlobalCoordinateToPoint(next.Position), area, width, height, stroke);
 
                         plotCount += ((double)container.MapParams.MapFps - container.GpsRate) / container.GpsRate;
                         var fillCount = (int)plotCount;
