@@ -11,7 +11,7 @@ using BrivoVio.Library.Extension;
 
 namespace BrivoVio.Library.Movie;
 internal static class MovieFilterGenerator {
-        public static ScriptDefnition GenerateScriptDefnition(MovieMixerOptions options, int videoIndex) {
+        public static ScriptDefinition GenerateScriptDefinition(MovieMixerOptions options, int videoIndex) {
             if(options == null) {
                 throw new ArgumentNullException(nameof(options));
             }
@@ -19,7 +19,7 @@ internal static class MovieFilterGenerator {
             if(targetVideo == null) {
                 throw new ArgumentOutOfRangeException(nameof(videoIndex));
             }
-            ScriptDefnition scriptDefnition = new() {
+            ScriptDefinition scriptDefinition = new() {
                 OutputFilePath = options.OutputFilePath,
             };
 
@@ -28,14 +28,14 @@ internal static class MovieFilterGenerator {
                 FileName = targetVideo.VideoPath,
                 StreamSpecifier = "v",
             };
-            scriptDefnition.FileSources.Add(source);
+            scriptDefinition.FileSources.Add(source);
 
             var lastSourceTime = targetVideo.StartLineTime + targetVideo.SectorOffset - options.BeforeMargin;
             source.LoadParameters.Add($"ss {lastSourceTime.TotalSeconds.ToString(CultureInfo.InvariantCulture)}");
             var lastSourceLength = targetVideo.ContentLength + options.AfterMargin + options.BeforeMargin - targetVideo.SectorOffset;
             source.LoadParameters.Add($"t {lastSourceLength.TotalSeconds.ToString(CultureInfo.InvariantCulture)}");
 
-            scriptDefnition.AfterArguments.AddPair("t", lastSourceLength.TotalSeconds.ToString(CultureInfo.InvariantCulture));
+            scriptDefinition.AfterArguments.AddPair("t", lastSourceLength.TotalSeconds.ToString(CultureInfo.InvariantCulture));
 
             //まず前提としてリサイズをする
             var firstScale = new CommonVideoFilterchain("scale", $"{options.VideoWidth}");
@@ -54,7 +54,7 @@ internal static class MovieFilterGenerator {
             filterSource.Filters.Add(new CommonVideoFilterchain("null"));
             filterSource.LoadParameters.Add($"f lavfi");
             filterSource.LoadParameters.Add($"t {lastSourceLength.TotalSeconds.ToString(CultureInfo.InvariantCulture)}");
-            scriptDefnition.FileSources.Add(filterSource);
+            scriptDefinition.FileSources.Add(filterSource);
             var frei0rFilter = new CommonVideoFilterchain("frei0r", "brivovio");
             frei0rFilter.Parameters.AddPair(targetVideo.ContainerPath.Frei0rEscape(), "");
             filterSource.Filters.Add(frei0rFilter);
@@ -86,7 +86,7 @@ internal static class MovieFilterGenerator {
                                     StreamSpecifier = "v",
                                 };
                                 pipSource.LoadParameters.Add($"ss {(pipLayout.VideoSeekTime + targetVideo.SectorOffset - options.BeforeMargin).TotalSeconds.ToString(CultureInfo.InvariantCulture)}");
-                                scriptDefnition.FileSources.Add(pipSource);
+                                scriptDefinition.FileSources.Add(pipSource);
                                 var fillFilter = new CommonVideoFilterchain("fillborders");
                                 fillFilter.Parameters.AddPair("left", "1");
                                 fillFilter.Parameters.AddPair("top", "1");
@@ -120,7 +120,7 @@ internal static class MovieFilterGenerator {
                                 FileName = edit.SpecificPath,
                             };
                             stillSource.LoadParameters.Add("loop 1");
-                            scriptDefnition.FileSources.Add(stillSource);
+                            scriptDefinition.FileSources.Add(stillSource);
                             stillSource.Filters.Add(scaleFilter);
                             var stillFilter = new OverlayFilter() {
                                 OverlayInputSource = stillSource,
@@ -159,7 +159,7 @@ internal static class MovieFilterGenerator {
             }
 
             lastFilters.ToChain(source);
-            scriptDefnition.Filtergraphs.AddRange(lastFilters);
+            scriptDefinition.Filtergraphs.AddRange(lastFilters);
 
             var lastSource = new StreamSource("last-source") {
                 IsFinal = true,
@@ -169,17 +169,17 @@ internal static class MovieFilterGenerator {
             if(lastFilters.Count >= 1) {
                 lastFilters[lastFilters.Count - 1].OutputSource = lastSource;
             } else {
-                scriptDefnition.Filtergraphs.Add(new CommonVideoFiltergraph(source, lastSource) { Name = "null" });
+                scriptDefinition.Filtergraphs.Add(new CommonVideoFiltergraph(source, lastSource) { Name = "null" });
             }
 
-            return scriptDefnition;
+            return scriptDefinition;
         }
 
-        public static void Concat(this ScriptDefnition baseScript, ScriptDefnition addScript, bool isVerticalStack, bool isMixAudio) {
+        public static void Concat(this ScriptDefinition baseScript, ScriptDefinition addScript, bool isVerticalStack, bool isMixAudio) {
             var culture = CultureInfo.InvariantCulture;
             var srcId = baseScript.FileSources.Max(x => x.VideoIndex) + 1;
-            var baseConcatFilterStart = new ThroughtSource("__concat-baseScript");
-            var addConcatFilterStart = new ThroughtSource("__concat-addScript");
+            var baseConcatFilterStart = new ThroughSource("__concat-baseScript");
+            var addConcatFilterStart = new ThroughSource("__concat-addScript");
 
             //追加前スクリプトに貼る
             if(baseScript.Filtergraphs.First(x => x.GetAllOutputSources().Any(a => a.IsFinal)) is ManagedFiltergraph graph) {
@@ -202,22 +202,22 @@ internal static class MovieFilterGenerator {
 
             }
 
-            var baseAudioSouce = new FileSource(0, 0) {
+            var baseAudioSource = new FileSource(0, 0) {
                 StreamSpecifier = "a",
             };
-            baseAudioSouce.Filters.Add(new CommonVideoFilterchain("anull"));
-            baseScript.FileSources.Add(baseAudioSouce);
+            baseAudioSource.Filters.Add(new CommonVideoFilterchain("anull"));
+            baseScript.FileSources.Add(baseAudioSource);
 
             //音声の抽出はコストが高いので、ちゃんと必要な軌跡だけ取り出す
             //同じソースから異なるAVFrameGraphにわたしても参照しているレイヤーが同じのため、うまく機能してくれない。だから発ソース辺りをAudioFilterGraphはつける
-            var addAudioSouce = new FileSource(addScript.FileSources[0].VideoIndex, 1);
+            var addAudioSource = new FileSource(addScript.FileSources[0].VideoIndex, 1);
             if(isMixAudio) {
-                addAudioSouce.Filters.Add(new CommonVideoFilterchain("anull"));
-                baseScript.FileSources.Add(addAudioSouce);
+                addAudioSource.Filters.Add(new CommonVideoFilterchain("anull"));
+                baseScript.FileSources.Add(addAudioSource);
             }
 
             //追加
-            var videoOutputFilter = new ThroughtSource("video-output");
+            var videoOutputFilter = new ThroughSource("video-output");
             var concatFilter = new OverlayFilter() {
                 Name = isVerticalStack ? "vstack" : "hstack",
                 InputSource = baseConcatFilterStart,
@@ -226,11 +226,11 @@ internal static class MovieFilterGenerator {
             };
             baseScript.Filtergraphs.Add(concatFilter);
 
-            var audioOutputFilter = new ThroughtSource("audio-output");
-            var nopAudioFilter = new CommonVideoFiltergraph(baseAudioSouce, audioOutputFilter) { Name = "anull" };
+            var audioOutputFilter = new ThroughSource("audio-output");
+            var nopAudioFilter = new CommonVideoFiltergraph(baseAudioSource, audioOutputFilter) { Name = "anull" };
 
             if(isMixAudio) {
-                var audioMix = new OverlayFilter("amix", baseAudioSouce, addAudioSouce, audioOutputFilter);
+                var audioMix = new OverlayFilter("amix", baseAudioSource, addAudioSource, audioOutputFilter);
                 baseScript.Filtergraphs.Add(audioMix);
             } else {
                 baseScript.Filtergraphs.Add(nopAudioFilter);
@@ -254,8 +254,8 @@ internal static class MovieFilterGenerator {
         }
 
         ///<summary>継承音声で再生できない時は明示的にマッピングしてください // override audio by explicit mapping</summary>
-        public static void UseExplicitMapping(this ScriptDefnition baseScript, ISource audioSource) {
-            var videoOutputFilter = new ThroughtSource("video-output");
+        public static void UseExplicitMapping(this ScriptDefinition baseScript, ISource audioSource) {
+            var videoOutputFilter = new ThroughSource("video-output");
 
             if(baseScript.Filtergraphs.First(x => x.GetAllOutputSources().Any(a => a.IsFinal)) is ManagedFiltergraph graph) {
                 graph.OutputSource = videoOutputFilter;
@@ -271,7 +271,7 @@ internal static class MovieFilterGenerator {
                 }
             }
 
-            var audioOutputFilter = new ThroughtSource("audio-output");
+            var audioOutputFilter = new ThroughSource("audio-output");
 
             var nopAudioFilter = new CommonVideoFiltergraph(audioSource, audioOutputFilter) { Name = "anull" };
 
@@ -295,7 +295,7 @@ internal static class MovieFilterGeneratorExtension {
                 filters[0].InputSource = input;
             }
             for(int i = 1; i < filters.Count; i++) {
-                var source = new ThroughtSource($"chain-source-{random.Next(1000, 9999)}");
+                var source = new ThroughSource($"chain-source-{random.Next(1000, 9999)}");
                 filters[i - 1].OutputSource = source;
                 filters[i].InputSource = source;
             }
