@@ -38,11 +38,11 @@ namespace BrivoVio.Library.Gps.VideoLink2
                         coordinates = new GlobalCoordinates(new Angle(ToDegress(item[16], item[15])), new Angle(ToDegress(item[14], item[13])));
                     }
 
-                    float geoidHeight = float.Parse(string.IsNullOrWhiteSpace(item[7]) ? "0" : item[7], CultureInfo.InvariantCulture);
-                    Angle ageOfDiffCorr = new Angle(float.Parse(string.IsNullOrWhiteSpace(item[8]) ? "0" : item[8], CultureInfo.InvariantCulture));
-                    float speedOverGround = string.IsNullOrEmpty(item[10]) ? 0 : float.Parse(item[10], CultureInfo.InvariantCulture);
+                    float speed = float.Parse(string.IsNullOrWhiteSpace(item[7]) ? "0" : item[7], CultureInfo.InvariantCulture);
+                    Angle angle = new Angle(float.Parse(string.IsNullOrWhiteSpace(item[8]) ? "0" : item[8], CultureInfo.InvariantCulture));
+                    float magneticVariation = string.IsNullOrEmpty(item[10]) ? 0 : float.Parse(item[10], CultureInfo.InvariantCulture);
 
-                    r = new GprmcRow(dateTime, coordinates, geoidHeight, ageOfDiffCorr, speedOverGround);
+                    r = new GprmcRow(dateTime, coordinates, speed, angle, magneticVariation);
                 }
                 catch (Exception e)
                 {
@@ -56,14 +56,14 @@ namespace BrivoVio.Library.Gps.VideoLink2
 
         internal static double GprmcLatitudeToDegrees(string gprmcLatitude, string flag)
         {
-            string[] longitudeArray = gprmcLatitude.Split('.');//2572.00874
-            double longitudeDegrees = double.Parse(longitudeArray[0].Substring(0, longitudeArray[0].Length - 2), System.Globalization.CultureInfo.InvariantCulture);//25
+            string[] latitudeArray = gprmcLatitude.Split('.');//2572.00874
+            double latitudeDegrees = double.Parse(latitudeArray[0].Substring(0, latitudeArray[0].Length - 2), System.Globalization.CultureInfo.InvariantCulture);//25
 
-            double longitudeTemp = double.Parse(longitudeArray[0].Substring(longitudeArray[0].Length - 2), System.Globalization.CultureInfo.InvariantCulture) / 60.0;//	72.00874
+            double latitudeTemp = double.Parse(latitudeArray[0].Substring(latitudeArray[0].Length - 2), System.Globalization.CultureInfo.InvariantCulture) / 60.0;//	72.00874
 
-            double pointTemp = double.Parse("0." + longitudeArray[1], System.Globalization.CultureInfo.InvariantCulture) / 60.0;
+            double pointTemp = double.Parse("0." + latitudeArray[1], System.Globalization.CultureInfo.InvariantCulture) / 60.0;
 
-            double resultTemp = longitudeDegrees + longitudeTemp + pointTemp;
+            double resultTemp = latitudeDegrees + latitudeTemp + pointTemp;
             if (flag != "N")
                 return resultTemp * -1.0;
             return resultTemp;
@@ -71,15 +71,15 @@ namespace BrivoVio.Library.Gps.VideoLink2
 
         internal static double GprmcLongitudeToDegrees(string gprmcLongitude, string flag)
         {
-            string[] latitudeArray = gprmcLongitude.Split('.');//13552.02478
+            string[] longitudeArray = gprmcLongitude.Split('.');//13552.02478
 
-            double latitudeDegrees = double.Parse(latitudeArray[0].Substring(0, latitudeArray[0].Length - 2), System.Globalization.CultureInfo.InvariantCulture);
+            double longitudeDegrees = double.Parse(longitudeArray[0].Substring(0, longitudeArray[0].Length - 2), System.Globalization.CultureInfo.InvariantCulture);
 
-            double latitudeTemp = double.Parse(latitudeArray[0].Substring(latitudeArray[0].Length - 2), System.Globalization.CultureInfo.InvariantCulture) / 60.0;
+            double longitudeTemp = double.Parse(longitudeArray[0].Substring(longitudeArray[0].Length - 2), System.Globalization.CultureInfo.InvariantCulture) / 60.0;
 
-            double pointTemp = double.Parse("0." + latitudeArray[1], System.Globalization.CultureInfo.InvariantCulture) / 60.0;
+            double pointTemp = double.Parse("0." + longitudeArray[1], System.Globalization.CultureInfo.InvariantCulture) / 60.0;
 
-            double resultTemp = latitudeDegrees + latitudeTemp + pointTemp;
+            double resultTemp = longitudeDegrees + longitudeTemp + pointTemp;
             if (flag != "E")
                 return resultTemp * -1.0;
             return resultTemp;
