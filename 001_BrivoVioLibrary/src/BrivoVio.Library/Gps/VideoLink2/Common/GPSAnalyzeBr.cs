@@ -76,7 +76,7 @@ internal class GPSAnalyzeBr
         string outTime = "0";
         double condTimer = 0;
         double crossTimer = 0;
-        string condDist = "0";
+        string maxSpeed = "0";
         int gpsCnt = 0;
         double courseDistance = 0;
         double courseTotalDistance = 0;
@@ -127,7 +127,7 @@ internal class GPSAnalyzeBr
                     courseDistance = lastGprmcRow.Speed / (3600 * gpsRate) - lastGprmcRow.Speed / (3600 * gpsRate) * dist;
                     courseTotalDistance = courseDistance;
 
-                    condDist = "0";
+                    maxSpeed = "0";
                     outTime = passedtimer.ToString("000000.000", Culture);
                     condTimer = passedtimer;
                     crossTimer = passedtimer;
@@ -151,7 +151,7 @@ internal class GPSAnalyzeBr
             }
 
             if (rideIn &&
-                double.Parse(condDist, Culture) > 0)//スタート
+                double.Parse(maxSpeed, Culture) > 0)//スタート
             {
                 for (var i = 0; i < pSecStart.Count; i++)
                 {
@@ -220,7 +220,7 @@ internal class GPSAnalyzeBr
                         condTimer,
                         passedtimer);
 
-                    curRow[(int)RPT_CsvInfo.LapDist] = Math.Round(double.Parse(condDist, Culture) * 1.852, 2, MidpointRounding.AwayFromZero).ToString("0.00", Culture);
+                    curRow[(int)RPT_CsvInfo.LapDist] = Math.Round(double.Parse(maxSpeed, Culture) * 1.852, 2, MidpointRounding.AwayFromZero).ToString("0.00", Culture);
                     //通過ライン～点迄の距離割合を計算
                     double dist = getControlLineCrossDistance(
                         pStart,
@@ -280,7 +280,7 @@ internal class GPSAnalyzeBr
                              lastGprmcRow.Speed / (
                              3600 * gpsRate) * dist;
                         courseTotalDistance = courseDistance;
-                        condDist = "0";
+                        maxSpeed = "0";
                         outTime = lastGprmcRow.Date.ToLocalTime().ToString("HHmmss\\.ffff", CultureInfo.InvariantCulture);
                         condTimer = passedtimer; //ラップタイム
                         startLoc = fCounter;     //スタート行番号
@@ -294,9 +294,9 @@ internal class GPSAnalyzeBr
             }
             courseTotalDistance += lastGprmcRow.Speed / (3600 * gpsRate);
             courseDistance += lastGprmcRow.Speed / (3600 * gpsRate);
-            if (double.Parse(condDist, Culture) < lastGprmcRow.Speed)
+            if (double.Parse(maxSpeed, Culture) < lastGprmcRow.Speed)
             {
-                condDist = lastGprmcRow.Speed.ToString(Culture);
+                maxSpeed = lastGprmcRow.Speed.ToString(Culture);
             }
         }
 
@@ -319,8 +319,8 @@ internal class GPSAnalyzeBr
 
         TimeSpan timeSpan1 = new TimeSpan(0, ret_time1.Hour, ret_time1.Minute, ret_time1.Second, ret_time1.Millisecond);
 
-        DateTime startDateTime = ret_time2 - timeSpan1;
-        return convertOutputTime(startDateTime);
+        DateTime resultTime = ret_time2 - timeSpan1;
+        return convertOutputTime(resultTime);
     }
 
     /// <summary>
@@ -347,23 +347,23 @@ internal class GPSAnalyzeBr
 
     private static DateTime convertDateTime(string time, string format)
     {
-        int mmFlag = 0;
-        int hhFlag = 0;
-        int nnFlag = int.Parse(time[4..6], Culture);
-        if (nnFlag > 59)
+        int iMin = 0;
+        int iHour = 0;
+        int iSec = int.Parse(time[4..6], Culture);
+        if (iSec > 59)
         {
-            nnFlag -= 60;
-            mmFlag++;
+            iSec -= 60;
+            iMin++;
         }
-        mmFlag += int.Parse(time[2..4], Culture);
-        if (mmFlag > 59)
+        iMin += int.Parse(time[2..4], Culture);
+        if (iMin > 59)
         {
-            mmFlag -= 60;
-            hhFlag++;
+            iMin -= 60;
+            iHour++;
         }
-        hhFlag += int.Parse(time[0..2], Culture);
+        iHour += int.Parse(time[0..2], Culture);
 
-        string convertedTimeString = string.Format(Culture, "{0:00}", hhFlag) + string.Format(Culture, "{0:00}", mmFlag) + string.Format(Culture, "{0:00}", nnFlag) + time[6..];
+        string convertedTimeString = string.Format(Culture, "{0:00}", iHour) + string.Format(Culture, "{0:00}", iMin) + string.Format(Culture, "{0:00}", iSec) + time[6..];
 
         DateTime convertedDateTime = DateTime.ParseExact(convertedTimeString, format, Culture, DateTimeStyles.None);
 
@@ -448,30 +448,30 @@ internal class GPSAnalyzeBr
         double i0002 = double.Parse((tmp[0][..(tmp[0].Length - 2)]), Culture);
         double i0102 = double.Parse((tmp[0][(tmp[0].Length - 2)..]), Culture) / 60;
         double i0104 = double.Parse("0." + tmp[1], Culture) / 60;
-        double i0202; double i0204; double lat; double log;
+        double i0202; double i0204; double lon; double lat;
         string wkI3tmp1 = (tmp2[0]);
         double i0201 = double.Parse((wkI3tmp1[..(wkI3tmp1.Length - 2)]), Culture);
 
         i0202 = double.Parse((tmp2[0][(tmp2[0].Length - 2)..]), Culture) / 60;
         i0204 = double.Parse("0." + tmp2[1], Culture) / 60;
-        lat = i0002 + i0102 + i0104;
-        log = i0201 + i0202 + i0204;
+        lon = i0002 + i0102 + i0104;
+        lat = i0201 + i0202 + i0204;
 
         isSsouthLatitude = false;
         isWestLongitude = false;
 
         if (points[4] == "S")
         {
-            log = 90 - log;
+            lat = 90 - lat;
             isSsouthLatitude = true;
         }
         if (points[6] == "W")
         {
-            lat = 180 - lat;
+            lon = 180 - lon;
             isWestLongitude = true;
         }
 
-        return new DPoint(lat, log);
+        return new DPoint(lon, lat);
     }
     #endregion //GPS解析データ取得用メソッド
 
