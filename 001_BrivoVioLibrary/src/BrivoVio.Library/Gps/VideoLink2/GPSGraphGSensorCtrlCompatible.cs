@@ -92,7 +92,7 @@ namespace BrivoVio.Library.Gps.VideoLink2
                 return (0d, 0d);
             }
 
-            double xVal = (double)System.Math.Round((decimal)(P.X - maxY) / (decimal)sharedDrawer.GSensorLength * 4.0M, 2, System.MidpointRounding.AwayFromZero);
+            double xVal = (double)System.Math.Round((decimal)(P.X - centerX) / (decimal)sharedDrawer.GSensorLength * 4.0M, 2, System.MidpointRounding.AwayFromZero);
             double yVal = (double)System.Math.Round((decimal)(P.Y - centerY) / (decimal)sharedDrawer.GSensorLength * 4.0M, 2, System.MidpointRounding.AwayFromZero);
             return (xVal, yVal);
         }
