@@ -387,14 +387,14 @@ internal class GPSAnalyzeBr
         GlobalCoordinates lastPosition = prePoints.Position;
         GlobalCoordinates nowPosition = points.Position;
 
-        double cPx1 = (double)pCtrlStart.X;
-        double cPy1 = (double)pCtrlStart.Y;
-        double pCPvx = (double)pCtrlEnd.X - cPx1;
-        double pCPvy = (double)pCtrlEnd.Y - cPy1;
-        double plLong = (double)lastPosition.Longitude.Degrees;
-        double plLat = (double)lastPosition.Latitude.Degrees;
-        double pllPvx = (double)nowPosition.Longitude.Degrees - plLong;
-        double pllPvy = (double)nowPosition.Latitude.Degrees - plLat;
+        double cPx1 = pCtrlStart.X;
+        double cPy1 = pCtrlStart.Y;
+        double pCPvx = pCtrlEnd.X - cPx1;
+        double pCPvy = pCtrlEnd.Y - cPy1;
+        double plLong = lastPosition.Longitude.Degrees;
+        double plLat = lastPosition.Latitude.Degrees;
+        double pllPvx = nowPosition.Longitude.Degrees - plLong;
+        double pllPvy = nowPosition.Latitude.Degrees - plLat;
         double vxy = pllPvx * pCPvy - pCPvx * pllPvy;
         double CPxy = plLong - cPx1;
         double CPyx = plLat - cPy1;

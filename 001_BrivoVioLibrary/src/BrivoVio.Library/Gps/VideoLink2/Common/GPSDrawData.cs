@@ -11,12 +11,12 @@ internal static class GPSDrawData
         // Calc
         double cPx1 = BaseStart.X;
         double cPy1 = BaseStart.Y;
-        double pCPvx = (double)BaseEnd.X - cPx1;
-        double pCPvy = (double)BaseEnd.Y - cPy1;
+        double pCPvx = BaseEnd.X - cPx1;
+        double pCPvy = BaseEnd.Y - cPy1;
         double plLong = TargetStart.X;
         double plLat = TargetStart.Y;
-        double pllPvx = (double)TargetEnd.X - plLong;
-        double pllPvy = (double)TargetEnd.Y - plLat;
+        double pllPvx = TargetEnd.X - plLong;
+        double pllPvy = TargetEnd.Y - plLat;
         double vxy = pllPvx * pCPvy - pCPvx * pllPvy;
         double CPxy = plLong - cPx1;
         double CPyx = plLat - cPy1;

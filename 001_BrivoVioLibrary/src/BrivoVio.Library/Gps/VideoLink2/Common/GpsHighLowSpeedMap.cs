@@ -424,16 +424,16 @@ namespace BrivoVio.Library.Gps.VideoLink2.Common
 			 double	maxGV=4;
 			 if (gv > maxGV) 
 			 {
-				 gv = ( double )maxGV;
+				 gv = maxGV;
 			 }
 			 else if (gv < -maxGV) 
 			 {
-				 gv = ( double )-(maxGV);
+				 gv = -maxGV;
 			 }
 			 int py1 = (int)(( gv/maxGV) * GSensorLength + GSensorCenter.Y);
 
-			 double		angle		   = (double)gpsData.Angle.Degrees;		// 現在点の方位
-			 double		angleBefore 	= (double)prevGpsData.Angle.Degrees;	// 一つ前の点の方位
+			 double		angle		   = gpsData.Angle.Degrees;		// 現在点の方位
+			 double		angleBefore 	= prevGpsData.Angle.Degrees;	// 一つ前の点の方位
 			 double		cornerV		= angle - angleBefore;
 			 if (cornerV > 180 || cornerV < -180)
 			 {
@@ -467,7 +467,7 @@ namespace BrivoVio.Library.Gps.VideoLink2.Common
 			 // ラン＞ｍ・ｖ^2/ｒ
 			 if (rRound != 0)
 			 {
-				 rGV =  ( ( distanceV * distanceV ) / ( double )rRound ) / 9.80665;
+				 rGV =  ( ( distanceV * distanceV ) / rRound ) / 9.80665;
 			 }
 
 			 // modified by 20110719　ポイント送りトレースを改良
@@ -478,11 +478,11 @@ namespace BrivoVio.Library.Gps.VideoLink2.Common
 			 // 最大値を超えた分は最大値に
 			 if (rGV > rMaxGV) 
 			 {
-				 rGV = ( double )rMaxGV;
+				 rGV = rMaxGV;
 			 }
 			 else if (rGV < -rMaxGV) 
 			 {
-				 rGV = ( double )-(rMaxGV);
+				 rGV = -rMaxGV;
 			 }
 			 int px = (int)(( rGV / rMaxGV ) * GSensorLength + GSensorCenter.X) ;
 
@@ -642,11 +642,11 @@ namespace BrivoVio.Library.Gps.VideoLink2.Common
 			 double	maxGV=4;
 			 if (gv > maxGV) 
 			 {
-				 gv = ( double )maxGV;
+				 gv = maxGV;
 			 }
 			 else if (gv < -maxGV) 
 			 {
-				 gv = ( double )-(maxGV);
+				 gv = -maxGV;
 			 }
 			 int py1 = (int)(( gv/maxGV) * GSensorLength + GSensorCenter.Y);
 
@@ -685,7 +685,7 @@ namespace BrivoVio.Library.Gps.VideoLink2.Common
 			 // ラン＞ｍ・ｖ^2/ｒ
 			 if (rRound != 0)
 			 {
-				 rGV =  ( ( distanceV * distanceV ) / ( double )rRound ) / 9.80665;
+				 rGV =  ( ( distanceV * distanceV ) / rRound ) / 9.80665;
 			 }
 
 			 // modified by 20110719　ポイント送りトレースを改良
@@ -696,11 +696,11 @@ namespace BrivoVio.Library.Gps.VideoLink2.Common
 			 // 最大値を超えた分は最大値に
 			 if (rGV > rMaxGV) 
 			 {
-				 rGV = ( double )rMaxGV;
+				 rGV = rMaxGV;
 			 }
 			 else if (rGV < -rMaxGV) 
 			 {
-				 rGV = ( double )-(rMaxGV);
+				 rGV = -rMaxGV;
 			 }
 			 int px = (int)(( rGV / rMaxGV ) * GSensorLength + GSensorCenter.X) ;
 
@@ -836,7 +836,7 @@ namespace BrivoVio.Library.Gps.VideoLink2.Common
 				
 			 r = 12;
 
-			 s = ((double)Angle2 * (double)Math.PI / 180.0);
+			 s = ((double)Angle2 * Math.PI / 180.0);
 				
 			 CicLen_x = r * Math.Cos(s);
 			 CicLen_y = r * Math.Sin(s);
