@@ -17,7 +17,7 @@ namespace BrivoVio.Library.Gps.VideoLink2
 
             foreach (string[] item in list)
             {
-                var row = ++index;
+                ++index;
 
                 GprmcRow r = null;
 

@@ -758,9 +758,7 @@ class GPSAnalyze
 
         double l2 = Math.Sqrt(Math.Pow(diff_x2, 2.0) + Math.Pow(diff_y2, 2.0));
 
-        double x = double.Parse(((decimal)(l2 / l1)).ToString(Culture), Culture);
-
-        return x;
+        return double.Parse(((decimal)(l2 / l1)).ToString(Culture), Culture);
     }
     //少数n桁以下を切り捨て
     public static double ToRoundDown(double dValue, int iDigits)

@@ -365,9 +365,7 @@ internal class GPSAnalyzeBr
 
         string convertedTimeString = string.Format(Culture, "{0:00}", iHour) + string.Format(Culture, "{0:00}", iMin) + string.Format(Culture, "{0:00}", iSec) + time[6..];
 
-        DateTime convertedDateTime = DateTime.ParseExact(convertedTimeString, format, Culture, DateTimeStyles.None);
-
-        return convertedDateTime;
+        return DateTime.ParseExact(convertedTimeString, format, Culture, DateTimeStyles.None);
     }
 
     /// <summary>
