@@ -171,7 +171,7 @@ class GPSAnalyze
                     var recordNo = lapDataList.Count;
                     string[] lapWk = new string[MAX_SECTOR_COUNT];
 
-                    lapWk[0] = lapWk[1] = @"false";// チェックボックス初期化
+                    lapWk[0] = lapWk[1] = CONS_CHECKBOX_FALSE;// チェックボックス初期化
 
                     lapWk[2] = @"filename";// ファイル名（GPSデータファイル名セット）
                     lapWk[3] = recordNo.ToString(@"0000", CultureInfo.InvariantCulture);// 連番（00001,00002,00003・・・）
@@ -251,7 +251,7 @@ class GPSAnalyze
         checkBox.Clear();
         for (int i = 0; i < lapDataList.Count; i++)
         {
-            checkBox.Add(new string[] { @"true", @"false" }); // チェックボックスを初期化;
+            checkBox.Add(new string[] { CONS_CHECKBOX_TRUE, CONS_CHECKBOX_FALSE }); // チェックボックスを初期化;
         }
     }
 
@@ -402,7 +402,7 @@ class GPSAnalyze
                     var recordNo = lapDataList.Count;
                     string[] lapWk = new string[MAX_SECTOR_COUNT];
 
-                    lapWk[0] = lapWk[1] = @"false";// チェックボックス初期化;
+                    lapWk[0] = lapWk[1] = CONS_CHECKBOX_FALSE;// チェックボックス初期化;
 
                     lapWk[2] = @"filename";// ファイル名（GPSデータファイル名セット）
                     lapWk[3] = recordNo.ToString(@"0000", CultureInfo.InvariantCulture);// 連番（00001,00002,00003・・・）
@@ -501,7 +501,7 @@ class GPSAnalyze
         checkBox.Clear();
         for (int i = 0; i < lapDataList.Count; i++)
         {
-            checkBox.Add(new string[] { @"true", @"false" }); // チェックボックスを初期化;
+            checkBox.Add(new string[] { CONS_CHECKBOX_TRUE, CONS_CHECKBOX_FALSE }); // チェックボックスを初期化;
         }
     }
 
