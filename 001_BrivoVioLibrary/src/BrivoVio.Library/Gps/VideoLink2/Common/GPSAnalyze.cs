@@ -835,18 +835,18 @@ class GPSAnalyze
 
         var vPre = DPoint.FromGlobalCoordinates(gprmcRows[gpsTrajectoryIndex - 1].Position);
 
-        double lat1 = vPre.X;
-        double lon1 = vPre.Y;
+        double lon1 = vPre.X;
+        double lat1 = vPre.Y;
 
         var vNow = DPoint.FromGlobalCoordinates(moveObj.Position);
 
-        double lat2 = vNow.X;
-        double lon2 = vNow.Y;
+        double lon2 = vNow.X;
+        double lat2 = vNow.Y;
 
-        var dLat = lat2 - lat1;
         var dLon = lon2 - lon1;
+        var dLat = lat2 - lat1;
 
-        var radian_direct = Math.Atan2(dLat, dLon);
+        var radian_direct = Math.Atan2(dLon, dLat);
 
         double angle_direct = (90 + radian_direct * 180 / Math.PI) * Math.PI / 180;
         double angle_direct2 = -1 * (90 - radian_direct * 180 / Math.PI) * Math.PI / 180;
@@ -857,22 +857,22 @@ class GPSAnalyze
         sinThetaSector = Math.Sin(angle_direct);
         cosThetaSector = Math.Cos(angle_direct);
 
-        double offsetLatSector1 = sectorLength * sinThetaSector;
-        double offsetLonSector1 = sectorLength * cosThetaSector;
+        double offsetLonSector1 = sectorLength * sinThetaSector;
+        double offsetLatSector1 = sectorLength * cosThetaSector;
 
-        double sectorLat1 = offsetLatSector1 + lat2;
         double sectorLon1 = offsetLonSector1 + lon2;
+        double sectorLat1 = offsetLatSector1 + lat2;
 
         sinThetaSector = Math.Sin(angle_direct2);
         cosThetaSector = Math.Cos(angle_direct2);
 
-        double offsetLatSector2 = sectorLength * sinThetaSector;
-        double offsetLonSector2 = sectorLength * cosThetaSector;
+        double offsetLonSector2 = sectorLength * sinThetaSector;
+        double offsetLatSector2 = sectorLength * cosThetaSector;
 
-        double sectorLat2 = offsetLatSector2 + lat2;
         double sectorLon2 = offsetLonSector2 + lon2;
+        double sectorLat2 = offsetLatSector2 + lat2;
 
-        return new GlobalCoordinateLine(new DPoint(sectorLat1, sectorLon1).ToGlobalCoordinates(), new DPoint(sectorLat2, sectorLon2).ToGlobalCoordinates());
+        return new GlobalCoordinateLine(new DPoint(sectorLon1, sectorLat1).ToGlobalCoordinates(), new DPoint(sectorLon2, sectorLat2).ToGlobalCoordinates());
     }
 
     public static int GetGPSTrajectoryIndex(double distance, int startIndex, GprmcCollection gprmcRows)
