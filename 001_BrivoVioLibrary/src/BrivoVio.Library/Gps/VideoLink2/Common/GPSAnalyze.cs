@@ -171,7 +171,7 @@ class GPSAnalyze
                     var recordNo = lapDataList.Count;
                     string[] lapWk = new string[MAX_SECTOR_COUNT];
 
-                    lapWk[0] = lapWk[1] = @"false";// チェックボックス初期化
+                    lapWk[0] = lapWk[1] = CONS_CHECKBOX_FALSE;// チェックボックス初期化
 
                     lapWk[2] = @"filename";// ファイル名（GPSデータファイル名セット）
                     lapWk[3] = recordNo.ToString(@"0000", CultureInfo.InvariantCulture);// 連番（00001,00002,00003・・・）
@@ -251,7 +251,7 @@ class GPSAnalyze
         checkBox.Clear();
         for (int i = 0; i < lapDataList.Count; i++)
         {
-            checkBox.Add(new string[] { @"true", @"false" }); // チェックボックスを初期化;
+            checkBox.Add(new string[] { CONS_CHECKBOX_TRUE, CONS_CHECKBOX_FALSE }); // チェックボックスを初期化;
         }
     }
 
@@ -402,7 +402,7 @@ class GPSAnalyze
                     var recordNo = lapDataList.Count;
                     string[] lapWk = new string[MAX_SECTOR_COUNT];
 
-                    lapWk[0] = lapWk[1] = @"false";// チェックボックス初期化;
+                    lapWk[0] = lapWk[1] = CONS_CHECKBOX_FALSE;// チェックボックス初期化;
 
                     lapWk[2] = @"filename";// ファイル名（GPSデータファイル名セット）
                     lapWk[3] = recordNo.ToString(@"0000", CultureInfo.InvariantCulture);// 連番（00001,00002,00003・・・）
@@ -501,7 +501,7 @@ class GPSAnalyze
         checkBox.Clear();
         for (int i = 0; i < lapDataList.Count; i++)
         {
-            checkBox.Add(new string[] { @"true", @"false" }); // チェックボックスを初期化;
+            checkBox.Add(new string[] { CONS_CHECKBOX_TRUE, CONS_CHECKBOX_FALSE }); // チェックボックスを初期化;
         }
     }
 
@@ -758,9 +758,7 @@ class GPSAnalyze
 
         double l2 = Math.Sqrt(Math.Pow(diff_x2, 2.0) + Math.Pow(diff_y2, 2.0));
 
-        double x = double.Parse(((decimal)(l2 / l1)).ToString(Culture), Culture);
-
-        return x;
+        return double.Parse(((decimal)(l2 / l1)).ToString(Culture), Culture);
     }
     //少数n桁以下を切り捨て
     public static double ToRoundDown(double dValue, int iDigits)
@@ -837,18 +835,18 @@ class GPSAnalyze
 
         var vPre = DPoint.FromGlobalCoordinates(gprmcRows[gpsTrajectoryIndex - 1].Position);
 
-        double lat1 = vPre.X;
-        double lon1 = vPre.Y;
+        double lon1 = vPre.X;
+        double lat1 = vPre.Y;
 
         var vNow = DPoint.FromGlobalCoordinates(moveObj.Position);
 
-        double lat2 = vNow.X;
-        double lon2 = vNow.Y;
+        double lon2 = vNow.X;
+        double lat2 = vNow.Y;
 
-        var dLat = lat2 - lat1;
         var dLon = lon2 - lon1;
+        var dLat = lat2 - lat1;
 
-        var radian_direct = Math.Atan2(dLat, dLon);
+        var radian_direct = Math.Atan2(dLon, dLat);
 
         double angle_direct = (90 + radian_direct * 180 / Math.PI) * Math.PI / 180;
         double angle_direct2 = -1 * (90 - radian_direct * 180 / Math.PI) * Math.PI / 180;
@@ -859,22 +857,22 @@ class GPSAnalyze
         sinThetaSector = Math.Sin(angle_direct);
         cosThetaSector = Math.Cos(angle_direct);
 
-        double offsetLatSector1 = sectorLength * sinThetaSector;
-        double offsetLonSector1 = sectorLength * cosThetaSector;
+        double offsetLonSector1 = sectorLength * sinThetaSector;
+        double offsetLatSector1 = sectorLength * cosThetaSector;
 
-        double sectorLat1 = offsetLatSector1 + lat2;
         double sectorLon1 = offsetLonSector1 + lon2;
+        double sectorLat1 = offsetLatSector1 + lat2;
 
         sinThetaSector = Math.Sin(angle_direct2);
         cosThetaSector = Math.Cos(angle_direct2);
 
-        double offsetLatSector2 = sectorLength * sinThetaSector;
-        double offsetLonSector2 = sectorLength * cosThetaSector;
+        double offsetLonSector2 = sectorLength * sinThetaSector;
+        double offsetLatSector2 = sectorLength * cosThetaSector;
 
-        double sectorLat2 = offsetLatSector2 + lat2;
         double sectorLon2 = offsetLonSector2 + lon2;
+        double sectorLat2 = offsetLatSector2 + lat2;
 
-        return new GlobalCoordinateLine(new DPoint(sectorLat1, sectorLon1).ToGlobalCoordinates(), new DPoint(sectorLat2, sectorLon2).ToGlobalCoordinates());
+        return new GlobalCoordinateLine(new DPoint(sectorLon1, sectorLat1).ToGlobalCoordinates(), new DPoint(sectorLon2, sectorLat2).ToGlobalCoordinates());
     }
 
     public static int GetGPSTrajectoryIndex(double distance, int startIndex, GprmcCollection gprmcRows)
