@@ -17,7 +17,7 @@ namespace BrivoVio.Library.Movie
         /// <summary>
         /// プレビュー範囲の余白を調整1
         /// </summary>
-        public (TimeSpan LapBeforMargin, TimeSpan LapAfterMargin) CalcMargin(MarginAdjusterOptions options)
+        public (TimeSpan LapBeforeMargin, TimeSpan LapAfterMargin) CalcMargin(MarginAdjusterOptions options)
         {
             var lapBeforeMargin
                 = options.StartLineVideoTime <= this.LapBeforeMarginSeconds ? options.StartLineVideoTime : this.LapBeforeMarginSeconds;
@@ -31,14 +31,14 @@ namespace BrivoVio.Library.Movie
         /// <summary>
         /// プレビュー範囲の余白を調整2
         /// </summary>
-        public (TimeSpan LapBeforMargin, TimeSpan LapAfterMargin) CalcMargin(
+        public (TimeSpan LapBeforeMargin, TimeSpan LapAfterMargin) CalcMargin(
             MarginAdjusterOptions options1, MarginAdjusterOptions options2)
         {
             var result1 = this.CalcMargin(options1);
             var result2 = this.CalcMargin(options2);
 
             var lapBeforeMargin
-                = result1.LapBeforMargin >= result2.LapBeforMargin ? result2.LapBeforMargin : result1.LapBeforMargin;
+                = result1.LapBeforeMargin >= result2.LapBeforeMargin ? result2.LapBeforeMargin : result1.LapBeforeMargin;
             var lapAfterMargin 
                 = result1.LapAfterMargin >= result2.LapAfterMargin ? result2.LapAfterMargin : result1.LapAfterMargin;
 

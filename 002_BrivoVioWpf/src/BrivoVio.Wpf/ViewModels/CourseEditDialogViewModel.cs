@@ -463,7 +463,7 @@ public class CourseEditDialogViewModel : BindableBase, IDialogAware, IDisposable
         }
         var control = new CourseControlLine() { StartLine = startGeometry, FinishLine = finishGeometry };
         var sector = new CourseSector() { Lines = sectors };
-        var (lapSectors, lookaheadSpan) = GpsAnalyzeBridge.AnalyzeFirstLap(control, sector, MainGprmcRows);
+        var (lapSectors, firstLapIndex) = GpsAnalyzeBridge.AnalyzeFirstLap(control, sector, MainGprmcRows);
         if (lapSectors.Count == 0)
         {
             MessageBoxMessenger.Raise(new InformationMessage(Resources.Failed_to_detect_the_trip__Check_correct_adjustment_of_the_control_line_, Resources.Set_from_distance, System.Windows.MessageBoxImage.Error, "ErrorMessage"));
@@ -490,12 +490,12 @@ public class CourseEditDialogViewModel : BindableBase, IDialogAware, IDisposable
                 var uneditedSector = lapSectors.FirstOrDefault(x => x.SectorNumber == editedSector.SectorNumber);
                 if (uneditedSector == null) //追加区間
                 {
-                    var sectorLine = GpsAnalyzeBridge.SectorLineFromGpsIndex(GpsAnalyzeBridge.GetRowsIndexFromDistance(editedSector.Distance, lookaheadSpan, MainGprmcRows), MainGprmcRows);
+                    var sectorLine = GpsAnalyzeBridge.SectorLineFromGpsIndex(GpsAnalyzeBridge.GetRowsIndexFromDistance(editedSector.Distance, firstLapIndex, MainGprmcRows), MainGprmcRows);
                     this.SectorLines.Add(GenerateControllableGeometryLine(editedSector.SectorNumber.ToString(CultureInfo.InvariantCulture), LineCategory.SectorLine, sectorLine.A, sectorLine.B));
                 }
                 else if (uneditedSector.Distance != editedSector.Distance) //編集区間
                 {
-                    var sectorLine = GpsAnalyzeBridge.SectorLineFromGpsIndex(GpsAnalyzeBridge.GetRowsIndexFromDistance(editedSector.Distance, lookaheadSpan, MainGprmcRows), MainGprmcRows);
+                    var sectorLine = GpsAnalyzeBridge.SectorLineFromGpsIndex(GpsAnalyzeBridge.GetRowsIndexFromDistance(editedSector.Distance, firstLapIndex, MainGprmcRows), MainGprmcRows);
                     var rendered = SectorLines.Single(x => x.Name.Value == uneditedSector.SectorNumber.ToString(CultureInfo.InvariantCulture));
                     rendered.A.Value = _renderingHelper.ConvertGlobalCoordinateToPoint(sectorLine.A);
                     rendered.B.Value = _renderingHelper.ConvertGlobalCoordinateToPoint(sectorLine.B);

@@ -213,7 +213,7 @@ namespace BrivoVio.Wpf.ViewModels
                         var movieMixerOptions = new MovieMixerOptions
                         {
                             FilterProcessor = FilterProcessor.CPU,
-                            BeforeMargin = margin.LapBeforMargin,
+                            BeforeMargin = margin.LapBeforeMargin,
                             AfterMargin = margin.LapAfterMargin,
                             TempFolderPath = tempPath,
                             FilterPath = Path.Combine(tempPath, "filter.txt"),
@@ -541,7 +541,7 @@ namespace BrivoVio.Wpf.ViewModels
                 var movieMixerOptions = new MovieMixerOptions
                 {
                     FilterProcessor = FilterProcessor.CPU,
-                    BeforeMargin = margin.LapBeforMargin,
+                    BeforeMargin = margin.LapBeforeMargin,
                     AfterMargin = margin.LapAfterMargin,
                     TempFolderPath = tempPath,
                     FilterPath = Path.Combine(tempPath, "filter.txt"),
