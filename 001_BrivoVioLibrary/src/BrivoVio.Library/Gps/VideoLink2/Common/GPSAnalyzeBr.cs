@@ -441,19 +441,18 @@ internal class GPSAnalyzeBr
     /// <returns></returns>
     public static DPoint convNMEAtoLatLong(string[] points, ref bool isWestLongitude, ref bool isSsouthLatitude)
     {
-        string[] tmp = points[5].Split('.');
-        string[] tmp2 = points[3].Split('.');
-        double i0002 = double.Parse((tmp[0][..(tmp[0].Length - 2)]), Culture);
-        double i0102 = double.Parse((tmp[0][(tmp[0].Length - 2)..]), Culture) / 60;
-        double i0104 = double.Parse("0." + tmp[1], Culture) / 60;
-        double i0202; double i0204; double lon; double lat;
-        string wkI3tmp1 = (tmp2[0]);
-        double i0201 = double.Parse((wkI3tmp1[..(wkI3tmp1.Length - 2)]), Culture);
+        string[] longitude = points[5].Split('.');
+        string[] latitude = points[3].Split('.');
+        double lo1 = double.Parse((longitude[0][..(longitude[0].Length - 2)]), Culture);
+        double lo2 = double.Parse((longitude[0][(longitude[0].Length - 2)..]), Culture) / 60;
+        double lo3 = double.Parse("0." + longitude[1], Culture) / 60;
+        double la2; double la3; double lon; double lat;
+        double la1 = double.Parse((latitude[0][..(latitude[0].Length - 2)]), Culture);
 
-        i0202 = double.Parse((tmp2[0][(tmp2[0].Length - 2)..]), Culture) / 60;
-        i0204 = double.Parse("0." + tmp2[1], Culture) / 60;
-        lon = i0002 + i0102 + i0104;
-        lat = i0201 + i0202 + i0204;
+        la2 = double.Parse((latitude[0][(latitude[0].Length - 2)..]), Culture) / 60;
+        la3 = double.Parse("0." + latitude[1], Culture) / 60;
+        lon = lo1 + lo2 + lo3;
+        lat = la1 + la2 + la3;
 
         isSsouthLatitude = false;
         isWestLongitude = false;
