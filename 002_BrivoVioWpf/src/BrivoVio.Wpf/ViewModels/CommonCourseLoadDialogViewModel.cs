@@ -118,22 +118,13 @@ namespace BrivoVio.Wpf.ViewModels
 
             if (lineCategory == LineCategory.ControlLine)
             {
-                CourseControlLine courseLine;
+                CourseControlLine? courseLine;
 
                 // ファイル読込
                 string path = _filePathHelper.GetCustomControlLineFilePath(courseName, SelectedName.Value + ".json");
-                try
-                {
-                    string jsonStr = File.ReadAllText(path);
-                    courseLine = JsonConvert.DeserializeObject<CourseControlLine>(jsonStr);
-                }
-                catch (Exception ex) when (ex is IOException || ex is JsonException)
-                {
-                    courseLine = null;
-                }
+                courseLine = ReadLineFile<CourseControlLine>(path);
                 if (courseLine == null)
                 {
-                    MessageBoxMessenger.Raise(new InformationMessage(Resources.Failed_to_Load__Please_select_correct_file_, Title, System.Windows.MessageBoxImage.Error, "ErrorMessage"));
                     return;
                 }
 
@@ -144,22 +135,13 @@ namespace BrivoVio.Wpf.ViewModels
             }
             else
             {
-                CourseSector courseSector;
+                CourseSector? courseSector;
 
                 // ファイル読込
                 string path = _filePathHelper.GetCustomSectorLineFilePath(courseName, SelectedName.Value + ".json");
-                try
-                {
-                    string jsonStr = File.ReadAllText(path);
-                    courseSector = JsonConvert.DeserializeObject<CourseSector>(jsonStr);
-                }
-                catch (Exception ex) when (ex is IOException || ex is JsonException)
-                {
-                    courseSector = null;
-                }
+                courseSector = ReadLineFile<CourseSector>(path);
                 if (courseSector == null)
                 {
-                    MessageBoxMessenger.Raise(new InformationMessage(Resources.Failed_to_Load__Please_select_correct_file_, Title, System.Windows.MessageBoxImage.Error, "ErrorMessage"));
                     return;
                 }
 
@@ -168,6 +150,27 @@ namespace BrivoVio.Wpf.ViewModels
 
                 RequestClose.Invoke(new DialogResult(ButtonResult.OK) { Parameters = parameters });
             }
+        }
+
+        /// <summary>
+        /// 線ファイルを読込む。読めなければメッセージを出して null を返す
+        /// </summary>
+        private T? ReadLineFile<T>(string path) where T : class
+        {
+            T? line = null;
+            try
+            {
+                string jsonStr = File.ReadAllText(path);
+                line = JsonConvert.DeserializeObject<T>(jsonStr);
+            }
+            catch (Exception ex) when (ex is IOException || ex is JsonException)
+            {
+            }
+            if (line == null)
+            {
+                MessageBoxMessenger.Raise(new InformationMessage(Resources.Failed_to_Load__Please_select_correct_file_, Title, System.Windows.MessageBoxImage.Error, "ErrorMessage"));
+            }
+            return line;
         }
 
         #region IDisposable Support
